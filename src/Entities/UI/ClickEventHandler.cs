@@ -1,0 +1,9 @@
+using System;
+
+namespace Minecolony.Entities.UI
+{
+    /// <summary>
+    /// Has the same signature as System.EventHandler.
+    /// </summary>
+    public delegate void ClickEventHandler(object sender, EventArgs e);
+}

@@ -1,0 +1,11 @@
+namespace Minecolony.Entities.UI
+{
+    /// <summary>
+    /// DPad is 0, so an unset value selects DPad.
+    /// </summary>
+    public enum ControllerType
+    {
+        DPad = 0,
+        Standard = 1,
+    }
+}
