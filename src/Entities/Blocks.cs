@@ -23,5 +23,13 @@ namespace Minecolony.Entities
         Water,
         Sand,
         Lava,
+        Air = Void,
+        Cave = Background,
+        DecorativeTree = TreeSapling,
+        Silver = Iron,
+        Bedrock = Darkstone,
+        Wood = Trunk,
+        Leaf = Leafes,
+        Diamond = Stone,
     }
 }

@@ -4,11 +4,9 @@ using System.Linq;
 using System.Threading;
 using CocosSharp;
 using Minecolony.Entities.GameEntities;
-using Minecolony.Shared;
 using Minecolony.Shared.Entities;
 using Minecolony.Utils;
 using System.Threading.Tasks;
-using Blocks = Minecolony.Shared.Blocks;
 
 namespace Minecolony.Entities
 {
@@ -19,6 +17,8 @@ namespace Minecolony.Entities
     [Serializable]
     public class Chunk : IDisposable
     {
+        public const int BLOCK_SIZE = 32;
+
         [NonSerialized] private CCNode node;
 
         /// <summary>
@@ -710,7 +710,7 @@ namespace Minecolony.Entities
 
             for (var x = 0; x < 32; x++)
             {
-                var lightValue = MC.Curr.World.SunLightValue;
+                float lightValue = MC.Curr.World.SunLightValue;
                 var hitLeafes = false;
 
                 for (var y = 63; y >= 0; y--)

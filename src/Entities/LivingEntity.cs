@@ -14,7 +14,6 @@ using Minecolony.Utils.Pathfinder;
 using Minecolony.ContentRuntime.Animations;
 using System.Linq;
 using System.Threading.Tasks;
-using Minecolony.Entities.GameEntities.Enviroment;
 using System.Threading;
 using Microsoft.Xna.Framework;
 #endregion
@@ -815,7 +814,7 @@ namespace Minecolony.Entities
             }
 			// isPlayer is true only for the player on the touch directional pad; in that mode the
 			// pad drives movement even with no desired location set.
-			var isPlayer = MC.Curr.Options.ControllerType == ControllerType.TouchScreenDirectionalPad && this is Player;
+			var isPlayer = MC.Curr.Options.ControllerType == ControllerType.DPad && this is Player;
 			if (!DesiredLocationSet() && !isPlayer)
 			{
 				return;

@@ -3,37 +3,11 @@ using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
 using Minecolony.Shared.Entities;
 using Minecolony.Utils;
-using MonoGame.Particle;
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using Minecolony.ContentRuntime.Models;
-using Minecolony.Blocks;
-using Minecolony.Blocks.Tiles;
-using Newtonsoft.Json;
-using MonoGame.Particle.Modifiers.Containers;
-using MonoGame.Particle.Modifiers.Zones;
-using MonoGame.Particle.Modifiers;
-using MonoGame.Particle.Modifiers.Emitters;
-using MonoGame.Particle.Modifiers.Interpolators;
-using MonoGame.Particle.Profiles;
-using Minecolony.ContentRuntime.Scenes;
 using Minecolony.Entities.GameEntities;
 using Minecolony.Entities.UI;
-using Minecolony.Items.Earings;
-using Minecolony.Items.Weapons;
-using Minecolony.Items.Potions;
-using Minecolony.Entities.Managers;
-using Minecolony.Atmosphere;
-using Minecolony.Entities.Statistics;
-using Minecolony.Audio;
-using Minecolony.Entities.States;
-using Minecolony.Quests.Entities.Persistence;
-using Minecolony.Marketing;
-using Minecolony.Persistence.Models;
-using Minecolony.Persistence;
-using Minecolony.Quests;
-using Minecolony.Scripting;
 
 namespace Minecolony.Entities
 {

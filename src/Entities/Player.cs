@@ -1,28 +1,11 @@
 using CocosSharp;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
-using Minecolony.Audio;
 using Minecolony.ContentRuntime.Animations;
-using Minecolony.ContentRuntime.Models;
-using Minecolony.ContentRuntime.Scenes;
 using Minecolony.Entities.GameEntities;
-using Minecolony.Entities.Managers;
 using Minecolony.Entities.UI;
-using Minecolony.Marketing;
-using Minecolony.Persistence;
-using Minecolony.Persistence.Models;
-using Minecolony.Scripting;
 using Minecolony.Shared.Entities;
 using Minecolony.Utils;
-using MonoGame.Particle;
-using MonoGame.Particle.Modifiers;
-using MonoGame.Particle.Modifiers.Containers;
-using MonoGame.Particle.Modifiers.Emitters;
-using MonoGame.Particle.Modifiers.Interpolators;
-using MonoGame.Particle.Modifiers.Predicates;
-using MonoGame.Particle.Modifiers.Zones;
-using MonoGame.Particle.Profiles;
-using Newtonsoft.Json;
 using System;
 using System.Threading.Tasks;
 
@@ -175,7 +158,7 @@ namespace Minecolony.Entities
                 // instead of retrying.
                 if (!chunk.ChunkLoaded)
                 {
-                    chunk.Reload();
+                    chunk.Reload(false);
                 }
 
                 incr++;

@@ -1,6 +1,5 @@
 using System;
 using CocosSharp;
-using Android.OS;
 using Minecolony.Utils;
 using Microsoft.Xna.Framework;
 using Minecolony;

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using CocosSharp;
 using Microsoft.Xna.Framework;
-using Minecolony.CloudSave;
 using Minecolony.Entities;
 using Minecolony.Entities.Controller;
 using Minecolony.Entities.UI;

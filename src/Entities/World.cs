@@ -3,7 +3,6 @@ using Minecolony.Entities.GameEntities;
 using Minecolony.Entities.GameEntities.Tools;
 using Minecolony.Entities.UI;
 using Minecolony.Shared.Entities;
-using Minecolony.Shared.Utils;
 using Minecolony.Utils;
 using System;
 using System.Collections.Generic;
@@ -15,6 +14,9 @@ namespace Minecolony.Entities
     [Serializable]
     public class World : IDisposable
     {
+        public const int CHUNK_SIZE_X = 32;
+        public const int CHUNK_SIZE_Y = 64;
+
         #region Public Properties
 
         [NonSerialized]
@@ -1114,7 +1116,7 @@ namespace Minecolony.Entities
             {
                 livingEntity.Climb(actionPoint);
             }
-            if (currentAction == ActionTypes.Hit)
+            if (currentAction == ActionTypes.Dig)
             {
                 DoDamageToNearbyEnemies(livingEntity, actionPoint, usedInventoryItem);
                 var entities = this.GetEntitiesAt(actionPoint.X, actionPoint.Y);//Hit attachable entity first, then block
@@ -1820,7 +1822,7 @@ namespace Minecolony.Entities
                 }
 
                 bool hasNaturalNeighbour = tile.HasNaturalNeighbour();
-                bool hasSimilarNeighbour = tile.HasSimilarNeighbour(false);
+                bool hasSimilarNeighbour = tile.HasSimilarNeighbour(false, null);
                 if (!tile.IsBackground)
                 {
                     if (!tile.IsNatural && hasSimilarNeighbour)

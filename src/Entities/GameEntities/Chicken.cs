@@ -5,11 +5,6 @@ using static Minecolony.Utils.MC;
 
 namespace Minecolony.Entities.GameEntities
 {
-	public enum ChickenType {
-		White,
-		Black
-	}
-
 	[Serializable]
 	public class Chicken : FriendlyNPC
 	{

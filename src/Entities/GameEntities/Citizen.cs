@@ -1,13 +1,7 @@
 using CocosSharp;
 using Microsoft.Xna.Framework;
 using Minecolony.ContentRuntime.Animations;
-using Minecolony.DAL.ClientEntities.Animations;
-using Minecolony.Effects;
-using Minecolony.Tiling;
 using Minecolony.Utils;
-using Minecolony.World;
-using Minecolony.World.Highlighting;
-using Minecolony.World.Visitors;
 using System;
 
 

@@ -1,10 +1,7 @@
 using Microsoft.Xna.Framework;
 using Minecolony.ContentRuntime.Animations;
 using Minecolony.Entities.GameEntities.Tools;
-using Minecolony.Tiling;
 using Minecolony.Utils;
-using Minecolony.World;
-using Minecolony.World.Visitors;
 using System;
 
 namespace Minecolony.Entities.GameEntities

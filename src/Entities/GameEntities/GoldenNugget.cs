@@ -1,6 +1,5 @@
 using Minecolony.ContentRuntime.Animations;
 using Minecolony.Entities;
-using Minecolony.GFX;
 using Minecolony.Utils;
 using Microsoft.Xna.Framework;
 using System;

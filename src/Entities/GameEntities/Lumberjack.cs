@@ -1,15 +1,8 @@
 using CocosSharp;
 using Microsoft.Xna.Framework;
-using Minecolony.Actions;
 using Minecolony.ContentRuntime.Animations;
-using Minecolony.DAL.ClientEntities.Animations;
-using Minecolony.Effects;
 using Minecolony.Entities.GameEntities.Tools;
-using Minecolony.Tiling;
 using Minecolony.Utils;
-using Minecolony.World;
-using Minecolony.World.Highlighting;
-using Minecolony.World.Visitors;
 using System;
 
 
@@ -200,7 +193,7 @@ namespace Minecolony.Entities.GameEntities
                     if (tile != null)
                     {
                         float dist = CCPoint.Distance(Node.Position, tile.Node.Position);
-                        if (tile.TileType == Tiling.Blocks.Trunk && dist < ShortestDistance)
+                        if (tile.TileType == Blocks.Trunk && dist < ShortestDistance)
                         {
                             ShortestDistance = dist;
                             result = tile;

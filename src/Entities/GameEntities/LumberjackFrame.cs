@@ -1,4 +1,5 @@
 using Minecolony.Entities;
+using Minecolony.Utils;
 using System;
 
 namespace Minecolony.Entities.GameEntities

@@ -1,12 +1,7 @@
 using CocosSharp;
 using Microsoft.Xna.Framework;
 using Minecolony.ContentRuntime.Animations;
-using Minecolony.DAL.ClientEntities.Animations;
-using Minecolony.Tiling;
 using Minecolony.Utils;
-using Minecolony.World;
-using Minecolony.World.Highlighting;
-using Minecolony.World.Visitors;
 using System;
 
 namespace Minecolony.Entities.GameEntities
@@ -131,7 +126,7 @@ namespace Minecolony.Entities.GameEntities
                     Location playerLoc = new Location(MC.Curr.World.Player.Node.Position);
                     if (distHead < 16 || distLeg < 16  || CanReach(Node.Position, playerLoc))
                     {
-                        MC.Curr.World.Player.Hit(this);     
+                        MC.Curr.World.Player.Hit(this, null);     
                     }
                 }
             }

@@ -1,6 +1,5 @@
 using CocosSharp;
 using Minecolony.ContentRuntime.Animations;
-using Minecolony.Items;
 using Minecolony.Utils;
 using System;
 

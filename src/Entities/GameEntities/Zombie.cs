@@ -1,11 +1,7 @@
 using CocosSharp;
 using Microsoft.Xna.Framework;
 using Minecolony.ContentRuntime.Animations;
-using Minecolony.DAL.ClientEntities.Animations;
-using Minecolony.Tiling;
 using Minecolony.Utils;
-using Minecolony.World;
-using Minecolony.World.Visitors;
 using System;
 
 namespace Minecolony.Entities.GameEntities
@@ -112,7 +108,7 @@ namespace Minecolony.Entities.GameEntities
                     Location playerLoc = new Location(MC.Curr.World.Player.Node.Position);
                     if (distHead < 16 || distLeg < 16 || CanReach(Node.Position, playerLoc))
                     {
-                        MC.Curr.World.Player.Hit(this);
+                        MC.Curr.World.Player.Hit(this, null);
                     }
                 }
             }

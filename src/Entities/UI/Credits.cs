@@ -99,28 +99,28 @@ Munro font by fontsmith
             // Each block wraps words inside a 600-wide, 360-high box. Show spaces the blocks 250
             // to 340 apart.
             lblMoreCredits.Dimensions = new CCSize(600,360);
-            lblMoreCredits.LineBreak = CCLabelLineBreak.BreakWord;
+            lblMoreCredits.LineBreak = CCLabelLineBreak.Word;
             lblMoreCredits.Color = new CCColor3B(255,255,255);
             this.AddChild(lblMoreCredits,0);
             lblMoreCredits2 = MC.Curr.GetLabel(sfxCredits, 20);
             lblMoreCredits2.IsAntialiased = true;
             lblMoreCredits2.HorizontalAlignment = CCTextAlignment.Center;
             lblMoreCredits2.Dimensions = new CCSize(600,360);
-            lblMoreCredits2.LineBreak = CCLabelLineBreak.BreakWord;
+            lblMoreCredits2.LineBreak = CCLabelLineBreak.Word;
             lblMoreCredits2.Color = new CCColor3B(255,255,255);
             this.AddChild(lblMoreCredits2,0);
             lblMoreCredits3 = MC.Curr.GetLabel(sfxCredits2, 20);
             lblMoreCredits3.IsAntialiased = true;
             lblMoreCredits3.HorizontalAlignment = CCTextAlignment.Center;
             lblMoreCredits3.Dimensions = new CCSize(600,360);
-            lblMoreCredits3.LineBreak = CCLabelLineBreak.BreakWord;
+            lblMoreCredits3.LineBreak = CCLabelLineBreak.Word;
             lblMoreCredits3.Color = new CCColor3B(255,255,255);
             this.AddChild(lblMoreCredits3,0);
             lblMoreCredits4 = MC.Curr.GetLabel(moreCredits, 20);
             lblMoreCredits4.IsAntialiased = true;
             lblMoreCredits4.HorizontalAlignment = CCTextAlignment.Center;
             lblMoreCredits4.Dimensions = new CCSize(600,360);
-            lblMoreCredits4.LineBreak = CCLabelLineBreak.BreakWord;
+            lblMoreCredits4.LineBreak = CCLabelLineBreak.Word;
             lblMoreCredits4.Color = new CCColor3B(255,255,255);
             this.AddChild(lblMoreCredits4,0);
             lblTap = MC.Curr.GetLabel("TAP to go back", 40);

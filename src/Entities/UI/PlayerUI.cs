@@ -1,5 +1,4 @@
 using CocosSharp;
-using Minecolony.ContentRuntime.Models;
 using Minecolony.Utils;
 using System;
 

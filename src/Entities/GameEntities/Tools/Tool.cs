@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using CocosSharp;
-using Minecolony.Models;
 using Minecolony.Utils;
 
 namespace Minecolony.Entities.GameEntities.Tools

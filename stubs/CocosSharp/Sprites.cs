@@ -1,0 +1,368 @@
+// Stand-in for the CocosSharp engine's sprites, labels, textures, drawing, particles and menus (not
+// the real engine). They keep what they are given; nothing is drawn and no art is loaded.
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Text.RegularExpressions;
+using System.Xml.Linq;
+
+namespace CocosSharp
+{
+	public class CCTexture2D
+	{
+		public static bool DefaultIsAntialiased { get; set; }
+
+		public CCTexture2D(string name)
+		{
+			Name = name;
+			IsAntialiased = DefaultIsAntialiased;
+		}
+
+		public string Name { get; private set; }
+		public bool IsAntialiased { get; set; }
+	}
+
+	public class CCSpriteFrame
+	{
+		public CCSpriteFrame(CCTexture2D texture, CCRect rectInPixels)
+		{
+			Texture = texture;
+			TextureRectInPixels = rectInPixels;
+		}
+
+		public CCSpriteFrame(CCTexture2D texture, CCRect rectInPixels, string textureFilename) : this(texture, rectInPixels)
+		{
+			TextureFilename = textureFilename;
+		}
+
+		public CCTexture2D Texture { get; private set; }
+		public CCRect TextureRectInPixels { get; set; }
+		public CCSize ContentSize { get { return TextureRectInPixels.Size; } }
+		public string TextureFilename { get; set; }
+	}
+
+	/// <summary>
+	/// The frames of a sprite sheet, named as in its plist (the frames dictionary of a
+	/// TexturePacker plist), read from the content folder under the app's assets.
+	/// </summary>
+	public class CCSpriteSheet
+	{
+		public static string ContentRoot = Path.Combine(AppContext.BaseDirectory, "Assets", "Content");
+
+		public CCSpriteSheet(string plistFileName, string textureFileName)
+		{
+			Texture = new CCTexture2D(textureFileName);
+			Frames = new List<CCSpriteFrame>();
+			var doc = XDocument.Load(Path.Combine(ContentRoot, plistFileName));
+			var root = doc.Root.Element("dict");
+			var framesDict = ValueOf(root, "frames");
+			if (framesDict == null)
+			{
+				return;
+			}
+			foreach (var key in framesDict.Elements("key"))
+			{
+				var frameDict = (XElement)key.NextNode;
+				var rectText = ValueOf(frameDict, "frame") ?? ValueOf(frameDict, "textureRect");
+				var numbers = Regex.Matches(rectText.Value, @"-?\d+(\.\d+)?");
+				var rect = new CCRect(float.Parse(numbers[0].Value), float.Parse(numbers[1].Value),
+					float.Parse(numbers[2].Value), float.Parse(numbers[3].Value));
+				Frames.Add(new CCSpriteFrame(Texture, rect, key.Value));
+			}
+		}
+
+		static XElement ValueOf(XElement dict, string name)
+		{
+			foreach (var key in dict.Elements("key"))
+			{
+				if (key.Value == name)
+				{
+					return key.NextNode as XElement;
+				}
+			}
+			return null;
+		}
+
+		public CCTexture2D Texture { get; private set; }
+		public List<CCSpriteFrame> Frames { get; private set; }
+	}
+
+	public class CCSprite : CCNode
+	{
+		public static bool DefaultHalfTexelOffset { get; set; }
+
+		CCRect textureRect;
+
+		public CCSprite()
+		{
+			AnchorPoint = CCPoint.AnchorMiddle;
+		}
+
+		public CCSprite(string fileName) : this()
+		{
+			Texture = new CCTexture2D(fileName);
+		}
+
+		public CCSprite(CCTexture2D texture) : this()
+		{
+			Texture = texture;
+		}
+
+		public CCSprite(CCSpriteFrame frame) : this()
+		{
+			SpriteFrame = frame;
+		}
+
+		public CCTexture2D Texture { get; set; }
+		public CCBlendFunc BlendFunc { get; set; }
+		public bool IsAntialiased { get; set; }
+		public bool FlipX { get; set; }
+		public bool FlipY { get; set; }
+
+		CCSpriteFrame spriteFrame;
+		public CCSpriteFrame SpriteFrame
+		{
+			get { return spriteFrame; }
+			set
+			{
+				spriteFrame = value;
+				if (value != null)
+				{
+					Texture = value.Texture;
+					TextureRectInPixels = value.TextureRectInPixels;
+				}
+			}
+		}
+
+		public CCRect TextureRectInPixels
+		{
+			get { return textureRect; }
+			set
+			{
+				textureRect = value;
+				ContentSize = value.Size;
+			}
+		}
+
+		/// <summary>The frame's name, or null for a sprite made from a bare texture region.</summary>
+		public string FrameName { get { return spriteFrame != null ? spriteFrame.TextureFilename : null; } }
+	}
+
+	public class CCLabel : CCNode
+	{
+		public CCLabel(string text, string fontName, float fontSize)
+		{
+			Text = text;
+			FontName = fontName;
+			SystemFontSize = fontSize;
+			AnchorPoint = CCPoint.AnchorMiddle;
+		}
+
+		public CCLabel(string text, string fontName, float fontSize, CCLabelFormat format) : this(text, fontName, fontSize)
+		{
+		}
+
+		public string Text { get; set; }
+		public string FontName { get; set; }
+		public float SystemFontSize { get; set; }
+		public bool IsAntialiased { get; set; }
+		public CCTextAlignment HorizontalAlignment { get; set; }
+		public CCVerticalTextAlignment VerticalAlignment { get; set; }
+		public CCLabelLineBreak LineBreak { get; set; }
+		public CCSize Dimensions { get; set; }
+	}
+
+	public class CCLabelFormat
+	{
+		public static CCLabelFormat SystemFont { get { return new CCLabelFormat(); } }
+		public static CCLabelFormat SpriteFont { get { return new CCLabelFormat(); } }
+	}
+
+	public class CCDrawNode : CCNode
+	{
+		public CCBlendFunc BlendFunc { get; set; }
+
+		/// <summary>How many shapes are drawn; Clear empties it.</summary>
+		public int ShapeCount { get; private set; }
+
+		public void Clear()
+		{
+			ShapeCount = 0;
+		}
+
+		public void DrawRect(CCRect rect, CCColor4B fillColor)
+		{
+			ShapeCount++;
+		}
+
+		public void DrawRect(CCRect rect, CCColor4B fillColor, float borderWidth, CCColor4B borderColor)
+		{
+			ShapeCount++;
+		}
+
+		public void DrawLine(CCPoint from, CCPoint to, float lineWidth, CCColor4B color)
+		{
+			ShapeCount++;
+		}
+
+		public void DrawLine(CCPoint from, CCPoint to, CCColor4B color)
+		{
+			ShapeCount++;
+		}
+
+		public void DrawSolidCircle(CCPoint pos, float radius, CCColor4B color)
+		{
+			ShapeCount++;
+		}
+	}
+
+	public class CCRenderTexture : CCNode
+	{
+		public CCRenderTexture(CCSize contentSize, CCSize textureSizeInPixels, CCSurfaceFormat colorFormat, CCDepthFormat depthFormat)
+		{
+			ContentSize = contentSize;
+			Texture = new CCTexture2D("rendertexture");
+			Sprite = new CCSprite(Texture) { TextureRectInPixels = new CCRect(0, 0, textureSizeInPixels.Width, textureSizeInPixels.Height) };
+		}
+
+		public CCTexture2D Texture { get; private set; }
+		public CCSprite Sprite { get; private set; }
+
+		public void BeginWithClear(CCColor4B color)
+		{
+		}
+
+		public void Begin()
+		{
+		}
+
+		public void End()
+		{
+		}
+	}
+
+	public class CCParticleSystemQuad : CCNode
+	{
+		public CCParticleSystemQuad(CCPoint position, CCEmitterMode mode)
+		{
+			Position = position;
+			EmitterMode = mode;
+		}
+
+		public CCEmitterMode EmitterMode { get; private set; }
+		public bool AutoRemoveOnFinish { get; set; }
+		public float Duration { get; set; }
+		public float Life { get; set; }
+		public float LifeVar { get; set; }
+		public float Speed { get; set; }
+		public float SpeedVar { get; set; }
+		public float StartSize { get; set; }
+		public float StartSizeVar { get; set; }
+		public float EndSize { get; set; }
+		public float EmissionRate { get; set; }
+		public float Angle { get; set; }
+		public float AngleVar { get; set; }
+		public float StartRadius { get; set; }
+		public float EndRadius { get; set; }
+		public int TotalParticles { get; set; }
+		public CCPoint Gravity { get; set; }
+		public CCPoint PositionVar { get; set; }
+		public CCColor4F StartColor { get; set; }
+		public CCColor4F StartColorVar { get; set; }
+		public CCColor4F EndColor { get; set; }
+		public CCColor4F EndColorVar { get; set; }
+		public CCTexture2D Texture { get; set; }
+		public CCBlendFunc BlendFunc { get; set; }
+
+		public void ResetSystem()
+		{
+		}
+
+		public void StopSystem()
+		{
+		}
+	}
+
+	public class CCParticleFire : CCParticleSystemQuad
+	{
+		public CCParticleFire(CCPoint position, CCEmitterMode mode = CCEmitterMode.Gravity) : base(position, mode)
+		{
+		}
+	}
+
+	public class CCParticleSmoke : CCParticleSystemQuad
+	{
+		public CCParticleSmoke(CCPoint position, CCEmitterMode mode = CCEmitterMode.Gravity) : base(position, mode)
+		{
+		}
+	}
+
+	public class CCParticleExplosion : CCParticleSystemQuad
+	{
+		public CCParticleExplosion(CCPoint position, CCEmitterMode mode = CCEmitterMode.Gravity) : base(position, mode)
+		{
+		}
+	}
+
+	public class CCMenu : CCNode
+	{
+		public CCMenu(params CCNode[] items)
+		{
+			foreach (var item in items)
+			{
+				AddChild(item);
+			}
+		}
+	}
+
+	/// <summary>Keeps what is playing, so a caller can see which track plays; no sound is made.</summary>
+	public class CCAudioEngine
+	{
+		public static CCAudioEngine SharedEngine { get; } = new CCAudioEngine();
+
+		public string BackgroundMusic { get; private set; }
+		public bool BackgroundMusicLooping { get; private set; }
+		public bool BackgroundMusicPaused { get; private set; }
+		public float BackgroundMusicVolume { get; set; } = 1;
+		public float EffectsVolume { get; set; } = 1;
+		public string LastEffect { get; private set; }
+		public int EffectsPlayed { get; private set; }
+
+		public bool BackgroundMusicPlaying
+		{
+			get { return BackgroundMusic != null && !BackgroundMusicPaused; }
+		}
+
+		public void PlayBackgroundMusic(string fileName, bool loop = false)
+		{
+			BackgroundMusic = fileName;
+			BackgroundMusicLooping = loop;
+			BackgroundMusicPaused = false;
+		}
+
+		public void StopBackgroundMusic()
+		{
+			BackgroundMusic = null;
+			BackgroundMusicPaused = false;
+		}
+
+		public void PauseBackgroundMusic()
+		{
+			if (BackgroundMusic != null)
+			{
+				BackgroundMusicPaused = true;
+			}
+		}
+
+		public void ResumeBackgroundMusic()
+		{
+			BackgroundMusicPaused = false;
+		}
+
+		public int PlayEffect(string fileName, bool loop = false)
+		{
+			LastEffect = fileName;
+			return ++EffectsPlayed;
+		}
+	}
+}
