@@ -201,6 +201,7 @@ namespace Minecolony.Entities
                 {
                     this.currentAnimation = value;
                     this.timeIntoAnimation = TimeSpan.Zero;
+                    this.singleAnimationPerformed = false;
                     this.PerformSpriteAnimation(0);
                 }
             }

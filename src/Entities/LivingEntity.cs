@@ -591,6 +591,7 @@ namespace Minecolony.Entities
             }
         }
 
+        [field: NonSerialized]
         public event FindPathHandler LookForDestination;
  
         protected virtual void OnFindPath(EventArgs e)

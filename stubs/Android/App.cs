@@ -21,6 +21,8 @@ namespace Android.App
 		{
 			Window = new Window(this);
 			WindowManager = new WindowManagerImpl();
+			// Android gives every app its own files folder, which is the Personal folder.
+			System.IO.Directory.CreateDirectory(Environment.GetFolderPath(Environment.SpecialFolder.Personal, Environment.SpecialFolderOption.DoNotVerify));
 		}
 
 		public Window Window { get; private set; }

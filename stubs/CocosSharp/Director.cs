@@ -268,10 +268,7 @@ namespace CocosSharp
 		public CCPoint LocationOnScreen { get; private set; }
 		public CCPoint PreviousLocationOnScreen { get; private set; }
 
-		/// <summary>
-		/// Design units, y up, through the camera of the listening node's layer, in the space its
-		/// position is given in (the layer's, or that of a moved parent below the layer).
-		/// </summary>
+		/// <summary>Design units, y up, in the listening node's layer through that layer's camera.</summary>
 		public CCPoint Location { get; internal set; }
 		public CCPoint PreviousLocation { get; internal set; }
 		public CCPoint Delta { get { return Location - PreviousLocation; } }
@@ -364,16 +361,6 @@ namespace CocosSharp
 			}
 		}
 
-		static CCPoint ToNodeParentSpace(CCNode node, CCLayer layer, CCPoint screen)
-		{
-			var p = layer != null ? layer.ScreenToWorldspace(screen) : screen;
-			if (node.Parent != null && !(node.Parent is CCLayer))
-			{
-				p = node.Parent.ConvertToNodeSpace(p);
-			}
-			return p;
-		}
-
 		internal static void DispatchTouches(CCScene scene, CCTouchPhase phase, List<CCTouch> screenTouches)
 		{
 			foreach (var entry in Snapshot(scene))
@@ -395,14 +382,14 @@ namespace CocosSharp
 				{
 					continue;
 				}
-				var layer = entry.Node.Layer;
+				var layer = entry.Node.Layer ?? new CCLayer();
 				var touches = new List<CCTouch>();
 				foreach (var t in screenTouches)
 				{
 					touches.Add(new CCTouch(t.Id, t.LocationOnScreen, t.PreviousLocationOnScreen)
 					{
-						Location = ToNodeParentSpace(entry.Node, layer, t.LocationOnScreen),
-						PreviousLocation = ToNodeParentSpace(entry.Node, layer, t.PreviousLocationOnScreen),
+						Location = layer.ScreenToWorldspace(t.LocationOnScreen),
+						PreviousLocation = layer.ScreenToWorldspace(t.PreviousLocationOnScreen),
 					});
 				}
 				handler(touches, new CCEvent { CurrentTarget = entry.Node });

@@ -52,7 +52,7 @@ namespace CocosSharp
 
 		/// <summary>
 		/// A child keeps its place in an earlier parent's list, as the engine's release build does;
-		/// its Parent becomes this node.
+		/// its Parent becomes this node. Adding a child that is already here only re-sorts it.
 		/// </summary>
 		public virtual void AddChild(CCNode child, int zOrder, int tag)
 		{
@@ -60,6 +60,7 @@ namespace CocosSharp
 			{
 				return;
 			}
+			children.Remove(child);
 			child.ZOrder = zOrder;
 			child.Tag = tag;
 			child.Parent = this;

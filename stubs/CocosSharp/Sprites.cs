@@ -92,6 +92,7 @@ namespace CocosSharp
 		public static bool DefaultHalfTexelOffset { get; set; }
 
 		CCRect textureRect;
+		readonly string fileName;
 
 		public CCSprite()
 		{
@@ -100,6 +101,7 @@ namespace CocosSharp
 
 		public CCSprite(string fileName) : this()
 		{
+			this.fileName = fileName;
 			Texture = new CCTexture2D(fileName);
 		}
 
@@ -120,9 +122,11 @@ namespace CocosSharp
 		public bool FlipY { get; set; }
 
 		CCSpriteFrame spriteFrame;
+
+		/// <summary>A frame of the sprite's texture and its current rectangle, as the engine gives.</summary>
 		public CCSpriteFrame SpriteFrame
 		{
-			get { return spriteFrame; }
+			get { return new CCSpriteFrame(Texture, TextureRectInPixels, FrameName); }
 			set
 			{
 				spriteFrame = value;
@@ -144,8 +148,8 @@ namespace CocosSharp
 			}
 		}
 
-		/// <summary>The frame's name, or null for a sprite made from a bare texture region.</summary>
-		public string FrameName { get { return spriteFrame != null ? spriteFrame.TextureFilename : null; } }
+		/// <summary>The frame's or image file's name; null for a sprite made from a texture region.</summary>
+		public string FrameName { get { return spriteFrame != null ? spriteFrame.TextureFilename : fileName; } }
 	}
 
 	public class CCLabel : CCNode
