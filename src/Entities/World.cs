@@ -670,7 +670,7 @@ namespace Minecolony.Entities
             Chunk chunk = GetChunkAt(x);
             if (chunk != null)
             {
-                return chunk.GetHeightAt(x);
+                return chunk.GetHeightAt(chunk.GetLocalX(x));
             }
             return 0;
         }

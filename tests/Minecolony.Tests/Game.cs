@@ -27,6 +27,70 @@ namespace Minecolony.Tests
 			return host;
 		}
 
+		// Screen pixels of the controls while playing.
+		public const float LeftPadX = 160, LeftPadY = 528, RightPadX = 1040, RightPadY = 528;
+
+		/// <summary>Turns the tutorial off on the options screen, as a person would.</summary>
+		public static void TutorialOff(Host host)
+		{
+			host.Tap(MenuTests.MenuX, MenuTests.OptionsY);
+			host.Tap(625, 496);
+			host.Tap(620, 560);
+		}
+
+		/// <summary>A new world from the menu, without the tutorial, once its first interstitial is closed.</summary>
+		public static Host NewWorld()
+		{
+			var host = Start();
+			TutorialOff(host);
+			host.Tap(MenuTests.MenuX, MenuTests.NewWorldY);
+			host.Wait(4.5f);
+			host.Tap(640, 700);
+			return host;
+		}
+
+		public static Entities.World World { get { return Utils.MC.Curr.World; } }
+
+		/// <summary>
+		/// Lays a plank floor above the land, nine columns wide, and puts the player on it: the land
+		/// is random, the test's footing is not.
+		/// </summary>
+		public static void OnFlatLand(Host host)
+		{
+			var world = World;
+			for (int x0 = -28; x0 < 50; x0 += 4)
+			{
+				int top = 0;
+				for (int x = x0 - 1; x <= x0 + 7; x++)
+				{
+					top = Math.Max(top, world.GetHeightAt(x));
+				}
+				if (top > 58)
+				{
+					continue;
+				}
+				for (int x = x0 - 1; x <= x0 + 7; x++)
+				{
+					world.AddTileAt(x, top + 1, Entities.Blocks.Plank);
+				}
+				world.GetChunkAt(x0 - 1).UpdateCollisions();
+				world.GetChunkAt(x0 + 7).UpdateCollisions();
+				world.Player.Node.Position = new CocosSharp.CCPoint(x0 * 32, (top + 2) * 32 + 8);
+				host.Wait(1);
+				return;
+			}
+			throw new InvalidOperationException("no room above the land");
+		}
+
+		/// <summary>Holds the left pad pushed by (dx, dy) pixels for the given seconds.</summary>
+		public static void HoldLeftPad(Host host, float dx, float dy, float seconds)
+		{
+			host.Press((LeftPadX, LeftPadY));
+			host.Move((LeftPadX + dx, LeftPadY + dy));
+			host.Wait(seconds);
+			host.Release();
+		}
+
 		/// <summary>Where the game saves: the Personal folder, $HOME/Documents here.</summary>
 		public static string Saves { get { return Environment.GetFolderPath(Environment.SpecialFolder.Personal); } }
 	}
