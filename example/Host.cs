@@ -35,8 +35,27 @@ namespace Minecolony.Example
 			Frame();
 		}
 
+		/// <summary>
+		/// When true, a frame takes at least 1/60 s of real time, as on a phone: the game limits
+		/// some actions by the clock (an action at most every 375 ms). When false, frames run as
+		/// fast as they can.
+		/// </summary>
+		public bool RealTime { get; set; }
+
+		readonly System.Diagnostics.Stopwatch clock = System.Diagnostics.Stopwatch.StartNew();
+		double nextFrameAt;
+
 		public void Frame()
 		{
+			if (RealTime)
+			{
+				var now = clock.Elapsed.TotalMilliseconds;
+				if (nextFrameAt > now)
+				{
+					System.Threading.Thread.Sleep((int)Math.Ceiling(nextFrameAt - now));
+				}
+				nextFrameAt = Math.Max(nextFrameAt, now) + 1000.0 / 60;
+			}
 			GameView.Tick(FrameSeconds);
 			Activity.RunPendingUiActions();
 			Frames++;

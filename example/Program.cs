@@ -12,7 +12,7 @@ namespace Minecolony.Example
 
 		public static int Main(string[] args)
 		{
-			var host = new Host();
+			var host = new Host { RealTime = true };
 			host.Start();
 			string line;
 			while ((line = Console.ReadLine()) != null)

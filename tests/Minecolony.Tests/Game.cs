@@ -52,10 +52,10 @@ namespace Minecolony.Tests
 		public static Entities.World World { get { return Utils.MC.Curr.World; } }
 
 		/// <summary>
-		/// Lays a plank floor above the land, nine columns wide, and puts the player on it: the land
-		/// is random, the test's footing is not.
+		/// Lays a floor above the land, nine columns wide, and puts the player on it: the land is
+		/// random, the test's footing is not. Returns the row the player stands in.
 		/// </summary>
-		public static void OnFlatLand(Host host)
+		public static int OnFlatLand(Host host, Entities.Blocks floor = Entities.Blocks.Plank)
 		{
 			var world = World;
 			for (int x0 = -28; x0 < 50; x0 += 4)
@@ -71,13 +71,13 @@ namespace Minecolony.Tests
 				}
 				for (int x = x0 - 1; x <= x0 + 7; x++)
 				{
-					world.AddTileAt(x, top + 1, Entities.Blocks.Plank);
+					world.AddTileAt(x, top + 1, floor);
 				}
 				world.GetChunkAt(x0 - 1).UpdateCollisions();
 				world.GetChunkAt(x0 + 7).UpdateCollisions();
 				world.Player.Node.Position = new CocosSharp.CCPoint(x0 * 32, (top + 2) * 32 + 8);
 				host.Wait(1);
-				return;
+				return top + 2;
 			}
 			throw new InvalidOperationException("no room above the land");
 		}
