@@ -150,8 +150,6 @@ namespace Minecolony.Scenes
 			world.PlayerInitialPositionX = player.Node.PositionX;
 			world.PlayerInitialPositionY = player.Node.PositionY;
 			StartPlaying();
-			// The new world replaces the saved one at once.
-			world.Save();
 		}
 
 		void Continue(World world)

@@ -54,6 +54,11 @@ namespace Android.Views
 				{
 					view.Id = ResourceId(context, "Id", id.Value.Substring(id.Value.IndexOf('/') + 1));
 				}
+				XAttribute visibility = element.Attribute(XName.Get("visibility", AndroidNamespace));
+				if (visibility != null)
+				{
+					view.Visibility = (ViewStates)Enum.Parse(typeof(ViewStates), visibility.Value, true);
+				}
 				views.Add(view);
 			}
 			return views;

@@ -49,6 +49,12 @@ namespace Minecolony.Tests
 			return host;
 		}
 
+		/// <summary>Waits until the saves the game queued are written.</summary>
+		public static void WaitForSaves()
+		{
+			new Host().Stop();
+		}
+
 		public static Entities.World World { get { return Utils.MC.Curr.World; } }
 
 		/// <summary>

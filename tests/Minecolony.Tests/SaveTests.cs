@@ -1,0 +1,183 @@
+using System;
+using System.IO;
+using System.Linq;
+using Minecolony.Entities;
+using Minecolony.Entities.GameEntities;
+using Minecolony.Utils;
+using Xunit;
+
+namespace Minecolony.Tests
+{
+	/// <summary>Save, continue, back to the menu, pause and resume.</summary>
+	public class SaveTests
+	{
+		static string SaveFile { get { return Path.Combine(Game.Saves, GConst.SavegameFile); } }
+
+		static Blocks TypeAt(World world, int x, int y)
+		{
+			var tile = world.GetTileAt(x, y);
+			return tile == null ? Blocks.Void : tile.TileType;
+		}
+
+		/// <summary>Digs the dirt block right of the player with the right pad until it is gone.</summary>
+		static (int x, int y) DigBesideThePlayer(Example.Host host)
+		{
+			int row = Game.OnFlatLand(host, Blocks.Dirt);
+			var world = Game.World;
+			int x = world.Player.LocationX + 1;
+			world.AddTileAt(x, row, Blocks.Dirt);
+			world.GetChunkAt(x).UpdateCollisions();
+			host.Frame();
+
+			host.RealTime = true;
+			host.Press((Game.RightPadX, Game.RightPadY));
+			host.Move((Game.RightPadX + 60, Game.RightPadY));
+			host.Move((Game.RightPadX + 100, Game.RightPadY));
+			for (int i = 0; i < 600 && !world.Inventory.Items.Any(it => it.ItemType == typeof(DirtBlock).ToString()); i++)
+			{
+				host.Frame();
+			}
+			host.Release();
+			host.RealTime = false;
+			Assert.Equal(Blocks.Void, TypeAt(world, x, row));
+			return (x, row);
+		}
+
+		[Fact]
+		public void BackSavesAndPlayContinuesTheSameWorld()
+		{
+			var host = Game.NewWorld();
+			var (x, y) = DigBesideThePlayer(host);
+			var world = Game.World;
+
+			host.Back();
+			host.Frame();
+			host.Stop();
+			var hour = world.TimeHour;
+			var screen = host.Screen();
+			Assert.Contains("label \"Play\"", screen);
+			Assert.DoesNotContain("sprite heart.png", screen);
+			Assert.Contains("music: Music/Jahzzar_-_06_-_Going_to", screen);
+			Assert.False(GameController.Scene.GamePlaying);
+			Assert.True(File.Exists(SaveFile));
+			host.Wait(1);
+			Assert.Equal(hour, world.TimeHour);
+
+			host.Tap(MenuTests.MenuX, MenuTests.PlayY);
+			Assert.Same(world, Game.World);
+			Assert.True(GameController.Scene.GamePlaying);
+			Assert.Equal(Blocks.Void, TypeAt(world, x, y));
+			Assert.Contains(world.Inventory.Items, it => it.ItemType == typeof(DirtBlock).ToString() && it.Count == 1);
+			host.Wait(2);
+			screen = host.Screen();
+			Assert.Contains("sprite heart.png", screen);
+			Assert.Contains("sprite entities:DirtBlock", screen);
+			Assert.DoesNotContain("label \"Play\"", screen);
+		}
+
+		[Fact]
+		public void PlayAfterARestartLoadsTheSavedWorld()
+		{
+			var host = Game.NewWorld();
+			var (x, y) = DigBesideThePlayer(host);
+			var world = Game.World;
+			var player = world.Player.Node.Position;
+			var hour = world.TimeHour;
+			host.Back();
+			host.Frame();
+			host.Stop();
+
+			var next = Game.Restart();
+			next.Tap(MenuTests.MenuX, MenuTests.PlayY);
+			next.Wait(2);
+
+			var loaded = Game.World;
+			Assert.NotSame(world, loaded);
+			Assert.True(GameController.Scene.GamePlaying);
+			Assert.Equal(Blocks.Void, TypeAt(loaded, x, y));
+			Assert.Equal(Blocks.Dirt, TypeAt(loaded, x, y - 1));
+			Assert.Contains(loaded.Inventory.Items, it => it.ItemType == typeof(DirtBlock).ToString() && it.Count == 1);
+			Assert.InRange(loaded.TimeHour - hour, 0, 0.1f);
+			Assert.InRange(loaded.Player.Node.PositionX - player.X, -32, 32);
+			var screen = next.Screen();
+			Assert.Contains("sprite heart.png", screen);
+			Assert.Contains("sprite entities:Crafting", screen);
+			Assert.Contains("sprite player:", screen);
+		}
+
+		[Fact]
+		public void PauseStopsPlayAndResumeContinuesIt()
+		{
+			var host = Game.NewWorld();
+			var world = Game.World;
+
+			host.Pause();
+			var hour = world.TimeHour;
+			host.Wait(2);
+			Assert.Equal(hour, world.TimeHour);
+			Assert.False(GameController.Scene.GamePlaying);
+
+			host.Resume();
+			host.Wait(2);
+			Assert.True(GameController.Scene.GamePlaying);
+			Assert.True(world.TimeHour > hour);
+		}
+
+		[Fact]
+		public void PauseAtTheMenuStaysAtTheMenu()
+		{
+			var host = Game.Start();
+			host.Pause();
+			host.Resume();
+			host.Wait(1);
+
+			Assert.False(GameController.Scene.GamePlaying);
+			Assert.Contains("label \"Play\"", host.Screen());
+		}
+
+		[Fact]
+		public void ADamagedSaveContinuesFromItsBackup()
+		{
+			var host = Game.NewWorld();
+			var world = Game.World;
+			host.Back();
+			host.Frame();
+			host.Stop();
+			// A second save keeps the first as .bak.
+			host.Tap(MenuTests.MenuX, MenuTests.PlayY);
+			host.Back();
+			host.Frame();
+			host.Stop();
+			Assert.True(File.Exists(SaveFile + ".bak"));
+			File.WriteAllBytes(SaveFile, new byte[] { 1, 2, 3 });
+
+			var next = Game.Restart();
+			next.Tap(MenuTests.MenuX, MenuTests.PlayY);
+
+			Assert.True(GameController.Scene.GamePlaying);
+			Assert.Equal(world.Seed, Game.World.Seed);
+		}
+
+		[Fact]
+		public void SaveObjectKeepsThePreviousFileAndLoadObjectRecoversOnlyWorlds()
+		{
+			Game.Start().Stop();
+			Assert.Null(GameController.LoadObject("missing.sav"));
+
+			GameController.SaveObject("first", "world2.sav");
+			Game.WaitForSaves();
+			GameController.SaveObject("second", "world2.sav");
+			Game.WaitForSaves();
+			Assert.Equal("second", GameController.LoadObject("world2.sav"));
+
+			File.WriteAllBytes(Path.Combine(Game.Saves, "world2.sav"), new byte[] { 9 });
+			Assert.Equal("first", GameController.LoadObject("world2.sav"));
+
+			GameController.SaveObject("third", "other.cfg");
+			GameController.SaveObject("fourth", "other.cfg");
+			Game.WaitForSaves();
+			File.WriteAllBytes(Path.Combine(Game.Saves, "other.cfg"), new byte[] { 9 });
+			Assert.Null(GameController.LoadObject("other.cfg"));
+		}
+	}
+}
