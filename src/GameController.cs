@@ -94,15 +94,7 @@ namespace Minecolony
 			string storagePath = System.Environment.GetFolderPath(Environment.SpecialFolder.Personal);
 			string filePath = Path.Combine(storagePath, filename);
 
-			System.Runtime.Serialization.SurrogateSelector surrogateSelector = new System.Runtime.Serialization.SurrogateSelector();
-			// SurrogateSelector matches exact types, so this applies only to objects whose runtime
-			// type is CCNode itself.
-			surrogateSelector.AddSurrogate(typeof(CCNode),
-				new System.Runtime.Serialization.StreamingContext(System.Runtime.Serialization.StreamingContextStates.All),
-				new CCNodeSurrogate());
-
-			System.Runtime.Serialization.IFormatter formatter = new BinaryFormatter();
-			formatter.SurrogateSelector = surrogateSelector;
+			System.Runtime.Serialization.IFormatter formatter = CreateFormatter();
 
 			ThreadPool.QueueUserWorkItem(o =>
 				{
@@ -134,6 +126,21 @@ namespace Minecolony
 				});
 		}
 
+		/// <summary>The formatter of saves and loads alike, so a bare CCNode written as nothing reads back.</summary>
+		static System.Runtime.Serialization.IFormatter CreateFormatter()
+		{
+			System.Runtime.Serialization.SurrogateSelector surrogateSelector = new System.Runtime.Serialization.SurrogateSelector();
+			// SurrogateSelector matches exact types, so this applies only to objects whose runtime
+			// type is CCNode itself.
+			surrogateSelector.AddSurrogate(typeof(CCNode),
+				new System.Runtime.Serialization.StreamingContext(System.Runtime.Serialization.StreamingContextStates.All),
+				new CCNodeSurrogate());
+
+			System.Runtime.Serialization.IFormatter formatter = new BinaryFormatter();
+			formatter.SurrogateSelector = surrogateSelector;
+			return formatter;
+		}
+
 		public static object LoadObject(string filename)
 		{
 			string storagePath = System.Environment.GetFolderPath(Environment.SpecialFolder.Personal);
@@ -145,7 +152,7 @@ namespace Minecolony
 				{
 					using(Stream stream = File.OpenRead(filePath))
 					{
-						return new BinaryFormatter().Deserialize(stream);
+						return CreateFormatter().Deserialize(stream);
 					}
 					
 				}
@@ -162,7 +169,7 @@ namespace Minecolony
 
 						using(Stream st = File.OpenRead(filePath))
 						{
-							return new BinaryFormatter().Deserialize(st);
+							return CreateFormatter().Deserialize(st);
 						}
 					}
 				}

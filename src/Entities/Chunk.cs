@@ -2218,10 +2218,10 @@ namespace Minecolony.Entities
                     {
                         for (var y = 0; y < 32; y++)
                         {
-                            if (TileMap[x, y] != null && lightMap[x * y] != null)
+                            if (TileMap[x, y] != null && lightMap[GetIndex(x, y)] != null)
                             {
-                                lightMap[x * y].Dispose();
-                                lightMap[x * y] = null;
+                                lightMap[GetIndex(x, y)].Dispose();
+                                lightMap[GetIndex(x, y)] = null;
                             }
                         }
                     }

@@ -1777,7 +1777,7 @@ namespace Minecolony.Entities
                 }
                 checkedTile.IsBackground = true;
                 checkedTile.IsSolid = false;
-                chunk.MakeVoid(checkedTile.LocalX, checkedTile.LocalX);
+                chunk.MakeVoid(checkedTile.LocalX, checkedTile.LocalY);
             }
             return result;
         }

@@ -39,7 +39,7 @@ namespace Minecolony.Tests
 			}
 			host.Release();
 			host.RealTime = false;
-			Assert.Equal(Blocks.Void, TypeAt(world, x, row));
+			Assert.True(TypeAt(world, x, row) == Blocks.Void, "player " + world.Player.LocationX + "," + world.Player.LocationY + " dig " + x + "," + row + " point " + Utils.MC.Curr.TouchScreen.ActionPoint + " hp " + world.GetTileAt(x, row)?.HP + " items " + string.Join(",", world.Inventory.Items.Select(i => i.ItemType)));
 			return (x, row);
 		}
 
@@ -103,6 +103,10 @@ namespace Minecolony.Tests
 			Assert.Contains("sprite heart.png", screen);
 			Assert.Contains("sprite entities:Crafting", screen);
 			Assert.Contains("sprite player:", screen);
+
+			// The hammer opens the crafting panel in the continued game.
+			next.Tap(80, 80);
+			Assert.True(loaded.Inventory.CraftingUI.Node.Visible);
 		}
 
 		[Fact]
