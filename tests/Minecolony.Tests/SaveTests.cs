@@ -110,6 +110,17 @@ namespace Minecolony.Tests
 		}
 
 		[Fact]
+		public void AutosaveWritesTheWorldWhilePlaying()
+		{
+			var host = Game.NewWorld();
+			Assert.False(File.Exists(SaveFile));
+
+			host.Wait(GConst.SavegameFrequency - 4);
+			Game.WaitForSaves();
+			Assert.True(File.Exists(SaveFile));
+		}
+
+		[Fact]
 		public void PauseStopsPlayAndResumeContinuesIt()
 		{
 			var host = Game.NewWorld();
