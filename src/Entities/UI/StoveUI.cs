@@ -327,12 +327,12 @@ namespace Minecolony.Entities.UI
                                             Inventory.AddItem(slot.InventoryItem.Entity, 1);
                                         }
 
-                                        Inventory.RemoveItem(Inventory.CurrentItem.Entity, 1);
-
                                         // The stove gets its own one-count copy, not the
                                         // inventory's item.
                                         Stove.Ingridients[i] = Inventory.CurrentItem.Clone();
                                         Stove.Ingridients[i].Count = 1;
+
+                                        Inventory.RemoveItem(Inventory.CurrentItem.Entity, 1);
 
                                         slot.InventoryItem = Stove.Ingridients[i];
                                         slot.IsSelected = true;

@@ -1,0 +1,333 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using Minecolony.Entities;
+using Minecolony.Entities.GameEntities;
+using Minecolony.Entities.UI;
+using Minecolony.Example;
+using Minecolony.Utils;
+using Xunit;
+
+namespace Minecolony.Tests
+{
+	/// <summary>Taps and pad moves for digging, building, the inventory strip, crafting and the stove.</summary>
+	public static class Build
+	{
+		// Screen pixels of the dig/place button, the crafting panel and the stove panel.
+		public const float ActionX = 1104, ActionY = 96, CraftX = 620, CraftY = 480, BackX = 280, BackY = 480;
+		public static readonly (float, float)[] CraftingSlots = { (244, 304), (464, 304), (684, 304) };
+		public static readonly (float, float) NextResult = (1063, 303), RecipesButton = (860, 480), NextPage = (920, 480);
+		public static readonly (float, float) StoveIngredient = (384, 304), StoveFuel = (494, 452), StoveProduct = (824, 304);
+
+		public static Inventory Inventory { get { return Game.World.Inventory; } }
+
+		public static int Count<T>()
+		{
+			var item = Inventory.Items.FirstOrDefault(x => x.ItemType == typeof(T).ToString());
+			return item == null ? 0 : item.Count;
+		}
+
+		/// <summary>Stocks the inventory and lets the strip show it (it is rebuilt at most once a second).</summary>
+		public static void Stock(Host host, params (GameEntity, int)[] items)
+		{
+			foreach (var (entity, count) in items)
+			{
+				Inventory.AddItem(entity, count);
+			}
+			host.Wait(1.5f);
+		}
+
+		/// <summary>Taps the item's slot on the strip where it is shown.</summary>
+		public static void TapItem<T>(Host host)
+		{
+			var item = Inventory.Items.First(x => x.ItemType == typeof(T).ToString());
+			var at = Inventory.ItemsNode.PositionWorldspace;
+			host.Tap(2 * (at.X + item.Entity.Node.PositionX), 720 - 2 * at.Y);
+		}
+
+		/// <summary>Taps the item unless it is already selected (a second tap would drop one).</summary>
+		public static void Select<T>(Host host)
+		{
+			if (Inventory.CurrentItem == null || Inventory.CurrentItem.ItemType != typeof(T).ToString())
+			{
+				TapItem<T>(host);
+			}
+		}
+
+		public static void Tap(Host host, (float x, float y) at)
+		{
+			host.Tap(at.x, at.y);
+		}
+
+		/// <summary>Where tile (x, y) is on the screen: the player stays at the camera's centre.</summary>
+		public static (float, float) ScreenOf(int x, int y)
+		{
+			var world = Game.World;
+			var view = world.GameplayLayer.Camera.OrthographicViewSizeWorldspace;
+			var player = world.Player.Node.Position;
+			return (640 + (x * 32 - player.X) / view.Width * 1280, 360 - (y * 32 - player.Y) / view.Height * 720);
+		}
+
+		/// <summary>Selects the item, switches to place mode and taps each tile, an action apart.</summary>
+		public static void Place<T>(Host host, params (int x, int y)[] tiles)
+		{
+			Select<T>(host);
+			if (MC.Curr.TouchScreen.CurrentAction != ActionTypes.Place)
+			{
+				host.Tap(ActionX, ActionY);
+			}
+			// Touches on the land count a second after the strip was used.
+			host.Wait(1);
+			foreach (var tile in tiles)
+			{
+				Tap(host, ScreenOf(tile.x, tile.y));
+				host.Wait(0.5f);
+			}
+		}
+
+		/// <summary>Holds the right pad pushed by (dx, dy) pixels until done, at most the given seconds.</summary>
+		public static void Dig(Host host, float dx, float dy, Func<bool> done, float seconds)
+		{
+			host.Press((Game.RightPadX, Game.RightPadY));
+			// The screen's handler reads the pad before the pad's own handler moves it.
+			host.Move((Game.RightPadX + dx, Game.RightPadY + dy));
+			host.Move((Game.RightPadX + dx, Game.RightPadY + dy));
+			Until(host, done, seconds);
+			host.Release();
+		}
+
+		public static void Until(Host host, Func<bool> done, float seconds)
+		{
+			for (int i = 0; i < seconds * 60 && !done(); i++)
+			{
+				host.Frame();
+			}
+		}
+
+		/// <summary>A new world with the player on a floor; the host then paces frames to real time.</summary>
+		public static Host Start(out int row)
+		{
+			var host = Game.NewWorld();
+			row = Game.OnFlatLand(host);
+			// Clears what grows above the floor (a tree may stand there).
+			int x0 = Game.World.Player.LocationX;
+			for (int x = x0 - 1; x <= x0 + 7; x++)
+			{
+				for (int y = row; y < row + 5; y++)
+				{
+					Game.World.AddTileAt(x, y, Blocks.Void);
+				}
+			}
+			Game.World.GetChunkAt(x0 - 1).UpdateCollisions();
+			Game.World.GetChunkAt(x0 + 7).UpdateCollisions();
+			host.RealTime = true;
+			return host;
+		}
+
+		public static void SetTile(int x, int y, Blocks block)
+		{
+			Game.World.AddTileAt(x, y, block);
+			Game.World.GetChunkAt(x).UpdateCollisions();
+		}
+	}
+
+	public class BuildTests
+	{
+		[Fact]
+		public void DiggingTheDirtBesideThePlayerGivesADirtBlock()
+		{
+			var host = Build.Start(out int row);
+			var world = Game.World;
+			int x = world.Player.LocationX + 1;
+			Build.SetTile(x, row, Blocks.Dirt);
+			Build.Stock(host, (new DirtBlock(), 2));
+
+			Build.Dig(host, 60, 0, () => world.GetTileAt(x, row).TileType != Blocks.Dirt, 5);
+			host.Wait(1.5f);
+
+			Assert.Equal(Blocks.Void, world.GetTileAt(x, row).TileType);
+			Assert.Equal(3, Build.Count<DirtBlock>());
+			Assert.Contains("label \"3\"", host.Screen());
+		}
+
+		[Fact]
+		public void ChoppingATrunkFellsTheTreeAndGivesTrunks()
+		{
+			var host = Build.Start(out int row);
+			var world = Game.World;
+			int x = world.Player.LocationX + 1;
+			for (int y = row; y < row + 4; y++)
+			{
+				Build.SetTile(x, y, Blocks.Trunk);
+			}
+			Build.Stock(host, (new IronAxe(), 1));
+			Build.Select<IronAxe>(host);
+			host.Wait(1);
+
+			Build.Dig(host, 60, 0, () => world.GetTileAt(x, row).TileType != Blocks.Trunk, 5);
+			host.Wait(1);
+
+			for (int y = row; y < row + 4; y++)
+			{
+				Assert.NotEqual(Blocks.Trunk, world.GetTileAt(x, y).TileType);
+			}
+			Assert.Equal(4, Build.Count<Trunk>());
+		}
+
+		[Fact]
+		public void CraftingPlanksThenSticksThenAStonePickaxeUsesUpTheIngredients()
+		{
+			var host = Build.Start(out _);
+			Build.Stock(host, (new Trunk(), 1), (new CobbleStone(), 1));
+			host.Tap(80, 80);
+
+			Build.Select<Trunk>(host);
+			Build.Tap(host, Build.CraftingSlots[0]);
+			host.Tap(Build.CraftX, Build.CraftY);
+			host.Wait(1.5f);
+			Assert.Equal(0, Build.Count<Trunk>());
+			Assert.Equal(4, Build.Count<Plank>());
+
+			Build.Select<Plank>(host);
+			Build.Tap(host, Build.CraftingSlots[0]);
+			host.Tap(Build.CraftX, Build.CraftY);
+			host.Wait(1.5f);
+			Assert.Equal(3, Build.Count<Plank>());
+			Assert.Equal(4, Build.Count<Stick>());
+
+			// The plank stays in its slot while there are planks; a tap with a plank takes it out.
+			Build.Select<Plank>(host);
+			Build.Tap(host, Build.CraftingSlots[0]);
+			Build.Select<Stick>(host);
+			Build.Tap(host, Build.CraftingSlots[0]);
+			Build.Tap(host, Build.CraftingSlots[1]);
+			Build.Select<CobbleStone>(host);
+			Build.Tap(host, Build.CraftingSlots[2]);
+			// Two sticks and a cobblestone make an axe, a pickaxe or a shovel: the arrow shows the next.
+			Build.Tap(host, Build.NextResult);
+			host.Tap(Build.CraftX, Build.CraftY);
+			host.Wait(1.5f);
+
+			Assert.Equal(1, Build.Count<StonePickaxe>());
+			Assert.Equal(2, Build.Count<Stick>());
+			Assert.Equal(0, Build.Count<CobbleStone>());
+			Assert.Equal(0, Build.Count<StoneAxe>());
+			Assert.Contains("sprite entities:StonePickaxe", host.Screen());
+		}
+
+		[Fact]
+		public void TappingCraftWithNoIngredientsChangesNothing()
+		{
+			var host = Build.Start(out _);
+			Build.Stock(host, (new Trunk(), 2), (new Plank(), 1));
+			host.Tap(80, 80);
+			var before = string.Join(",", Build.Inventory.Items.Select(i => i.ItemType + i.Count));
+
+			host.Tap(Build.CraftX, Build.CraftY);
+			host.Wait(1.5f);
+
+			Assert.True(Build.Inventory.CraftingUI.Node.Visible);
+			Assert.Equal(before, string.Join(",", Build.Inventory.Items.Select(i => i.ItemType + i.Count)));
+		}
+
+		[Fact]
+		public void PlacingADirtBlockPutsATileWhereTappedAndTakesOne()
+		{
+			var host = Build.Start(out int row);
+			var world = Game.World;
+			int x = world.Player.LocationX + 2;
+			Build.Stock(host, (new DirtBlock(), 3));
+
+			Build.Place<DirtBlock>(host, (x, row));
+
+			Assert.Equal(Blocks.Dirt, world.GetTileAt(x, row).TileType);
+			Assert.True(world.GetTileAt(x, row).IsSolid);
+			Assert.Equal(2, Build.Count<DirtBlock>());
+		}
+
+		[Fact]
+		public void ASecondBlockOnABuiltOneMakesABackgroundWall()
+		{
+			var host = Build.Start(out int row);
+			var world = Game.World;
+			int x = world.Player.LocationX + 2;
+			Build.Stock(host, (new Plank(), 3));
+
+			Build.Place<Plank>(host, (x, row), (x, row));
+
+			var tile = world.GetTileAt(x, row);
+			Assert.Equal(Blocks.Plank, tile.TileType);
+			Assert.True(tile.IsBackground);
+			Assert.False(tile.IsSolid);
+		}
+
+		[Fact]
+		public void ADoorPlacedAndTappedOpensAndCloses()
+		{
+			var host = Build.Start(out int row);
+			var world = Game.World;
+			int x = world.Player.LocationX + 2;
+			// A door is two tiles high under a ceiling.
+			Build.SetTile(x, row + 2, Blocks.Plank);
+			Build.Stock(host, (new Door(), 1));
+
+			Build.Place<Door>(host, (x, row));
+			var door = world.GetEntitiesAt(x, row).OfType<Door>().Single();
+			Assert.False(door.IsSolid);
+			Assert.Equal(0, Build.Count<Door>());
+
+			// A door turns at most once a second.
+			host.Wait(1);
+			Build.Tap(host, Build.ScreenOf(x, row));
+			host.Wait(0.5f);
+			Assert.True(door.IsSolid);
+
+			host.Wait(1);
+			Build.Tap(host, Build.ScreenOf(x, row));
+			host.Wait(0.5f);
+			Assert.False(door.IsSolid);
+		}
+
+		[Fact]
+		public void AStoveFromCobblestoneSmeltsANuggetIntoAnIngotWithCoal()
+		{
+			var host = Build.Start(out int row);
+			var world = Game.World;
+			int x = world.Player.LocationX + 2;
+			Build.Stock(host, (new CobbleStone(), 3), (new IronNugget(), 1), (new CoalIngot(), 3));
+			host.Tap(80, 80);
+			Build.Select<CobbleStone>(host);
+			foreach (var slot in Build.CraftingSlots)
+			{
+				Build.Tap(host, slot);
+			}
+			host.Tap(Build.CraftX, Build.CraftY);
+			host.Wait(1.5f);
+			host.Tap(Build.BackX, Build.BackY);
+			Assert.Equal(1, Build.Count<Stove>());
+
+			Build.Place<Stove>(host, (x, row), (x, row));
+			var stove = world.GetEntitiesAt(x, row).OfType<Stove>().Single();
+			Assert.True(Build.Inventory.StoveUI.Node.Visible);
+
+			Build.Select<IronNugget>(host);
+			Build.Tap(host, Build.StoveIngredient);
+			Build.Select<CoalIngot>(host);
+			Build.Tap(host, Build.StoveFuel);
+			Build.Tap(host, Build.StoveFuel);
+			Assert.Equal(0, Build.Count<IronNugget>());
+			Assert.Equal(1, Build.Count<CoalIngot>());
+			Assert.Equal(50, stove.Energy, 1);
+
+			// The fire turns a nugget into an ingot in 2500 frames.
+			host.RealTime = false;
+			Build.Until(host, () => stove.Product != null, 50);
+			host.Wait(0.5f);
+			Build.Tap(host, Build.StoveProduct);
+			host.Wait(1.5f);
+
+			Assert.Equal(1, Build.Count<IronIngot>());
+			Assert.Null(stove.Product);
+		}
+	}
+}
