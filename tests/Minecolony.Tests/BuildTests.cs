@@ -329,5 +329,69 @@ namespace Minecolony.Tests
 			Assert.Equal(1, Build.Count<IronIngot>());
 			Assert.Null(stove.Product);
 		}
+
+		[Fact]
+		public void TheIronPickaxeBreaksStoneInThreeHits()
+		{
+			var host = Build.Start(out int row);
+			var world = Game.World;
+			int x = world.Player.LocationX + 1;
+			Build.SetTile(x, row, Blocks.Stone);
+			Build.Stock(host, (new IronPickaxe(), 1));
+			Build.Select<IronPickaxe>(host);
+			host.Wait(1);
+
+			Build.Dig(host, 60, 0, () => world.GetTileAt(x, row).TileType != Blocks.Stone, 3);
+			host.Wait(1);
+
+			Assert.Equal(Blocks.Void, world.GetTileAt(x, row).TileType);
+			Assert.Equal(1, Build.Count<CobbleStone>());
+			var pickaxe = (IronPickaxe)Build.Inventory.Items.Single(i => i.Entity is IronPickaxe).Entity;
+			Assert.Equal(500 - 3, pickaxe.CurrentNumberOfUses);
+		}
+
+		[Fact]
+		public void ClosingAGoldenChestDropsEachCoinAsItsOwnEntity()
+		{
+			var host = Build.Start(out int row);
+			var world = Game.World;
+			int x = world.Player.LocationX + 2;
+			Build.Stock(host, (new Chest(), 1));
+			Build.Place<Chest>(host, (x, row));
+			var chest = world.GetEntitiesAt(x, row).OfType<Chest>().Single();
+			chest.AddGoldenCoins();
+			chest.Items[0].Count = 3;
+
+			// A chest turns at most once a second: open, then close.
+			host.Wait(1);
+			Build.Tap(host, Build.ScreenOf(x, row));
+			Assert.Equal(ChestStates.Opened, chest.State);
+			host.Wait(1.2f);
+			Build.Tap(host, Build.ScreenOf(x, row));
+
+			Assert.Equal(ChestStates.Closed, chest.State);
+			Assert.False(chest.IsGoldenChest);
+			var coins = world.CurrentEntities.OfType<GoldenCoins>().ToList();
+			Assert.Equal(3, coins.Count);
+			Assert.Equal(3, coins.Distinct().Count());
+		}
+
+		[Fact]
+		public void AddingToAnOccupiedStoveSlotTakesTheItemFromTheInventory()
+		{
+			var host = Build.Start(out int row);
+			var world = Game.World;
+			int x = world.Player.LocationX + 2;
+			Build.Stock(host, (new Stove(), 1), (new IronNugget(), 3));
+			Build.Place<Stove>(host, (x, row), (x, row));
+			var stove = world.GetEntitiesAt(x, row).OfType<Stove>().Single();
+
+			Build.Select<IronNugget>(host);
+			Build.Tap(host, Build.StoveIngredient);
+			Build.Tap(host, Build.StoveIngredient);
+
+			Assert.Equal(2, stove.Ingridients[0].Count);
+			Assert.Equal(1, Build.Count<IronNugget>());
+		}
 	}
 }

@@ -170,9 +170,7 @@ namespace Minecolony.Entities.GameEntities
                         InventoryItem item = this.Items.FirstOrDefault(i => i.ItemType == typeof(GoldenCoins).ToString());
                         for (int i = 0; i < item.Count; i++)
                         {
-                            // The same entity instance is passed on every iteration, once for each
-                            // coin in Count.
-                            MC.Curr.World.AddEntity(item.Entity, LocationX, LocationY + 1, false);
+                            MC.Curr.World.AddEntity(new GoldenCoins(), LocationX, LocationY + 1, false);
                         }
                         this.Items.Remove(item);
                     }

@@ -7,8 +7,8 @@ using System;
 namespace Minecolony.Entities.GameEntities
 {
     /// <summary>
-    /// Iron pickaxe: base strength 2, 500 uses, strength 12 against ore blocks and 6 against
-    /// creatures.
+    /// Iron pickaxe: base strength 2, 500 uses, strength 12 against stone and the ore blocks and
+    /// 6 against creatures.
     /// </summary>
     [Serializable]
     public class IronPickaxe : Tool
@@ -30,8 +30,7 @@ namespace Minecolony.Entities.GameEntities
                 // Zero uses counts as unset and is raised to the full 500.
                 if (CurrentNumberOfUses == 0)
                     CurrentNumberOfUses = MaxNumberOfUses;
-                // Iron is added twice here; only Coal, Gold and Iron have their own entry.
-                strengthAgainst.Add(new StrengthAgainst() { ItemType = Blocks.Iron, Strength = 12 });
+                strengthAgainst.Add(new StrengthAgainst() { ItemType = Blocks.Stone, Strength = 12 });
                 strengthAgainst.Add(new StrengthAgainst() { ItemType = Blocks.Coal, Strength = 12 });
                 strengthAgainst.Add(new StrengthAgainst() { ItemType = Blocks.Gold, Strength = 12 });
                 strengthAgainst.Add(new StrengthAgainst() { ItemType = Blocks.Iron, Strength = 12 });

@@ -304,6 +304,7 @@ namespace Minecolony.Entities.UI
                                 if (Inventory.CurrentItem.ItemType == slot.InventoryItem.ItemType || Inventory.CurrentItem.Entity is CraftingTool)
                                 {
                                     Stove.Ingridients[i].Count += 1;
+                                    Inventory.RemoveItem(slot.InventoryItem.Entity, 1);
                                     slot.IsSelected = true;
                                     slot.ShowCount = true;
                                     slot.Draw(2);
