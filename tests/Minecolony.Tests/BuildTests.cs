@@ -393,5 +393,195 @@ namespace Minecolony.Tests
 			Assert.Equal(2, stove.Ingridients[0].Count);
 			Assert.Equal(1, Build.Count<IronNugget>());
 		}
+
+		[Fact]
+		public void TappingTheSelectedItemAgainDropsOneOrEatsAnEgg()
+		{
+			var host = Build.Start(out _);
+			var world = Game.World;
+			world.Player.HP = 5;
+			Build.Stock(host, (new DirtBlock(), 3), (new Egg(), 2));
+
+			Build.TapItem<Egg>(host);
+			Build.TapItem<Egg>(host);
+			Assert.Equal(7, world.Player.HP);
+			Assert.Equal(1, Build.Count<Egg>());
+
+			Build.TapItem<DirtBlock>(host);
+			Assert.True(Build.Inventory.CurrentItem.Entity is DirtBlock);
+			Build.TapItem<DirtBlock>(host);
+			Assert.Equal(2, Build.Count<DirtBlock>());
+			Assert.Single(world.CurrentEntities.OfType<DirtBlock>());
+		}
+
+		[Fact]
+		public void SwipingTheStripScrollsIt()
+		{
+			var host = Build.Start(out _);
+			Build.Stock(host, (new DirtBlock(), 1), (new Plank(), 1), (new Stick(), 1), (new Sand(), 1), (new Leaf(), 1), (new Egg(), 1));
+			// Slots right of 480 points are hidden.
+			var egg = Build.Inventory.Items.Single(i => i.Entity is Egg);
+			Assert.False(egg.Node.Visible);
+
+			host.Press((600, 80));
+			host.Move((500, 80));
+			host.Move((400, 80));
+			host.Release();
+			host.Wait(1);
+
+			Assert.True(Build.Inventory.ItemsNode.PositionX < -200);
+			Assert.True(egg.Node.Visible);
+		}
+
+		[Fact]
+		public void TheRecipeListPagesForwardAndBack()
+		{
+			var host = Build.Start(out _);
+			host.Tap(80, 80);
+			Build.Tap(host, Build.RecipesButton);
+			Assert.DoesNotContain("label \"Previous page\"", host.Screen());
+			// The same tap that opened the list does not also turn its page.
+			host.Wait(1.2f);
+			Build.Tap(host, Build.NextPage);
+			Assert.Contains("label \"Previous page\"", host.Screen());
+			Build.Tap(host, Build.NextPage);
+			// 17 recipes: the third page holds the last one (three sticks) and has no next page.
+			var screen = host.Screen();
+			Assert.Equal(3, System.Text.RegularExpressions.Regex.Matches(screen, "label \"[+=]\"").Count);
+			Assert.DoesNotContain("label \"Next page\"", screen);
+
+			host.Tap(Build.CraftX, Build.CraftY);
+			Assert.Contains("label \"Next page\"", host.Screen());
+		}
+	}
+
+	public class WorldFixture
+	{
+		public readonly Host Host = Game.NewWorld();
+	}
+
+	/// <summary>The rules the jobs rest on, in one world.</summary>
+	public class BuildRuleTests : IClassFixture<WorldFixture>
+	{
+		readonly Host host;
+
+		public BuildRuleTests(WorldFixture fixture)
+		{
+			host = fixture.Host;
+		}
+
+		static T Made<T>() where T : GameEntity, new()
+		{
+			var entity = new T();
+			entity.IsInitialized = false;
+			entity.Initialize();
+			return entity;
+		}
+
+		static Tile TileOf(Blocks block)
+		{
+			return Game.World.AddTileAt(10, 62, block);
+		}
+
+		[Fact]
+		public void EachToolHasItsStrengthPerBlock()
+		{
+			var tile = TileOf(Blocks.Dirt);
+			tile.HitWithHand();
+			Assert.Equal(8 - 1, tile.HP);
+
+			Assert.Equal(6, Made<StonePickaxe>().GetStengthAgainst(TileOf(Blocks.Stone)));
+			Assert.Equal(1, Made<StonePickaxe>().GetStengthAgainst(TileOf(Blocks.Dirt)));
+			Assert.Equal(12, Made<IronPickaxe>().GetStengthAgainst(TileOf(Blocks.Gold)));
+			Assert.Equal(3, Made<StoneAxe>().GetStengthAgainst(TileOf(Blocks.Trunk)));
+			Assert.Equal(2, Made<StoneAxe>().GetStengthAgainst(TileOf(Blocks.Stone)));
+			Assert.Equal(10, Made<IronAxe>().GetStengthAgainst(TileOf(Blocks.Plank)));
+
+			tile = TileOf(Blocks.Trunk);
+			tile.HitWithTool(Made<IronAxe>());
+			Assert.Equal(32 - 6, tile.HP);
+		}
+
+		static CraftingSlot Slot<T>(int count = 1) where T : GameEntity, new()
+		{
+			var entity = Made<T>();
+			return new CraftingSlot { InventoryItem = new InventoryItem { Entity = entity, ItemType = entity.GetType().ToString(), Count = count } };
+		}
+
+		static List<Type> Met(params CraftingSlot[] slots)
+		{
+			return new AvailableRecipes().GetMetRecipes(slots.ToList()).Select(r => r.ProductType).ToList();
+		}
+
+		[Fact]
+		public void ARecipeIsMetWhenEachIngredientHasItsOwnSlot()
+		{
+			Assert.Equal(new[] { typeof(Plank) }, Met(Slot<Trunk>(), new CraftingSlot(), new CraftingSlot()));
+			Assert.Equal(new[] { typeof(StoneAxe), typeof(StonePickaxe), typeof(StoneShovel) }, Met(Slot<Stick>(2), Slot<CobbleStone>(), Slot<Stick>(2)));
+			// One slot of sticks is not two sticks, whatever its count.
+			Assert.DoesNotContain(typeof(StonePickaxe), Met(Slot<Stick>(5), Slot<CobbleStone>(), new CraftingSlot()));
+			Assert.Equal(new[] { typeof(Torch) }, Met(Slot<CoalIngot>(), Slot<Stick>()));
+			Assert.Empty(Met(Slot<DirtBlock>(), new CraftingSlot(), new CraftingSlot()));
+		}
+
+		static Stove StoveWith(float energy, params GameEntity[] ingredients)
+		{
+			var stove = new Stove();
+			Game.World.AddEntity(stove, Game.World.Player.LocationX, Game.World.Player.LocationY + 3);
+			stove.Energy = energy;
+			stove.FuelItem = new InventoryItem { Entity = Made<CoalIngot>(), Count = 1 };
+			for (int i = 0; i < ingredients.Length; i++)
+			{
+				stove.Ingridients[i] = new InventoryItem { Entity = ingredients[i], ItemType = ingredients[i].GetType().ToString(), Count = 1 };
+			}
+			return stove;
+		}
+
+		[Fact]
+		public void TheStoveBurnsFuelToTransformItsIngredients()
+		{
+			Assert.Equal(25, Made<CoalIngot>().Energy);
+			Assert.Equal(0, Made<DirtBlock>().Energy);
+
+			// A trunk needs 15 of the fire's energy, a nugget 25; each frame gives 0.01.
+			var trunk = Made<Trunk>();
+			trunk.Energy = 14.98f;
+			var nugget = Made<IronNugget>();
+			nugget.Energy = 24.98f;
+			var stove = StoveWith(1, nugget, trunk);
+			host.Wait(0.1f);
+			Assert.Equal(typeof(CoalIngot).ToString(), stove.Product.ItemType);
+			Assert.Equal(1, stove.Product.Count);
+			// The last slot is heated first; the nugget's ingot is not a coal: the nugget is used
+			// up and the product stays coal.
+			Assert.Null(stove.Ingridients[0]);
+			Assert.Null(stove.Ingridients[1]);
+			Assert.Equal(1 - 0.06f, stove.Energy, 2);
+
+			// No energy: the fire is out, the fuel slot empties and nothing more is heated.
+			var second = Made<IronNugget>();
+			second.Energy = 20;
+			stove = StoveWith(0.02f, second);
+			host.Wait(0.1f);
+			Assert.Null(stove.FuelItem);
+			Assert.Null(stove.Product);
+			Assert.InRange(second.Energy, 20.01f, 20.035f);
+		}
+
+		[Fact]
+		public void TheInventoryStacksByTypeAndDropsAnEmptiedEntry()
+		{
+			var inventory = new Inventory(Game.World.Player);
+			inventory.AddItem(new DirtBlock(), 3);
+			inventory.AddItem(new DirtBlock(), 0);
+			inventory.AddItem(new Sand(), 2);
+			Assert.Equal(2, inventory.Items.Count);
+			Assert.Equal(4, inventory.Items[0].Count);
+
+			Assert.Equal(3, inventory.RemoveItem(new DirtBlock()));
+			Assert.Equal(0, inventory.RemoveItem(new DirtBlock(), 5));
+			Assert.Equal(0, inventory.RemoveItem(new Egg()));
+			Assert.Equal(new[] { typeof(Sand).ToString() }, inventory.Items.Select(i => i.ItemType));
+		}
 	}
 }
