@@ -304,6 +304,7 @@ namespace Minecolony.Entities.UI
                                 if (Inventory.CurrentItem.ItemType == slot.InventoryItem.ItemType || Inventory.CurrentItem.Entity is CraftingTool)
                                 {
                                     Stove.Ingridients[i].Count += 1;
+                                    Inventory.RemoveItem(slot.InventoryItem.Entity, 1);
                                     slot.IsSelected = true;
                                     slot.ShowCount = true;
                                     slot.Draw(2);
@@ -327,12 +328,12 @@ namespace Minecolony.Entities.UI
                                             Inventory.AddItem(slot.InventoryItem.Entity, 1);
                                         }
 
-                                        Inventory.RemoveItem(Inventory.CurrentItem.Entity, 1);
-
                                         // The stove gets its own one-count copy, not the
                                         // inventory's item.
                                         Stove.Ingridients[i] = Inventory.CurrentItem.Clone();
                                         Stove.Ingridients[i].Count = 1;
+
+                                        Inventory.RemoveItem(Inventory.CurrentItem.Entity, 1);
 
                                         slot.InventoryItem = Stove.Ingridients[i];
                                         slot.IsSelected = true;
