@@ -67,13 +67,6 @@ namespace CocosSharp
 			}
 		}
 
-		public void SendKey(CCKeys key, bool pressed)
-		{
-			if (Director.RunningScene != null)
-			{
-				CCEventDispatcher.DispatchKey(Director.RunningScene, key, pressed);
-			}
-		}
 	}
 
 	public class CCDirector
@@ -90,11 +83,6 @@ namespace CocosSharp
 		{
 			RunningScene = scene;
 			scene.Director = this;
-		}
-
-		public void ReplaceScene(CCScene scene)
-		{
-			RunWithScene(scene);
 		}
 
 		public void Tick(float seconds)
@@ -182,7 +170,7 @@ namespace CocosSharp
 			get
 			{
 				var size = base.ContentSize;
-				return size == CCSize.Zero ? VisibleSize : size;
+				return size == new CCSize() ? VisibleSize : size;
 			}
 			set { base.ContentSize = value; }
 		}
@@ -216,26 +204,10 @@ namespace CocosSharp
 		}
 	}
 
-	public class CCLayerColor : CCLayer
-	{
-		public CCLayerColor()
-		{
-		}
-
-		public CCLayerColor(CCColor4B color)
-		{
-			Color = new CCColor3B(color.R, color.G, color.B);
-			Opacity = color.A;
-		}
-	}
-
-	public class CCLayerGradient : CCLayerColor
+	public class CCLayerGradient : CCLayer
 	{
 		public CCColor3B StartColor { get; set; }
 		public CCColor3B EndColor { get; set; }
-		public byte StartOpacity { get; set; }
-		public byte EndOpacity { get; set; }
-		public CCPoint Vector { get; set; }
 	}
 
 	/// <summary>An orthographic camera: the centre and size of the visible part of a layer.</summary>
@@ -251,7 +223,7 @@ namespace CocosSharp
 		public CCSize OrthographicViewSizeWorldspace { get; set; }
 	}
 
-	public enum CCTouchPhase { Began, Moved, Ended, Cancelled }
+	public enum CCTouchPhase { Began, Moved, Ended }
 
 	public class CCTouch
 	{
@@ -276,28 +248,15 @@ namespace CocosSharp
 
 	public class CCEvent
 	{
-		public bool IsStopped { get; private set; }
-		public CCNode CurrentTarget { get; internal set; }
-
-		public void StopPropogation()
-		{
-			IsStopped = true;
-		}
 	}
 
 	public class CCEventKeyboard : CCEvent
 	{
-		public CCEventKeyboard(CCKeys keys)
-		{
-			Keys = keys;
-		}
-
 		public CCKeys Keys { get; private set; }
 	}
 
 	public abstract class CCEventListener
 	{
-		public bool IsEnabled { get; set; } = true;
 	}
 
 	public class CCEventListenerTouchAllAtOnce : CCEventListener
@@ -305,7 +264,6 @@ namespace CocosSharp
 		public Action<List<CCTouch>, CCEvent> OnTouchesBegan { get; set; }
 		public Action<List<CCTouch>, CCEvent> OnTouchesMoved { get; set; }
 		public Action<List<CCTouch>, CCEvent> OnTouchesEnded { get; set; }
-		public Action<List<CCTouch>, CCEvent> OnTouchesCancelled { get; set; }
 	}
 
 	public class CCEventListenerKeyboard : CCEventListener
@@ -357,7 +315,7 @@ namespace CocosSharp
 		{
 			lock (entries)
 			{
-				return entries.FindAll(e => e.Listener.IsEnabled && e.Node.Scene == scene).ToArray();
+				return entries.FindAll(e => e.Node.Scene == scene).ToArray();
 			}
 		}
 
@@ -376,7 +334,6 @@ namespace CocosSharp
 					case CCTouchPhase.Began: handler = listener.OnTouchesBegan; break;
 					case CCTouchPhase.Moved: handler = listener.OnTouchesMoved; break;
 					case CCTouchPhase.Ended: handler = listener.OnTouchesEnded; break;
-					case CCTouchPhase.Cancelled: handler = listener.OnTouchesCancelled; break;
 				}
 				if (handler == null)
 				{
@@ -392,24 +349,7 @@ namespace CocosSharp
 						PreviousLocation = layer.ScreenToWorldspace(t.PreviousLocationOnScreen),
 					});
 				}
-				handler(touches, new CCEvent { CurrentTarget = entry.Node });
-			}
-		}
-
-		internal static void DispatchKey(CCScene scene, CCKeys key, bool pressed)
-		{
-			foreach (var entry in Snapshot(scene))
-			{
-				var listener = entry.Listener as CCEventListenerKeyboard;
-				if (listener == null)
-				{
-					continue;
-				}
-				var handler = pressed ? listener.OnKeyPressed : listener.OnKeyReleased;
-				if (handler != null)
-				{
-					handler(new CCEventKeyboard(key) { CurrentTarget = entry.Node });
-				}
+				handler(touches, new CCEvent());
 			}
 		}
 	}

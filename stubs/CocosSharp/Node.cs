@@ -37,8 +37,6 @@ namespace CocosSharp
 		public int Tag { get; set; }
 		public string Name { get; set; }
 		public int ZOrder { get; set; }
-		public int LocalZOrder { get { return ZOrder; } set { ZOrder = value; } }
-		public object UserObject { get; set; }
 
 		public void AddChild(CCNode child)
 		{
@@ -73,11 +71,6 @@ namespace CocosSharp
 			children.Insert(i, child);
 		}
 
-		public CCNode GetChildByTag(int tag)
-		{
-			return children.Find(c => c.Tag == tag);
-		}
-
 		public void RemoveChild(CCNode child, bool cleanup = true)
 		{
 			if (child != null && children.Remove(child))
@@ -91,11 +84,6 @@ namespace CocosSharp
 					child.Cleanup();
 				}
 			}
-		}
-
-		public void RemoveChildByTag(int tag, bool cleanup = true)
-		{
-			RemoveChild(GetChildByTag(tag), cleanup);
 		}
 
 		public void RemoveAllChildren(bool cleanup = true)
@@ -169,31 +157,6 @@ namespace CocosSharp
 			}
 		}
 
-		public bool IsRunning
-		{
-			get
-			{
-				var scene = Scene;
-				return scene != null && scene.Director != null && scene.Director.RunningScene == scene;
-			}
-		}
-
-		/// <summary>True when this node and every parent are visible.</summary>
-		public bool IsVisibleInTree
-		{
-			get
-			{
-				for (CCNode n = this; n != null; n = n.Parent)
-				{
-					if (!n.Visible)
-					{
-						return false;
-					}
-				}
-				return true;
-			}
-		}
-
 		public virtual void Visit()
 		{
 		}
@@ -215,9 +178,6 @@ namespace CocosSharp
 		public bool Visible { get; set; }
 		public virtual byte Opacity { get; set; }
 		public virtual CCColor3B Color { get; set; }
-		public bool IsColorModifiedByOpacity { get; set; }
-		public bool IsOpacityCascaded { get; set; }
-		public bool IsColorCascaded { get; set; }
 
 		CCPoint AnchorInPoints
 		{
@@ -235,15 +195,6 @@ namespace CocosSharp
 			return new CCPoint(Position.X + (p.X - a.X) * ScaleX, Position.Y + (p.Y - a.Y) * ScaleY);
 		}
 
-		/// <summary>Turns a point of the parent's space into this node's own space.</summary>
-		public CCPoint ConvertFromParentspace(CCPoint p)
-		{
-			var a = AnchorInPoints;
-			return new CCPoint(
-				ScaleX == 0 ? 0 : (p.X - Position.X) / ScaleX + a.X,
-				ScaleY == 0 ? 0 : (p.Y - Position.Y) / ScaleY + a.Y);
-		}
-
 		/// <summary>A point of this node's space in the space of its layer (its world).</summary>
 		public CCPoint ConvertToWorldspace(CCPoint p)
 		{
@@ -252,20 +203,6 @@ namespace CocosSharp
 				p = n.ConvertToParentspace(p);
 			}
 			return p;
-		}
-
-		public CCPoint ConvertToNodeSpace(CCPoint worldPoint)
-		{
-			var chain = new List<CCNode>();
-			for (CCNode n = this; n != null && !(n is CCLayer); n = n.Parent)
-			{
-				chain.Add(n);
-			}
-			for (int i = chain.Count - 1; i >= 0; i--)
-			{
-				worldPoint = chain[i].ConvertFromParentspace(worldPoint);
-			}
-			return worldPoint;
 		}
 
 		public CCPoint PositionWorldspace
@@ -328,11 +265,6 @@ namespace CocosSharp
 			CCScheduler.Schedule(this, selector, interval);
 		}
 
-		public void Unschedule(Action<float> selector)
-		{
-			CCScheduler.Unschedule(this, selector);
-		}
-
 		public void UnscheduleAll()
 		{
 			CCScheduler.UnscheduleAll(this);
@@ -360,11 +292,6 @@ namespace CocosSharp
 		public void AddEventListener(CCEventListener listener)
 		{
 			CCEventDispatcher.Add(this, listener);
-		}
-
-		public void AddEventListener(CCEventListener listener, CCNode node)
-		{
-			CCEventDispatcher.Add(node ?? this, listener);
 		}
 
 		public void RemoveEventListener(CCEventListener listener)
@@ -407,27 +334,11 @@ namespace CocosSharp
 			}
 		}
 
-		internal static void Unschedule(CCNode node, Action<float> selector)
-		{
-			lock (entries)
-			{
-				entries.RemoveAll(x => x.Node == node && x.Selector.Equals(selector));
-			}
-		}
-
 		internal static void UnscheduleAll(CCNode node)
 		{
 			lock (entries)
 			{
 				entries.RemoveAll(x => x.Node == node);
-			}
-		}
-
-		internal static void Reset()
-		{
-			lock (entries)
-			{
-				entries.Clear();
 			}
 		}
 
@@ -466,21 +377,15 @@ namespace CocosSharp
 
 	public class CCAnimate : CCAction
 	{
-		public CCAnimation Animation { get; private set; }
-
 		public CCAnimate(CCAnimation animation)
 		{
-			Animation = animation;
 		}
 	}
 
 	public class CCRepeatForever : CCAction
 	{
-		public CCAction InnerAction { get; private set; }
-
 		public CCRepeatForever(CCAction action)
 		{
-			InnerAction = action;
 		}
 	}
 

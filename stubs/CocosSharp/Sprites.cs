@@ -157,66 +157,42 @@ namespace CocosSharp
 		public CCLabel(string text, string fontName, float fontSize)
 		{
 			Text = text;
-			FontName = fontName;
-			SystemFontSize = fontSize;
 			AnchorPoint = CCPoint.AnchorMiddle;
 		}
 
-		public CCLabel(string text, string fontName, float fontSize, CCLabelFormat format) : this(text, fontName, fontSize)
-		{
-		}
-
 		public string Text { get; set; }
-		public string FontName { get; set; }
-		public float SystemFontSize { get; set; }
 		public bool IsAntialiased { get; set; }
 		public CCTextAlignment HorizontalAlignment { get; set; }
-		public CCVerticalTextAlignment VerticalAlignment { get; set; }
 		public CCLabelLineBreak LineBreak { get; set; }
 		public CCSize Dimensions { get; set; }
-	}
-
-	public class CCLabelFormat
-	{
-		public static CCLabelFormat SystemFont { get { return new CCLabelFormat(); } }
-		public static CCLabelFormat SpriteFont { get { return new CCLabelFormat(); } }
 	}
 
 	public class CCDrawNode : CCNode
 	{
 		public CCBlendFunc BlendFunc { get; set; }
 
-		/// <summary>How many shapes are drawn; Clear empties it.</summary>
-		public int ShapeCount { get; private set; }
-
 		public void Clear()
 		{
-			ShapeCount = 0;
 		}
 
 		public void DrawRect(CCRect rect, CCColor4B fillColor)
 		{
-			ShapeCount++;
 		}
 
 		public void DrawRect(CCRect rect, CCColor4B fillColor, float borderWidth, CCColor4B borderColor)
 		{
-			ShapeCount++;
 		}
 
 		public void DrawLine(CCPoint from, CCPoint to, float lineWidth, CCColor4B color)
 		{
-			ShapeCount++;
 		}
 
 		public void DrawLine(CCPoint from, CCPoint to, CCColor4B color)
 		{
-			ShapeCount++;
 		}
 
 		public void DrawSolidCircle(CCPoint pos, float radius, CCColor4B color)
 		{
-			ShapeCount++;
 		}
 	}
 
@@ -236,10 +212,6 @@ namespace CocosSharp
 		{
 		}
 
-		public void Begin()
-		{
-		}
-
 		public void End()
 		{
 		}
@@ -250,10 +222,8 @@ namespace CocosSharp
 		public CCParticleSystemQuad(CCPoint position, CCEmitterMode mode)
 		{
 			Position = position;
-			EmitterMode = mode;
 		}
 
-		public CCEmitterMode EmitterMode { get; private set; }
 		public bool AutoRemoveOnFinish { get; set; }
 		public float Duration { get; set; }
 		public float Life { get; set; }
@@ -261,30 +231,13 @@ namespace CocosSharp
 		public float Speed { get; set; }
 		public float SpeedVar { get; set; }
 		public float StartSize { get; set; }
-		public float StartSizeVar { get; set; }
 		public float EndSize { get; set; }
-		public float EmissionRate { get; set; }
-		public float Angle { get; set; }
 		public float AngleVar { get; set; }
 		public float StartRadius { get; set; }
 		public float EndRadius { get; set; }
 		public int TotalParticles { get; set; }
-		public CCPoint Gravity { get; set; }
-		public CCPoint PositionVar { get; set; }
 		public CCColor4F StartColor { get; set; }
-		public CCColor4F StartColorVar { get; set; }
 		public CCColor4F EndColor { get; set; }
-		public CCColor4F EndColorVar { get; set; }
-		public CCTexture2D Texture { get; set; }
-		public CCBlendFunc BlendFunc { get; set; }
-
-		public void ResetSystem()
-		{
-		}
-
-		public void StopSystem()
-		{
-		}
 	}
 
 	public class CCParticleFire : CCParticleSystemQuad
@@ -325,7 +278,6 @@ namespace CocosSharp
 		public static CCAudioEngine SharedEngine { get; } = new CCAudioEngine();
 
 		public string BackgroundMusic { get; private set; }
-		public bool BackgroundMusicLooping { get; private set; }
 		public bool BackgroundMusicPaused { get; private set; }
 		public float BackgroundMusicVolume { get; set; } = 1;
 		public float EffectsVolume { get; set; } = 1;
@@ -340,7 +292,6 @@ namespace CocosSharp
 		public void PlayBackgroundMusic(string fileName, bool loop = false)
 		{
 			BackgroundMusic = fileName;
-			BackgroundMusicLooping = loop;
 			BackgroundMusicPaused = false;
 		}
 

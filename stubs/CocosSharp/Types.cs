@@ -13,10 +13,6 @@ namespace CocosSharp
 		public static readonly CCPoint Zero = new CCPoint(0, 0);
 		public static readonly CCPoint AnchorMiddle = new CCPoint(0.5f, 0.5f);
 		public static readonly CCPoint AnchorLowerLeft = new CCPoint(0, 0);
-		public static readonly CCPoint AnchorMiddleLeft = new CCPoint(0, 0.5f);
-		public static readonly CCPoint AnchorMiddleRight = new CCPoint(1, 0.5f);
-		public static readonly CCPoint AnchorMiddleTop = new CCPoint(0.5f, 1);
-		public static readonly CCPoint AnchorMiddleBottom = new CCPoint(0.5f, 0);
 
 		public CCPoint(float x, float y)
 		{
@@ -92,8 +88,6 @@ namespace CocosSharp
 		public float Width;
 		public float Height;
 
-		public static readonly CCSize Zero = new CCSize(0, 0);
-
 		public CCSize(float width, float height)
 		{
 			Width = width;
@@ -128,8 +122,6 @@ namespace CocosSharp
 		public CCPoint Origin;
 		public CCSize Size;
 
-		public static readonly CCRect Zero = new CCRect(0, 0, 0, 0);
-
 		public CCRect(float x, float y, float width, float height)
 		{
 			Origin = new CCPoint(x, y);
@@ -140,9 +132,7 @@ namespace CocosSharp
 		public float MinY { get { return Origin.Y; } }
 		public float MaxX { get { return Origin.X + Size.Width; } }
 		public float MaxY { get { return Origin.Y + Size.Height; } }
-		public float MidX { get { return Origin.X + Size.Width / 2; } }
-		public float MidY { get { return Origin.Y + Size.Height / 2; } }
-		public CCPoint Center { get { return new CCPoint(MidX, MidY); } }
+		public CCPoint Center { get { return new CCPoint(Origin.X + Size.Width / 2, Origin.Y + Size.Height / 2); } }
 		public CCPoint LowerLeft { get { return Origin; } }
 		public CCPoint UpperRight { get { return new CCPoint(MaxX, MaxY); } }
 
@@ -171,12 +161,9 @@ namespace CocosSharp
 
 		public static readonly CCColor3B White = new CCColor3B(255, 255, 255);
 		public static readonly CCColor3B Black = new CCColor3B(0, 0, 0);
-		public static readonly CCColor3B Gray = new CCColor3B(166, 166, 166);
 		public static readonly CCColor3B Red = new CCColor3B(255, 0, 0);
-		public static readonly CCColor3B Green = new CCColor3B(0, 255, 0);
 		public static readonly CCColor3B Blue = new CCColor3B(0, 0, 255);
 		public static readonly CCColor3B Yellow = new CCColor3B(255, 255, 0);
-		public static readonly CCColor3B Orange = new CCColor3B(255, 127, 0);
 
 		public CCColor3B(byte r, byte g, byte b)
 		{
@@ -203,8 +190,6 @@ namespace CocosSharp
 		public byte A;
 
 		public static readonly CCColor4B Transparent = new CCColor4B(0, 0, 0, 0);
-		public static readonly CCColor4B White = new CCColor4B(255, 255, 255, 255);
-		public static readonly CCColor4B Black = new CCColor4B(0, 0, 0, 255);
 
 		public CCColor4B(byte r, byte g, byte b, byte a)
 		{
@@ -249,7 +234,6 @@ namespace CocosSharp
 	{
 		public static readonly CCBlendFunc AlphaBlend = new CCBlendFunc();
 		public static readonly CCBlendFunc NonPremultiplied = new CCBlendFunc();
-		public static readonly CCBlendFunc Additive = new CCBlendFunc();
 	}
 
 	public static class CCRandom
@@ -272,11 +256,6 @@ namespace CocosSharp
 				return min + (float)random.NextDouble() * (max - min);
 			}
 		}
-
-		public static float Float_0_1()
-		{
-			return GetRandomFloat(0, 1);
-		}
 	}
 
 	public static class CCMathHelper
@@ -286,12 +265,11 @@ namespace CocosSharp
 	}
 
 	public enum CCTextAlignment { Left, Center, Right }
-	public enum CCVerticalTextAlignment { Top, Center, Bottom }
 	public enum CCLabelLineBreak { None, Character, Word }
 	public enum CCEmitterMode { Gravity, Radius }
 	public enum CCViewResolutionPolicy { ExactFit, NoBorder, ShowAll, FixedHeight, FixedWidth }
 	public enum CCCameraProjection { Projection2D, Projection3D }
 	public enum CCSurfaceFormat { Color }
 	public enum CCDepthFormat { None, Depth16, Depth24 }
-	public enum CCKeys { None, A, D, S, W, Space, Add, Subtract, OemPlus, OemMinus, Back, Escape }
+	public enum CCKeys { A, D, S, W, Space, Add, Subtract, OemPlus, OemMinus }
 }

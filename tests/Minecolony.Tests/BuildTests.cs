@@ -109,17 +109,6 @@ namespace Minecolony.Tests
 		{
 			var host = Game.NewWorld();
 			row = Game.OnFlatLand(host);
-			// Clears what grows above the floor (a tree may stand there).
-			int x0 = Game.World.Player.LocationX;
-			for (int x = x0 - 1; x <= x0 + 7; x++)
-			{
-				for (int y = row; y < row + 5; y++)
-				{
-					Game.World.AddTileAt(x, y, Blocks.Void);
-				}
-			}
-			Game.World.GetChunkAt(x0 - 1).UpdateCollisions();
-			Game.World.GetChunkAt(x0 + 7).UpdateCollisions();
 			host.RealTime = true;
 			return host;
 		}

@@ -58,8 +58,8 @@ namespace Minecolony.Tests
 		public static Entities.World World { get { return Utils.MC.Curr.World; } }
 
 		/// <summary>
-		/// Lays a floor above the land, nine columns wide, and puts the player on it: the land is
-		/// random, the test's footing is not. Returns the row the player stands in.
+		/// Lays a floor above the land, nine columns wide with room above it, and puts the player on
+		/// it: the land is random, the test's footing is not. Returns the row the player stands in.
 		/// </summary>
 		public static int OnFlatLand(Host host, Entities.Blocks floor = Entities.Blocks.Plank)
 		{
@@ -78,6 +78,11 @@ namespace Minecolony.Tests
 				for (int x = x0 - 1; x <= x0 + 7; x++)
 				{
 					world.AddTileAt(x, top + 1, floor);
+					// Clears what grows above the floor (a tree may stand there).
+					for (int y = top + 2; y < top + 7; y++)
+					{
+						world.AddTileAt(x, y, Entities.Blocks.Void);
+					}
 				}
 				world.GetChunkAt(x0 - 1).UpdateCollisions();
 				world.GetChunkAt(x0 + 7).UpdateCollisions();

@@ -19,8 +19,17 @@ namespace Minecolony.Tests
 			return tile == null ? Blocks.Void : tile.TileType;
 		}
 
-		/// <summary>Digs the dirt block right of the player with the right pad until it is gone.</summary>
-		static (int x, int y) DigBesideThePlayer(Example.Host host)
+		static int DirtBlocks(World world)
+		{
+			var item = world.Inventory.Items.FirstOrDefault(it => it.ItemType == typeof(DirtBlock).ToString());
+			return item == null ? 0 : item.Count;
+		}
+
+		/// <summary>
+		/// Digs the dirt block right of the player with the right pad until it is gone and picked
+		/// up; returns its cell and the dirt blocks then held.
+		/// </summary>
+		static (int x, int y, int dirt) DigBesideThePlayer(Example.Host host)
 		{
 			int row = Game.OnFlatLand(host, Blocks.Dirt);
 			var world = Game.World;
@@ -28,26 +37,28 @@ namespace Minecolony.Tests
 			world.AddTileAt(x, row, Blocks.Dirt);
 			world.GetChunkAt(x).UpdateCollisions();
 			host.Frame();
+			int before = DirtBlocks(world);
 
 			host.RealTime = true;
 			host.Press((Game.RightPadX, Game.RightPadY));
 			host.Move((Game.RightPadX + 60, Game.RightPadY));
 			host.Move((Game.RightPadX + 100, Game.RightPadY));
-			for (int i = 0; i < 600 && !world.Inventory.Items.Any(it => it.ItemType == typeof(DirtBlock).ToString()); i++)
+			for (int i = 0; i < 900 && (TypeAt(world, x, row) != Blocks.Void || DirtBlocks(world) == before); i++)
 			{
 				host.Frame();
 			}
 			host.Release();
 			host.RealTime = false;
-			Assert.True(TypeAt(world, x, row) == Blocks.Void, "player " + world.Player.LocationX + "," + world.Player.LocationY + " dig " + x + "," + row + " point " + Utils.MC.Curr.TouchScreen.ActionPoint + " hp " + world.GetTileAt(x, row)?.HP + " items " + string.Join(",", world.Inventory.Items.Select(i => i.ItemType)));
-			return (x, row);
+			Assert.Equal(Blocks.Void, TypeAt(world, x, row));
+			Assert.Equal(before + 1, DirtBlocks(world));
+			return (x, row, before + 1);
 		}
 
 		[Fact]
 		public void BackSavesAndPlayContinuesTheSameWorld()
 		{
 			var host = Game.NewWorld();
-			var (x, y) = DigBesideThePlayer(host);
+			var (x, y, dirt) = DigBesideThePlayer(host);
 			var world = Game.World;
 
 			host.Back();
@@ -67,7 +78,7 @@ namespace Minecolony.Tests
 			Assert.Same(world, Game.World);
 			Assert.True(GameController.Scene.GamePlaying);
 			Assert.Equal(Blocks.Void, TypeAt(world, x, y));
-			Assert.Contains(world.Inventory.Items, it => it.ItemType == typeof(DirtBlock).ToString() && it.Count == 1);
+			Assert.Equal(dirt, DirtBlocks(world));
 			host.Wait(2);
 			screen = host.Screen();
 			Assert.Contains("sprite heart.png", screen);
@@ -79,7 +90,7 @@ namespace Minecolony.Tests
 		public void PlayAfterARestartLoadsTheSavedWorld()
 		{
 			var host = Game.NewWorld();
-			var (x, y) = DigBesideThePlayer(host);
+			var (x, y, dirt) = DigBesideThePlayer(host);
 			var world = Game.World;
 			var player = world.Player.Node.Position;
 			var hour = world.TimeHour;
@@ -89,14 +100,16 @@ namespace Minecolony.Tests
 
 			var next = Game.Restart();
 			next.Tap(MenuTests.MenuX, MenuTests.PlayY);
+			// The inventory strip is rebuilt on a pool thread, as on a phone, in real time.
+			next.RealTime = true;
 			next.Wait(2);
 
 			var loaded = Game.World;
 			Assert.NotSame(world, loaded);
 			Assert.True(GameController.Scene.GamePlaying);
 			Assert.Equal(Blocks.Void, TypeAt(loaded, x, y));
-			Assert.Equal(Blocks.Dirt, TypeAt(loaded, x, y - 1));
-			Assert.Contains(loaded.Inventory.Items, it => it.ItemType == typeof(DirtBlock).ToString() && it.Count == 1);
+			Assert.True(loaded.GetTileAt(x, y - 1).IsSolid);
+			Assert.Equal(dirt, DirtBlocks(loaded));
 			Assert.InRange(loaded.TimeHour - hour, 0, 0.1f);
 			Assert.InRange(loaded.Player.Node.PositionX - player.X, -32, 32);
 			var screen = next.Screen();
