@@ -26,39 +26,28 @@ namespace Minecolony.Tests
 		}
 
 		/// <summary>
-		/// Digs the dirt block right of the player with the right pad until it is gone and picked
+		/// A new world whose player digs the dirt block beside it with the right pad and picks it
 		/// up; returns its cell and the dirt blocks then held.
 		/// </summary>
-		static (int x, int y, int dirt) DigBesideThePlayer(Example.Host host)
+		static (Example.Host host, int x, int y, int dirt) DigBesideThePlayer()
 		{
-			int row = Game.OnFlatLand(host, Blocks.Dirt);
+			var host = Build.Start(out int row);
 			var world = Game.World;
 			int x = world.Player.LocationX + 1;
-			world.AddTileAt(x, row, Blocks.Dirt);
-			world.GetChunkAt(x).UpdateCollisions();
-			host.Frame();
+			Build.SetTile(x, row, Blocks.Dirt);
 			int before = DirtBlocks(world);
 
-			host.RealTime = true;
-			host.Press((Game.RightPadX, Game.RightPadY));
-			host.Move((Game.RightPadX + 60, Game.RightPadY));
-			host.Move((Game.RightPadX + 100, Game.RightPadY));
-			for (int i = 0; i < 900 && (TypeAt(world, x, row) != Blocks.Void || DirtBlocks(world) == before); i++)
-			{
-				host.Frame();
-			}
-			host.Release();
+			Build.Dig(host, 100, 0, () => TypeAt(world, x, row) == Blocks.Void && DirtBlocks(world) > before, 15);
 			host.RealTime = false;
 			Assert.Equal(Blocks.Void, TypeAt(world, x, row));
 			Assert.Equal(before + 1, DirtBlocks(world));
-			return (x, row, before + 1);
+			return (host, x, row, before + 1);
 		}
 
 		[Fact]
 		public void BackSavesAndPlayContinuesTheSameWorld()
 		{
-			var host = Game.NewWorld();
-			var (x, y, dirt) = DigBesideThePlayer(host);
+			var (host, x, y, dirt) = DigBesideThePlayer();
 			var world = Game.World;
 
 			host.Back();
@@ -89,8 +78,7 @@ namespace Minecolony.Tests
 		[Fact]
 		public void PlayAfterARestartLoadsTheSavedWorld()
 		{
-			var host = Game.NewWorld();
-			var (x, y, dirt) = DigBesideThePlayer(host);
+			var (host, x, y, dirt) = DigBesideThePlayer();
 			var world = Game.World;
 			var player = world.Player.Node.Position;
 			var hour = world.TimeHour;
