@@ -625,8 +625,8 @@ namespace Minecolony.Entities
                 if (CanFitIn(worldX, localY) &&
                     (CanStandIn(worldX - 1, localY + 1) || CanStandIn(worldX + 1, localY + 1) ||
                      CanStandIn(worldX - 1, localY) ||
-                     CanStandIn(worldX - 1, localY) || CanStandIn(worldX - 1, localY - 1) ||
-                     CanStandIn(worldX - 1, localY - 1)))
+                     CanStandIn(worldX + 1, localY) || CanStandIn(worldX - 1, localY - 1) ||
+                     CanStandIn(worldX + 1, localY - 1)))
                 {
                     localPathMap[x, System.Math.Min(y + 1, 63)] = true;
                     localPathMap[x, y] = true;
@@ -1080,14 +1080,14 @@ namespace Minecolony.Entities
                 {
                     citizens.Add(entity);
                 }
-                else if (entity is Enemy)
-                {
-                    enemies.Add(entity);
-                }
                 else if (entity is Ship)
                 {
                     ships.Add(entity);
                 }
+            }
+            else if (entity is Enemy)
+            {
+                enemies.Add(entity);
             }
         }
 
@@ -1108,10 +1108,10 @@ namespace Minecolony.Entities
                 {
                     citizens.Remove(entity);
                 }
-                else if (entity is Enemy)
-                {
-                    enemies.Remove(entity);
-                }
+            }
+            else if (entity is Enemy)
+            {
+                enemies.Remove(entity);
             }
         }
 

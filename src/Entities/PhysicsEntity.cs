@@ -638,10 +638,10 @@ namespace Minecolony.Entities
                         }
                     }
                 }
+
+                applyLavaForce = newApplyLavaForce;
             }
 
-            // The lava check always returns applyLavaForce, which this method never sets; the
-            // computed newApplyLavaForce is discarded.
             return applyLavaForce;
         }
 

@@ -198,6 +198,7 @@ namespace Minecolony.Entities.GameEntities
                     {
                         // Removal comes first, and the replacement is added at this citizen's
                         // tile, so the two never coexist in the world.
+                        int x = LocationX, y = LocationY;
                         MC.Curr.World.RemoveEntity(this);
                         var citizen = new Lumberjack();
 
@@ -206,7 +207,7 @@ namespace Minecolony.Entities.GameEntities
                         gameEntity.Occupy(citizen);
 
 
-                        MC.Curr.World.AddEntity(citizen, LocationX, LocationY, false, true);
+                        MC.Curr.World.AddEntity(citizen, x, y, false, true);
                         citizen.JobItem = gameEntity;
                         return true;
                     }

@@ -192,7 +192,7 @@ namespace Minecolony.Entities.GameEntities
                     var tile = MC.Curr.World.GetTileAt(i, j);
                     if (tile != null)
                     {
-                        float dist = CCPoint.Distance(Node.Position, tile.Node.Position);
+                        float dist = CCPoint.Distance(Node.Position, tile.Position);
                         if (tile.TileType == Blocks.Trunk && dist < ShortestDistance)
                         {
                             ShortestDistance = dist;
