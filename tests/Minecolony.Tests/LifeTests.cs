@@ -34,7 +34,8 @@ namespace Minecolony.Tests
 		/// <summary>What the game logged through MC.LogException since the test began.</summary>
 		void AssertNothingLogged()
 		{
-			Assert.DoesNotContain("D/Minecolony", log.ToString());
+			var logged = log.ToString();
+			Assert.False(logged.Contains("D/Minecolony"), logged);
 		}
 
 		static World World { get { return Game.World; } }
@@ -51,6 +52,20 @@ namespace Minecolony.Tests
 			}
 			World.GetChunkAt(x0).UpdateCollisions();
 			World.GetChunkAt(x1).UpdateCollisions();
+		}
+
+		/// <summary>
+		/// Path maps are rebuilt at most every 5 to 10 s of real time; the footing a test has just
+		/// built goes into them now, as it would a few seconds later.
+		/// </summary>
+		static void FreshPathMaps()
+		{
+			foreach (var chunk in World.ActiveChunks)
+			{
+				chunk.LastTimePathfindingMapUpdate = DateTime.MinValue;
+			}
+			var maps = (System.Collections.IList)typeof(World).GetField("pathFindingMaps", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(World);
+			maps.Clear();
 		}
 
 		static int Count(string screen, string what)
@@ -118,6 +133,387 @@ namespace Minecolony.Tests
 
 			Assert.True(stone.IsInLava);
 			Assert.True(inLava);
+		}
+
+		// ---- day and night ----
+
+		[Theory]
+		[InlineData(4f, false, true)]
+		[InlineData(12f, true, false)]
+		[InlineData(20.5f, true, true)]
+		[InlineData(22f, false, true)]
+		public void TheSunShowsByDayAndTheMoonByNight(float hour, bool sun, bool moon)
+		{
+			var host = Game.NewWorld();
+			World.TimeHour = hour;
+			host.Wait(1.1f);
+
+			Assert.Equal(sun, World.Sky.Sun.Node.Visible);
+			Assert.Equal(moon, World.Sky.Moon.Node.Visible);
+		}
+
+		[Fact]
+		public void TheHourAdvancesByTimeScaleAndWrapsAt24()
+		{
+			var host = Game.NewWorld();
+			World.TimeHour = 23.95f;
+			host.Wait(MC.Curr.TimeScale * 0.1f);
+
+			Assert.InRange(World.TimeHour, 0f, 0.1f);
+		}
+
+		[Fact]
+		public void NightDarkensTheWorldAndPlaysItsTrackAndSounds()
+		{
+			var host = Game.NewWorld();
+			Game.OnFlatLand(host);
+			Assert.Contains("music: Music/Jahzzar_-_10_-_Vanlig", host.Screen());
+			Assert.True(World.SunLightValue > 200);
+
+			World.TimeHour = 19.5f;
+			host.Frame();
+			Assert.Equal("Sounds/97788__cgeffex__cricket-chirping", CCAudioEngine.SharedEngine.LastEffect);
+
+			World.TimeHour = 22;
+			MC.Curr.StopMusic();
+			host.Wait(1.1f);
+			Assert.Equal(40, World.SunLightValue);
+			Assert.Contains("music: Music/Jahzzar_-_07_-_Solitude", host.Screen());
+			Assert.Contains("sprite moon.png", host.Screen());
+
+			World.TimeHour = 5.6f;
+			host.Frame();
+			Assert.Matches("Sounds/(134049__setuniman__cock-and-hen|43382__agfx__rooster-chicken-calls-2)", CCAudioEngine.SharedEngine.LastEffect);
+			AssertNothingLogged();
+		}
+
+		[Fact]
+		public void ATorchLightsItsSurroundingsAtNight()
+		{
+			var host = Game.NewWorld();
+			int row = Game.OnFlatLand(host);
+			int px = World.Player.LocationX;
+			World.AddTileAt(px + 4, row, Blocks.Plank);
+			World.GetChunkAt(px).UpdateCollisions();
+			World.TimeHour = 22;
+			host.RealTime = true;
+			host.Wait(2.2f);
+			Assert.True(World.GetLightAt(px + 3, row).LightValue < 70);
+
+			Assert.True(new Torch().Attach(World.GetTileAt(px + 4, row), Direction.Left));
+			host.Wait(1.2f);
+
+			Assert.True(World.GetLightAt(px + 3, row).LightValue > 150);
+			Assert.True(World.GetLightAt(px + 3, row + 1).LightValue > World.GetLightAt(px + 7, row + 3).LightValue);
+			AssertNothingLogged();
+		}
+
+		// ---- growth, fluids, fire ----
+
+		[Fact]
+		public void SaplingsGrowIntoTrees()
+		{
+			var host = Game.NewWorld();
+			int row = Game.OnFlatLand(host);
+			int px = World.Player.LocationX;
+			Clear(px - 1, px + 7, row, row + 2);
+			for (int x = px - 1; x <= px + 7; x++)
+			{
+				for (int y = row; y <= row + 2; y++)
+				{
+					World.AddTileAt(x, y, Blocks.TreeSapling);
+				}
+			}
+			// The chunk looks for saplings again at its next growth pass, as 15 s after the last look.
+			typeof(Chunk).GetField("lastTimeTreeLocationUpdated", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance)
+				.SetValue(World.GetChunkAt(px), DateTime.MinValue);
+
+			host.Wait(51);
+			host.Stop();
+
+			var grown = Enumerable.Range(px - 1, 9).SelectMany(x => Enumerable.Range(row, 3).Select(y => World.GetTileAt(x, y).TileType)).ToList();
+			Assert.Contains(Blocks.Trunk, grown);
+			Assert.Contains(Blocks.Leafes, grown);
+			AssertNothingLogged();
+		}
+
+		[Fact]
+		public void WaterFlowsIntoADugHole()
+		{
+			var host = Game.NewWorld();
+			int row = Game.OnFlatLand(host);
+			int px = World.Player.LocationX;
+			World.AddTileAt(px + 4, row, Blocks.Plank);
+			World.AddTileAt(px + 6, row, Blocks.Plank);
+			World.AddTileAt(px + 5, row, Blocks.Water).FilledState = 1;
+			World.GetChunkAt(px).UpdateCollisions();
+			host.Wait(1);
+
+			World.RemoveTile(World.GetChunkAt(px + 5), World.GetTileAt(px + 5, row - 1));
+			host.Wait(3);
+
+			var hole = World.GetTileAt(px + 5, row - 1);
+			Assert.Equal(Blocks.Water, hole.TileType);
+			Assert.True(hole.FilledState > 0.5f);
+			AssertNothingLogged();
+		}
+
+		[Fact]
+		public void FireSpreadsOverPlanksAndGoesOut()
+		{
+			var host = Game.NewWorld();
+			int row = Game.OnFlatLand(host);
+			int px = World.Player.LocationX;
+			var plank = World.GetTileAt(px + 3, row - 1);
+			var fire = new Fire();
+			fire.Attach(plank, false);
+
+			host.Wait(9);
+			Assert.True(World.CurrentEntities.Count(e => e is Fire) > 1);
+
+			host.Wait(40);
+			Assert.DoesNotContain(fire, World.CurrentEntities);
+			Assert.NotEqual(Blocks.Plank, World.GetTileAt(px + 3, row - 1).TileType);
+			AssertNothingLogged();
+		}
+
+		// ---- enemies ----
+
+		[Fact]
+		public void AZombieWalksToThePlayerAtNightAndHitsHeartsAway()
+		{
+			var host = Game.NewWorld();
+			int row = Game.OnFlatLand(host, Blocks.Dirt);
+			int px = World.Player.LocationX;
+			World.TimeHour = 22;
+			FreshPathMaps();
+			var zombie = new Zombie();
+			World.AddEntity(zombie, px + 6, row);
+
+			for (int i = 0; i < 20 && World.Player.HP == 10; i++)
+			{
+				host.Wait(1);
+			}
+
+			Assert.True(World.Player.HP < 10);
+			Assert.True(Count(host.Screen(), "sprite heart.png") < 10);
+			AssertNothingLogged();
+		}
+
+		[Fact]
+		public void ByDayAZombieSinksAwayAndADeadSkeletonLeavesBones()
+		{
+			var host = Game.NewWorld();
+			int row = Game.OnFlatLand(host, Blocks.Dirt);
+			int px = World.Player.LocationX;
+			var zombie = new Zombie();
+			World.AddEntity(zombie, px + 6, row);
+			host.Wait(1);
+			Assert.Contains(zombie, World.Enemies);
+
+			host.Wait(20);
+			Assert.DoesNotContain(zombie, World.Enemies);
+
+			var skeleton = new Skeleton();
+			World.AddEntity(skeleton, px + 4, row);
+			skeleton.HP = 0;
+			skeleton.UpdateHP();
+			host.Wait(0.5f);
+			Assert.Contains(World.CurrentEntities, e => e is Bones);
+			AssertNothingLogged();
+		}
+
+		[Fact]
+		public void EnemiesSpawnOnlyInTheDarkAwayFromThePlayerAndAtMostEightAChunk()
+		{
+			var host = Game.NewWorld();
+			Game.OnFlatLand(host);
+			World.TimeHour = 22;
+			host.RealTime = true;
+			host.Wait(2.2f);
+			host.RealTime = false;
+
+			for (int pass = 0; pass < 6; pass++)
+			{
+				var before = World.Enemies;
+				World.SpawnEntities(21);
+				foreach (var enemy in World.Enemies.Except(before))
+				{
+					Assert.True(CCPoint.Distance(enemy.Node.Position, World.Player.Node.Position) > 320);
+					Assert.True(World.GetLightAt(enemy.LocationX, enemy.LocationY).LightValue < 70);
+				}
+			}
+
+			Assert.NotEmpty(World.Enemies);
+			Assert.All(World.ActiveChunks, c => Assert.InRange(c.Enemies.Count, 0, 8));
+		}
+
+		// ---- the ship and fish ----
+
+		[Fact]
+		public void FishAndOneShipComeToDeepWater()
+		{
+			var host = Game.NewWorld();
+			int row = Game.OnFlatLand(host);
+			int px = World.Player.LocationX;
+			// A pool four deep well away from the player.
+			int x0 = px + 14, x1 = px + 26, bottom = row - 1;
+			Clear(x0, x1, bottom, Math.Min(63, row + 5));
+			for (int x = x0; x <= x1; x++)
+			{
+				World.AddTileAt(x, bottom, Blocks.Plank);
+			}
+			for (int y = bottom + 4; y > bottom; y--)
+			{
+				World.AddTileAt(x0, y, Blocks.Plank);
+				World.AddTileAt(x1, y, Blocks.Plank);
+				for (int x = x0 + 1; x < x1; x++)
+				{
+					World.AddTileAt(x, y, Blocks.Water).FilledState = 1;
+				}
+			}
+			World.GetChunkAt(x0).UpdateCollisions();
+			World.GetChunkAt(x1).UpdateCollisions();
+
+			for (int pass = 0; pass < 5; pass++)
+			{
+				host.Wait(21);
+			}
+
+			Assert.Single(World.Ships);
+			Assert.Contains(World.Animals, a => a is Fish);
+			AssertNothingLogged();
+		}
+
+		// ---- the colony ----
+
+		[Fact]
+		public void CitizensComeUpToTheDoorsAndGoToADoorAtNight()
+		{
+			var host = Game.NewWorld();
+			int row = Game.OnFlatLand(host);
+			int px = World.Player.LocationX;
+			Clear(px - 1, px + 7, row, row + 1);
+			for (int x = px - 1; x <= px + 7; x++)
+			{
+				World.AddTileAt(x, row + 2, Blocks.Plank);
+			}
+			World.GetChunkAt(px).UpdateCollisions();
+			Assert.True(new Door().Attach(World.GetTileAt(px + 6, row), Direction.Left));
+			Assert.Empty(World.Citizens);
+
+			for (int pass = 0; pass < 3; pass++)
+			{
+				World.SpawnEntities(21);
+			}
+			Assert.Single(World.Citizens);
+
+			var citizen = World.Citizens[0];
+			World.RemoveEntity(citizen);
+			citizen = new Citizen();
+			World.AddEntity(citizen, px + 1, row);
+			World.TimeHour = 22;
+			FreshPathMaps();
+			for (int i = 0; i < 30 && Math.Abs(citizen.LocationX - (px + 6)) > 1; i++)
+			{
+				host.Wait(1);
+			}
+			Assert.InRange(citizen.LocationX, px + 5, px + 7);
+			AssertNothingLogged();
+		}
+
+		[Fact]
+		public void ACitizenAtALumberjackFrameTakesAStoneAxeAndChopsTheNearestTree()
+		{
+			var host = Game.NewWorld();
+			int row = Game.OnFlatLand(host);
+			int px = World.Player.LocationX;
+			Clear(px + 2, px + 9, row, row + 5);
+			for (int y = row; y < row + 4; y++)
+			{
+				World.AddTileAt(px + 9, y, Blocks.Trunk);
+			}
+			World.CreateBackgroundTile(World.GetChunkAt(px + 5), null, px + 5, row, true, Blocks.Plank);
+			World.GetChunkAt(px).UpdateCollisions();
+			FreshPathMaps();
+			Assert.True(new LumberjackFrame().Attach(World.GetTileAt(px + 5, row), Direction.Center));
+			World.AddEntity(new Citizen(), px + 5, row);
+
+			// A citizen rests now and then, up to 10 s at a time.
+			for (int i = 0; i < 60 && !World.CurrentEntities.Any(e => e is Lumberjack); i++)
+			{
+				host.Wait(1);
+			}
+			var lumberjack = World.CurrentEntities.OfType<Lumberjack>().Single();
+			Assert.InRange(lumberjack.LocationX, px + 4, px + 6);
+
+			var axe = new StoneAxe();
+			World.AddEntity(axe, px + 7, row);
+			Func<float> trunkHp = () => Enumerable.Range(row, 4).Select(y => World.GetTileAt(px + 9, y)).Where(t => t.TileType == Blocks.Trunk).Sum(t => (float)t.HP);
+			var hp = trunkHp();
+			host.RealTime = true;
+			for (int i = 0; i < 10 && trunkHp() == hp; i++)
+			{
+				host.Wait(1);
+			}
+
+			Assert.Contains(lumberjack.Inventory.Items, item => item.ItemType == typeof(StoneAxe).ToString());
+			Assert.True(trunkHp() < hp);
+			AssertNothingLogged();
+		}
+
+		[Fact]
+		public void TheNearestTrunkIsTheLumberjacksTree()
+		{
+			var host = Game.NewWorld();
+			int row = Game.OnFlatLand(host);
+			int px = World.Player.LocationX;
+			Clear(px - 1, px + 7, row, row + 3);
+			World.AddTileAt(px + 7, row + 1, Blocks.Trunk);
+			World.AddTileAt(px, row + 1, Blocks.Trunk);
+			var lumberjack = new Lumberjack();
+			World.AddEntity(lumberjack, px + 5, row);
+			typeof(Lumberjack).GetMethod("FindTree", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).Invoke(lumberjack, null);
+
+			Assert.Equal(World.GetTileAt(px + 7, row + 1).Position, (CCPoint)typeof(LivingEntity).GetField("ActionPoint", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(lumberjack));
+		}
+
+		// ---- the tutorial ----
+
+		[Fact]
+		public void TheTutorialShowsItsStepsInOrderAndCanBeSkipped()
+		{
+			var host = Game.Start();
+			host.Tap(MenuTests.MenuX, MenuTests.NewWorldY);
+			host.Wait(2);
+			var screen = host.Screen();
+			Assert.Contains("label \"Welcome to MineColony!", screen);
+			Assert.False(GameController.Scene.GamePlaying);
+
+			host.Tap(490, 472);
+			Assert.Contains("label \"You can move by simply", host.Screen());
+			Assert.Contains("label \"Try it\"", host.Screen());
+
+			host.Tap(490, 472);
+			Assert.True(GameController.Scene.GamePlaying);
+			host.Tap(640, 700);
+			Game.OnFlatLand(host);
+			Game.HoldLeftPad(host, 100, 0, 1);
+			host.Wait(1.5f);
+			Assert.Equal(TutorialStepName.Jumping, MC.Curr.Tutorial.CurrentStep);
+			Assert.Contains("label \"Nice! Now try jumping", host.Screen());
+			Assert.False(GameController.Scene.GamePlaying);
+
+			// A step done out of order does not skip ahead.
+			MC.Curr.Tutorial.CompleteStep(TutorialStepName.Zooming);
+			host.Wait(1.5f);
+			Assert.Equal(TutorialStepName.Jumping, MC.Curr.Tutorial.CurrentStep);
+
+			host.Wait(1);
+			host.Tap(810, 472);
+			Assert.True(GameController.Scene.GamePlaying);
+			Assert.False(MC.Curr.Options.TutorialEnabled);
+			Assert.DoesNotContain("Nice! Now try jumping", host.Screen());
 		}
 	}
 }

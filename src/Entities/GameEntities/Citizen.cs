@@ -150,8 +150,7 @@ namespace Minecolony.Entities.GameEntities
                         X++;
                     }
                 }
-                // Only the column is fixed; -1 is passed as the row here instead of the door's Y.
-                GoToPoint(X, -1);
+                GoToPoint(X, Y);
                 return true;
             }
             return false;

@@ -208,14 +208,14 @@ namespace Minecolony.Entities.GameEntities
                 if (ShortestDistance < 80)
                 {
                     State = LumberjackState.ChopTree;
-                    StartJob(result.Node.Position);
+                    StartJob(result.Position);
                     return;
                 }
                 else
                 {
                     DestinationSet = true;
                     timeSinceLastPathfinding = 6;
-                    int X = Location.GetLocX(result.Node.PositionX);
+                    int X = Location.GetLocX(result.Position.X);
                     GoToPoint(X, -1);
                 }
             }
