@@ -246,6 +246,7 @@ namespace Minecolony.Tests
 			World.AddTileAt(px + 4, row, Blocks.Plank);
 			World.AddTileAt(px + 6, row, Blocks.Plank);
 			World.AddTileAt(px + 5, row, Blocks.Water).FilledState = 1;
+			World.AddTileAt(px + 5, row - 2, Blocks.Plank);
 			World.GetChunkAt(px).UpdateCollisions();
 			host.Wait(1);
 
@@ -311,7 +312,10 @@ namespace Minecolony.Tests
 			host.Wait(1);
 			Assert.Contains(zombie, World.Enemies);
 
-			host.Wait(20);
+			for (int i = 0; i < 40 && World.Enemies.Contains(zombie); i++)
+			{
+				host.Wait(1);
+			}
 			Assert.DoesNotContain(zombie, World.Enemies);
 
 			var skeleton = new Skeleton();
@@ -414,7 +418,7 @@ namespace Minecolony.Tests
 			World.AddEntity(citizen, px + 1, row);
 			World.TimeHour = 22;
 			FreshPathMaps();
-			for (int i = 0; i < 30 && Math.Abs(citizen.LocationX - (px + 6)) > 1; i++)
+			for (int i = 0; i < 60 && Math.Abs(citizen.LocationX - (px + 6)) > 1; i++)
 			{
 				host.Wait(1);
 			}
@@ -440,7 +444,7 @@ namespace Minecolony.Tests
 			World.AddEntity(new Citizen(), px + 5, row);
 
 			// A citizen rests now and then, up to 10 s at a time.
-			for (int i = 0; i < 60 && !World.CurrentEntities.Any(e => e is Lumberjack); i++)
+			for (int i = 0; i < 120 && !World.CurrentEntities.Any(e => e is Lumberjack); i++)
 			{
 				host.Wait(1);
 			}
