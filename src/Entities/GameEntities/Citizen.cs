@@ -150,8 +150,7 @@ namespace Minecolony.Entities.GameEntities
                         X++;
                     }
                 }
-                // Only the column is fixed; -1 is passed as the row here instead of the door's Y.
-                GoToPoint(X, -1);
+                GoToPoint(X, Y);
                 return true;
             }
             return false;
@@ -198,6 +197,7 @@ namespace Minecolony.Entities.GameEntities
                     {
                         // Removal comes first, and the replacement is added at this citizen's
                         // tile, so the two never coexist in the world.
+                        int x = LocationX, y = LocationY;
                         MC.Curr.World.RemoveEntity(this);
                         var citizen = new Lumberjack();
 
@@ -206,7 +206,7 @@ namespace Minecolony.Entities.GameEntities
                         gameEntity.Occupy(citizen);
 
 
-                        MC.Curr.World.AddEntity(citizen, LocationX, LocationY, false, true);
+                        MC.Curr.World.AddEntity(citizen, x, y, false, true);
                         citizen.JobItem = gameEntity;
                         return true;
                     }

@@ -192,7 +192,7 @@ namespace Minecolony.Entities.GameEntities
                     var tile = MC.Curr.World.GetTileAt(i, j);
                     if (tile != null)
                     {
-                        float dist = CCPoint.Distance(Node.Position, tile.Node.Position);
+                        float dist = CCPoint.Distance(Node.Position, tile.Position);
                         if (tile.TileType == Blocks.Trunk && dist < ShortestDistance)
                         {
                             ShortestDistance = dist;
@@ -208,14 +208,14 @@ namespace Minecolony.Entities.GameEntities
                 if (ShortestDistance < 80)
                 {
                     State = LumberjackState.ChopTree;
-                    StartJob(result.Node.Position);
+                    StartJob(result.Position);
                     return;
                 }
                 else
                 {
                     DestinationSet = true;
                     timeSinceLastPathfinding = 6;
-                    int X = Location.GetLocX(result.Node.PositionX);
+                    int X = Location.GetLocX(result.Position.X);
                     GoToPoint(X, -1);
                 }
             }
