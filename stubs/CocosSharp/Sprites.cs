@@ -281,8 +281,8 @@ namespace CocosSharp
 		public bool BackgroundMusicPaused { get; private set; }
 		public float BackgroundMusicVolume { get; set; } = 1;
 		public float EffectsVolume { get; set; } = 1;
-		public string LastEffect { get; private set; }
-		public int EffectsPlayed { get; private set; }
+		/// <summary>Every effect played, in order.</summary>
+		public List<string> EffectsPlayed { get; } = new List<string>();
 
 		public bool BackgroundMusicPlaying
 		{
@@ -316,8 +316,8 @@ namespace CocosSharp
 
 		public int PlayEffect(string fileName, bool loop = false)
 		{
-			LastEffect = fileName;
-			return ++EffectsPlayed;
+			EffectsPlayed.Add(fileName);
+			return EffectsPlayed.Count;
 		}
 	}
 }
