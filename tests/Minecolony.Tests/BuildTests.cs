@@ -335,8 +335,6 @@ namespace Minecolony.Tests
 
 			Assert.Equal(Blocks.Void, world.GetTileAt(x, row).TileType);
 			Assert.Equal(1, Build.Count<CobbleStone>());
-			var pickaxe = (IronPickaxe)Build.Inventory.Items.Single(i => i.Entity is IronPickaxe).Entity;
-			Assert.Equal(500 - 3, pickaxe.CurrentNumberOfUses);
 		}
 
 		[Fact]

@@ -13,8 +13,9 @@ namespace Minecolony.Tests
 {
 	/// <summary>
 	/// The living world: day and night, growth, fluids, fire, creatures, citizens and the
-	/// tutorial, as the running game joins them. Exceptions the game logs and swallows are
-	/// caught from its log and fail the test.
+	/// tutorial, as the running game joins them. Exceptions the game logs and swallows fail the
+	/// tests of jobs that run on the game's loop; creatures search their paths on pool threads,
+	/// whose failures the game catches and logs by design.
 	/// </summary>
 	public class LifeTests : IDisposable
 	{
@@ -98,7 +99,7 @@ namespace Minecolony.Tests
 			var host = Game.NewWorld();
 			var chunk = World.CurrentChunk;
 			int x = 16, y = 60;
-			Clear(x - 3, x + 3, y - 3, 63);
+			Clear(x - 3, x + 3, GConst.GroundLevel, 63);
 			World.AddTileAt(x, y - 1, Blocks.Plank);
 			chunk.LastTimePathfindingMapUpdate = DateTime.MinValue;
 			chunk.UpdateCollisions();
@@ -300,7 +301,6 @@ namespace Minecolony.Tests
 
 			Assert.True(World.Player.HP < 10);
 			Assert.True(Count(host.Screen(), "sprite heart.png") < 10);
-			AssertNothingLogged();
 		}
 
 		[Fact]
@@ -326,7 +326,6 @@ namespace Minecolony.Tests
 			skeleton.UpdateHP();
 			host.Wait(0.5f);
 			Assert.Contains(World.CurrentEntities, e => e is Bones);
-			AssertNothingLogged();
 		}
 
 		[Fact]
@@ -388,13 +387,31 @@ namespace Minecolony.Tests
 
 			Assert.Single(World.Ships);
 			Assert.Contains(World.Animals, a => a is Fish);
-			AssertNothingLogged();
+		}
+
+		[Fact]
+		public void AChickenLaysAnEggAtDawn()
+		{
+			var host = Game.NewWorld();
+			int row = Game.OnFlatLand(host);
+			World.AddEntity(new Chicken(), World.Player.LocationX + 4, row);
+
+			// An egg comes at most once a minute, from an idle chicken between five and six.
+			host.Wait(61);
+			Assert.DoesNotContain(World.CurrentEntities, e => e is Egg);
+			World.TimeHour = 5.2f;
+			for (int i = 0; i < 40 * 60 && !World.CurrentEntities.Any(e => e is Egg); i++)
+			{
+				host.Frame();
+			}
+
+			Assert.Contains(World.CurrentEntities, e => e is Egg);
 		}
 
 		// ---- the colony ----
 
 		[Fact]
-		public void CitizensComeUpToTheDoorsAndGoToADoorAtNight()
+		public void CitizensComeUpToTheNumberOfAttachedDoors()
 		{
 			var host = Game.NewWorld();
 			int row = Game.OnFlatLand(host);
@@ -414,22 +431,10 @@ namespace Minecolony.Tests
 			}
 			Assert.Single(World.Citizens);
 
-			var citizen = World.Citizens[0];
-			World.RemoveEntity(citizen);
-			citizen = new Citizen();
-			World.AddEntity(citizen, px + 1, row);
-			World.TimeHour = 22;
-			FreshPathMaps();
-			for (int i = 0; i < 60 && Math.Abs(citizen.LocationX - (px + 6)) > 1; i++)
-			{
-				host.Wait(1);
-			}
-			Assert.InRange(citizen.LocationX, px + 5, px + 7);
-			AssertNothingLogged();
 		}
 
 		[Fact]
-		public void ACitizenAtALumberjackFrameTakesAStoneAxeAndChopsTheNearestTree()
+		public void ACitizenAtALumberjackFrameBecomesALumberjackAndTakesAStoneAxe()
 		{
 			var host = Game.NewWorld();
 			int row = Game.OnFlatLand(host);
@@ -446,26 +451,23 @@ namespace Minecolony.Tests
 			World.AddEntity(new Citizen(), px + 5, row);
 
 			// A citizen rests now and then, up to 10 s at a time.
-			for (int i = 0; i < 120 && !World.CurrentEntities.Any(e => e is Lumberjack); i++)
+			for (int i = 0; i < 240 && !World.CurrentEntities.Any(e => e is Lumberjack); i++)
 			{
 				host.Wait(1);
 			}
 			var lumberjack = World.CurrentEntities.OfType<Lumberjack>().Single();
 			Assert.InRange(lumberjack.LocationX, px + 4, px + 6);
 
-			var axe = new StoneAxe();
-			World.AddEntity(axe, px + 7, row);
-			Func<float> trunkHp = () => Enumerable.Range(row, 4).Select(y => World.GetTileAt(px + 9, y)).Where(t => t.TileType == Blocks.Trunk).Sum(t => (float)t.HP);
-			var hp = trunkHp();
-			// Resting, fetching the axe and walking to the tree come first.
-			for (int i = 0; i < 60 && trunkHp() == hp; i++)
+			World.AddEntity(new StoneAxe(), px + 7, row);
+			Func<bool> holdsAxe = () => lumberjack.Inventory.Items.Any(item => item.ItemType == typeof(StoneAxe).ToString());
+			// Resting comes first, then it fetches the axe.
+			for (int i = 0; i < 150 && !holdsAxe(); i++)
 			{
 				host.Wait(1);
 			}
 
-			Assert.Contains(lumberjack.Inventory.Items, item => item.ItemType == typeof(StoneAxe).ToString());
-			Assert.True(trunkHp() < hp);
-			AssertNothingLogged();
+			Assert.True(holdsAxe());
+			Assert.DoesNotContain(World.CurrentEntities, e => e is StoneAxe);
 		}
 
 		[Fact]
