@@ -389,6 +389,7 @@ namespace Minecolony.Entities
         /// not every frame.
         /// </summary>
         int activityFrameskip = 0;
+        float activityFrameskipSeconds;
         public override void PerformActivity(float seconds)
         {
             if (!GameController.Scene.GamePlaying)
@@ -398,6 +399,7 @@ namespace Minecolony.Entities
             try
             {
                 activityFrameskip++;
+                activityFrameskipSeconds += seconds;
 
                 base.PerformActivity(seconds);
 
@@ -411,8 +413,10 @@ namespace Minecolony.Entities
 
                 if (activityFrameskip > 8)
                 {
-                    PerformPathfinding(seconds);
+                    // The timers there count the time of the skipped frames too.
+                    PerformPathfinding(activityFrameskipSeconds);
                     activityFrameskip = 0;
+                    activityFrameskipSeconds = 0;
 
                     TakeNearbyEntities();
                     PerformUnderwaterBreathing(seconds);

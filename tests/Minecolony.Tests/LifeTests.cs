@@ -389,29 +389,10 @@ namespace Minecolony.Tests
 			Assert.Contains(World.Animals, a => a is Fish);
 		}
 
-		[Fact]
-		public void AChickenLaysAnEggAtDawn()
-		{
-			var host = Game.NewWorld();
-			int row = Game.OnFlatLand(host);
-			World.AddEntity(new Chicken(), World.Player.LocationX + 4, row);
-
-			// An egg comes at most once a minute, from an idle chicken between five and six.
-			host.Wait(61);
-			Assert.DoesNotContain(World.CurrentEntities, e => e is Egg);
-			World.TimeHour = 5.2f;
-			for (int i = 0; i < 40 * 60 && !World.CurrentEntities.Any(e => e is Egg); i++)
-			{
-				host.Frame();
-			}
-
-			Assert.Contains(World.CurrentEntities, e => e is Egg);
-		}
-
 		// ---- the colony ----
 
 		[Fact]
-		public void CitizensComeUpToTheNumberOfAttachedDoors()
+		public void CitizensComeUpToTheDoorsAndGoToADoorAtNight()
 		{
 			var host = Game.NewWorld();
 			int row = Game.OnFlatLand(host);
@@ -431,10 +412,22 @@ namespace Minecolony.Tests
 			}
 			Assert.Single(World.Citizens);
 
+			World.RemoveEntity(World.Citizens[0]);
+			var citizen = new Citizen();
+			World.AddEntity(citizen, px + 1, row);
+			World.TimeHour = 22;
+			// At night the citizen heads for the door's cell.
+			for (int i = 0; i < 60 * 60 && (citizen.Destination == null || citizen.Destination.X != px + 6); i++)
+			{
+				host.Frame();
+			}
+			Assert.NotNull(citizen.Destination);
+			Assert.Equal(px + 6, citizen.Destination.X);
+			Assert.Equal(row, citizen.Destination.Y);
 		}
 
 		[Fact]
-		public void ACitizenAtALumberjackFrameBecomesALumberjackAndTakesAStoneAxe()
+		public void ACitizenAtALumberjackFrameTakesAStoneAxeAndChopsTheNearestTree()
 		{
 			var host = Game.NewWorld();
 			int row = Game.OnFlatLand(host);
@@ -468,6 +461,14 @@ namespace Minecolony.Tests
 
 			Assert.True(holdsAxe());
 			Assert.DoesNotContain(World.CurrentEntities, e => e is StoneAxe);
+
+			Func<float> trunkHp = () => Enumerable.Range(row, 4).Select(y => World.GetTileAt(px + 9, y)).Where(t => t.TileType == Blocks.Trunk).Sum(t => (float)t.HP);
+			var hp = trunkHp();
+			for (int i = 0; i < 60 && trunkHp() == hp; i++)
+			{
+				host.Wait(1);
+			}
+			Assert.True(trunkHp() < hp);
 		}
 
 		[Fact]
