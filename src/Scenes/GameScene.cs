@@ -1,5 +1,4 @@
 using System;
-using System.Collections.Generic;
 using CocosSharp;
 using Minecolony.Entities;
 using Minecolony.Entities.UI;
