@@ -240,6 +240,41 @@ namespace Minecolony.Tests
 			AssertNothingLogged();
 		}
 
+		/// <summary>The chunks of the columns look for dirt and grass again at their next pass.</summary>
+		static void LookAgain(params int[] columns)
+		{
+			foreach (var x in columns)
+			{
+				typeof(Chunk).GetField("lastTimeTreeLocationUpdated", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance)
+					.SetValue(World.GetChunkAt(x), DateTime.MinValue);
+			}
+		}
+
+		[Fact]
+		public void BareDirtGrowsGrassAndCoveredGrassTurnsBackToDirt()
+		{
+			var host = Game.NewWorld();
+			int row = Game.OnFlatLand(host, Blocks.Dirt);
+			int px = World.Player.LocationX;
+			Func<int> grass = () => Enumerable.Range(px - 1, 9).FirstOrDefault(x => World.GetTileAt(x, row - 1).TileType == Blocks.Grass, int.MinValue);
+			LookAgain(px - 1, px + 7);
+			for (int i = 0; i < 20 && grass() == int.MinValue; i++)
+			{
+				host.Wait(10);
+			}
+			int x0 = grass();
+			Assert.NotEqual(int.MinValue, x0);
+
+			World.AddTileAt(x0, row, Blocks.Plank);
+			LookAgain(x0);
+			for (int i = 0; i < 20 && World.GetTileAt(x0, row - 1).TileType == Blocks.Grass; i++)
+			{
+				host.Wait(10);
+			}
+			Assert.Equal(Blocks.Dirt, World.GetTileAt(x0, row - 1).TileType);
+			AssertNothingLogged();
+		}
+
 		[Fact]
 		public void WaterFlowsIntoADugHole()
 		{
@@ -351,6 +386,47 @@ namespace Minecolony.Tests
 
 			Assert.NotEmpty(World.Enemies);
 			Assert.All(World.ActiveChunks, c => Assert.InRange(c.Enemies.Count, 0, 8));
+		}
+
+		// ---- animals ----
+
+		[Fact]
+		public void AChickenLaysAnEggOnlyAtDawnAndWanders()
+		{
+			var host = Game.NewWorld();
+			int row = Game.OnFlatLand(host, Blocks.Dirt);
+			int px = World.Player.LocationX;
+			// A fence keeps the chicken on the floor, out of water it could swim in, and its eggs
+			// out of the player's reach.
+			for (int y = row; y < row + 5; y++)
+			{
+				World.AddTileAt(px + 2, y, Blocks.Plank);
+				World.AddTileAt(px + 8, y, Blocks.Plank);
+			}
+			World.GetChunkAt(px + 2).UpdateCollisions();
+			World.GetChunkAt(px + 8).UpdateCollisions();
+			FreshPathMaps();
+			var chicken = new Chicken();
+			World.AddEntity(chicken, px + 5, row);
+			int start = chicken.LocationX;
+			Func<bool> egg = () => World.CurrentEntities.Any(e => e is Egg && e.LocationX > px + 2 && e.LocationX < px + 8);
+
+			World.TimeHour = 12;
+			host.Wait(15);
+			Assert.False(egg());
+
+			World.TimeHour = 5.05f;
+			for (int i = 0; i < 50 && !egg(); i++)
+			{
+				host.Wait(1);
+			}
+			Assert.True(egg());
+
+			for (int i = 0; i < 300 && chicken.LocationX == start; i++)
+			{
+				host.Wait(1);
+			}
+			Assert.NotEqual(start, chicken.LocationX);
 		}
 
 		// ---- the ship and fish ----
