@@ -87,6 +87,7 @@ namespace CocosSharp
 
 		public void Tick(float seconds)
 		{
+			CCAudioEngine.SharedEngine.Advance(seconds);
 			if (RunningScene != null)
 			{
 				CCScheduler.Update(RunningScene, seconds);

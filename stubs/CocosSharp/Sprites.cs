@@ -272,10 +272,18 @@ namespace CocosSharp
 		}
 	}
 
-	/// <summary>Keeps what is playing, so a caller can see which track plays; no sound is made.</summary>
+	/// <summary>
+	/// Keeps what is playing, so a caller can see which track plays; no sound is made. The music
+	/// files are not here: each track stands for a silent one of TrackSeconds, which ends unless
+	/// it loops.
+	/// </summary>
 	public class CCAudioEngine
 	{
 		public static CCAudioEngine SharedEngine { get; } = new CCAudioEngine();
+
+		public float TrackSeconds { get; set; } = 180;
+		float played;
+		bool looping;
 
 		public string BackgroundMusic { get; private set; }
 		public bool BackgroundMusicPaused { get; private set; }
@@ -293,6 +301,17 @@ namespace CocosSharp
 		{
 			BackgroundMusic = fileName;
 			BackgroundMusicPaused = false;
+			played = 0;
+			looping = loop;
+		}
+
+		/// <summary>The director's frame: the playing track goes on, and ends at its length.</summary>
+		internal void Advance(float seconds)
+		{
+			if (BackgroundMusicPlaying && !looping && (played += seconds) >= TrackSeconds)
+			{
+				BackgroundMusic = null;
+			}
 		}
 
 		public void StopBackgroundMusic()
