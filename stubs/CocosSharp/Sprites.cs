@@ -281,7 +281,7 @@ namespace CocosSharp
 	{
 		public static CCAudioEngine SharedEngine { get; } = new CCAudioEngine();
 
-		public float TrackSeconds { get; set; } = 180;
+		const float TrackSeconds = 180;
 		float played;
 		bool looping;
 

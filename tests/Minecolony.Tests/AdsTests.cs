@@ -39,10 +39,7 @@ namespace Minecolony.Tests
 			Assert.Equal(1, ad.ShownCount);
 
 			// The shown ad is used up: the next request finds none and is dropped, not retried.
-			host.Back();
-			host.Wait(0.1f);
-			host.Tap(MenuTests.MenuX, MenuTests.PlayY);
-			host.Wait(1.1f);
+			BackToMenuAndPlay();
 			Assert.False(GameController.Scene.CanShowInterstital);
 			host.Pause();
 			host.Resume();
@@ -51,12 +48,17 @@ namespace Minecolony.Tests
 			Assert.Equal(1, ad.ShownCount);
 
 			// A resume into play loaded one, so the next Play shows it.
-			host.Back();
-			host.Wait(0.1f);
-			host.Tap(MenuTests.MenuX, MenuTests.PlayY);
-			host.Wait(1.1f);
+			BackToMenuAndPlay();
 			Assert.Equal(2, ad.ShownCount);
 			Assert.False(ad.IsLoaded);
+
+			void BackToMenuAndPlay()
+			{
+				host.Back();
+				host.Wait(0.1f);
+				host.Tap(MenuTests.MenuX, MenuTests.PlayY);
+				host.Wait(1.1f);
+			}
 		}
 	}
 }

@@ -44,15 +44,31 @@ namespace Minecolony.Tests
 		/// <summary>Empties the cells from x0 to x1 in the rows from y0 to y1.</summary>
 		static void Clear(int x0, int x1, int y0, int y1)
 		{
+			Fill(x0, x1, y0, y1, Blocks.Void);
+		}
+
+		/// <summary>Puts the block in the cells from x0 to x1 in the rows from y0 to y1.</summary>
+		static void Fill(int x0, int x1, int y0, int y1, Blocks block)
+		{
 			for (int x = x0; x <= x1; x++)
 			{
 				for (int y = y0; y <= y1; y++)
 				{
-					World.AddTileAt(x, y, Blocks.Void);
+					World.AddTileAt(x, y, block);
 				}
 			}
 			World.GetChunkAt(x0).UpdateCollisions();
 			World.GetChunkAt(x1).UpdateCollisions();
+		}
+
+		/// <summary>The chunks of the columns look for saplings, dirt and grass again at their next pass.</summary>
+		static void LookAgain(params int[] columns)
+		{
+			foreach (var x in columns)
+			{
+				typeof(Chunk).GetField("lastTimeTreeLocationUpdated", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance)
+					.SetValue(World.GetChunkAt(x), DateTime.MinValue);
+			}
 		}
 
 		/// <summary>
@@ -228,8 +244,7 @@ namespace Minecolony.Tests
 				}
 			}
 			// The chunk looks for saplings again at its next growth pass, as 15 s after the last look.
-			typeof(Chunk).GetField("lastTimeTreeLocationUpdated", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance)
-				.SetValue(World.GetChunkAt(px), DateTime.MinValue);
+			LookAgain(px);
 
 			host.Wait(51);
 			host.Stop();
@@ -238,16 +253,6 @@ namespace Minecolony.Tests
 			Assert.Contains(Blocks.Trunk, grown);
 			Assert.Contains(Blocks.Leafes, grown);
 			AssertNothingLogged();
-		}
-
-		/// <summary>The chunks of the columns look for dirt and grass again at their next pass.</summary>
-		static void LookAgain(params int[] columns)
-		{
-			foreach (var x in columns)
-			{
-				typeof(Chunk).GetField("lastTimeTreeLocationUpdated", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance)
-					.SetValue(World.GetChunkAt(x), DateTime.MinValue);
-			}
 		}
 
 		[Fact]
@@ -398,13 +403,8 @@ namespace Minecolony.Tests
 			int px = World.Player.LocationX;
 			// A fence keeps the chicken on the floor, out of water it could swim in, and its eggs
 			// out of the player's reach.
-			for (int y = row; y < row + 5; y++)
-			{
-				World.AddTileAt(px + 2, y, Blocks.Plank);
-				World.AddTileAt(px + 8, y, Blocks.Plank);
-			}
-			World.GetChunkAt(px + 2).UpdateCollisions();
-			World.GetChunkAt(px + 8).UpdateCollisions();
+			Fill(px + 2, px + 2, row, row + 4, Blocks.Plank);
+			Fill(px + 8, px + 8, row, row + 4, Blocks.Plank);
 			FreshPathMaps();
 			var chicken = new Chicken();
 			World.AddEntity(chicken, px + 5, row);
