@@ -15,7 +15,7 @@ namespace Minecolony.Example
 	{
 		public const float FrameSeconds = 1f / 60;
 
-		static Dictionary<(int, int, int, int), string> animationFrames;
+		static Dictionary<(int, int, int, int, bool), string> animationFrames;
 
 		List<CCPoint> lastTouches = new List<CCPoint>();
 		// True while the touch that closed an interstitial is down: it is not delivered.
@@ -258,7 +258,7 @@ namespace Minecolony.Example
 				return sprite.FrameName;
 			}
 			var r = sprite.TextureRectInPixels;
-			var key = Key(r.MinX, r.MinY, r.Size.Width, r.Size.Height);
+			var key = Key(r.MinX, r.MinY, r.Size.Width, r.Size.Height, sprite.FlipX);
 			string name;
 			if (AnimationFrames().TryGetValue(key, out name))
 			{
@@ -267,19 +267,20 @@ namespace Minecolony.Example
 			return string.Format(CultureInfo.InvariantCulture, "texture({0},{1},{2},{3})", key.Item1, key.Item2, key.Item3, key.Item4);
 		}
 
-		static (int, int, int, int) Key(float x, float y, float w, float h)
+		// A right-facing chain shares its rectangles with its left twin; the flip tells them apart.
+		static (int, int, int, int, bool) Key(float x, float y, float w, float h, bool flip)
 		{
-			return ((int)Math.Round(x), (int)Math.Round(y), (int)Math.Round(w), (int)Math.Round(h));
+			return ((int)Math.Round(x), (int)Math.Round(y), (int)Math.Round(w), (int)Math.Round(h), flip);
 		}
 
-		// Every frame rectangle of the achx files, to "<file without animations.achx>:<chain>".
-		static Dictionary<(int, int, int, int), string> AnimationFrames()
+		// Every frame rectangle and flip of the achx files, to "<file without animations.achx>:<chain>".
+		static Dictionary<(int, int, int, int, bool), string> AnimationFrames()
 		{
 			if (animationFrames != null)
 			{
 				return animationFrames;
 			}
-			var frames = new Dictionary<(int, int, int, int), string>();
+			var frames = new Dictionary<(int, int, int, int, bool), string>();
 			string folder = Path.Combine(AppContext.BaseDirectory, "Assets", "Content", "Animations");
 			if (Directory.Exists(folder))
 			{
@@ -294,7 +295,8 @@ namespace Minecolony.Example
 						foreach (var frame in chain.Elements("Frame"))
 						{
 							float left = Number(frame, "LeftCoordinate"), top = Number(frame, "TopCoordinate");
-							var key = Key(left, top, Number(frame, "RightCoordinate") - left, Number(frame, "BottomCoordinate") - top);
+							var key = Key(left, top, Number(frame, "RightCoordinate") - left, Number(frame, "BottomCoordinate") - top,
+								(bool)frame.Element("FlipHorizontal"));
 							if (!frames.ContainsKey(key))
 							{
 								frames[key] = chainName;

@@ -157,6 +157,9 @@ namespace Minecolony.Scenes
 			world.GameplayLayer = gameplayLayer;
 			world.BackgroundLayer = backgroundLayer;
 			world.Reload();
+			// Reload asks to rebuild only the items not yet on a strip (a loaded world's); the world
+			// kept after Back has them all, so every one is made again.
+			world.Inventory.UpdateInventory(true, true);
 			BuildHud(world);
 			StartPlaying();
 		}
@@ -262,7 +265,8 @@ namespace Minecolony.Scenes
 		void LeaveToMenu()
 		{
 			backToMenuRequested = false;
-			MC.Curr.Options.Node.Visible = false;
+			// As the options screen's own Back button, which saves the options.
+			MC.Curr.Options.BackButton_Click(null, EventArgs.Empty);
 			credits.Visible = false;
 			var world = World;
 			if (world != null && world.Player != null)

@@ -52,7 +52,7 @@ namespace Minecolony.Tests
 		}
 
 		[Fact]
-		public void MusicOffStopsTheMenuTrack()
+		public void MusicOffStopsTheMenuTrackAndThePhonesBackKeepsIt()
 		{
 			var host = Game.Start();
 			host.Tap(MenuX, OptionsY);
@@ -60,6 +60,19 @@ namespace Minecolony.Tests
 
 			Assert.Contains("label \"Music Off\"", host.Screen());
 			Assert.Null(CCAudioEngine.SharedEngine.BackgroundMusic);
+
+			// The phone's Back leaves the screen as its own Back button does.
+			host.Back();
+			host.Frame();
+			host.Stop();
+			var screen = host.Screen();
+			Assert.Contains("label \"Play\"", screen);
+			Assert.DoesNotContain("label \"Music Off\"", screen);
+
+			var next = Game.Restart();
+			Assert.Contains("music: none", next.Screen());
+			next.Tap(MenuX, OptionsY);
+			Assert.Contains("label \"Music Off\"", next.Screen());
 		}
 
 		[Fact]

@@ -64,7 +64,7 @@ namespace Minecolony.Entities.UI
 
         #region Methods
 
-        void BackButton_Click(object sender, EventArgs e)
+        internal void BackButton_Click(object sender, EventArgs e)
         {
             // Every handler checks Node.Visible, so taps while this screen is hidden change
             // nothing.
