@@ -468,7 +468,7 @@ namespace Minecolony.Tests
 		// ---- the colony ----
 
 		[Fact]
-		public void CitizensComeUpToTheDoorsAndGoToADoorAtNight()
+		public void CitizensComeUpToTheDoorsAndTheyAndLumberjacksGoToADoorAtNight()
 		{
 			var host = Game.NewWorld();
 			int row = Game.OnFlatLand(host);
@@ -500,6 +500,13 @@ namespace Minecolony.Tests
 			Assert.NotNull(citizen.Destination);
 			Assert.Equal(px + 6, citizen.Destination.X);
 			Assert.Equal(row, citizen.Destination.Y);
+
+			// A lumberjack's own night walk heads for the door's cell too, not the roof above it.
+			var lumberjack = new Lumberjack();
+			World.AddEntity(lumberjack, px + 2, row);
+			typeof(Lumberjack).GetMethod("GoHomeAction", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).Invoke(lumberjack, null);
+			Assert.Equal(px + 6, lumberjack.Destination.X);
+			Assert.Equal(row, lumberjack.Destination.Y);
 		}
 
 		[Fact]

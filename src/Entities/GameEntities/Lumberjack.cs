@@ -298,7 +298,7 @@ namespace Minecolony.Entities.GameEntities
                         X++;
                     }
                 }
-                GoToPoint(X, -1);
+                GoToPoint(X, Y);
                 return true;
             }
             return false;
