@@ -1491,6 +1491,9 @@ namespace Minecolony.Entities
                 {
                     var itemType = Assembly.GetExecutingAssembly().GetName().Name;
                     var newEntity = (GameEntity)Activator.CreateInstance(itemType, item.ItemType).Unwrap();
+                    // An item not yet shown on a strip (an NPC's never is) has no entity of its
+                    // own: the new one stands for it when the items are removed below.
+                    item.Entity = item.Entity ?? newEntity;
                     // Crafting tools are neither dropped nor removed, so they stay in the
                     // inventory.
                     if(!(newEntity is CraftingTool))

@@ -21,6 +21,8 @@ namespace Minecolony.Tests
 		/// <summary>A new start of the program, with the saves of the one before.</summary>
 		public static Host Restart()
 		{
+			// A new process starts with none of the last one's work on the pool still running.
+			WaitForSaves();
 			Utils.MC.Curr.World = null;
 			var host = new Host();
 			host.Start();

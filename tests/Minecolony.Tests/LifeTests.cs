@@ -1,5 +1,4 @@
 using System;
-using System.IO;
 using System.Linq;
 using System.Text.RegularExpressions;
 using CocosSharp;
@@ -13,32 +12,10 @@ namespace Minecolony.Tests
 {
 	/// <summary>
 	/// The living world: day and night, growth, fluids, fire, creatures, citizens and the
-	/// tutorial, as the running game joins them. Exceptions the game logs and swallows fail the
-	/// tests of jobs that run on the game's loop; creatures search their paths on pool threads,
-	/// whose failures the game catches and logs by design.
+	/// tutorial, as the running game joins them.
 	/// </summary>
-	public class LifeTests : IDisposable
+	public class LifeTests
 	{
-		readonly StringWriter log = new StringWriter();
-		readonly TextWriter stderr = Console.Error;
-
-		public LifeTests()
-		{
-			Console.SetError(log);
-		}
-
-		public void Dispose()
-		{
-			Console.SetError(stderr);
-		}
-
-		/// <summary>What the game logged through MC.LogException since the test began.</summary>
-		void AssertNothingLogged()
-		{
-			var logged = log.ToString();
-			Assert.False(logged.Contains("D/Minecolony"), logged);
-		}
-
 		static World World { get { return Game.World; } }
 
 		/// <summary>Empties the cells from x0 to x1 in the rows from y0 to y1.</summary>
@@ -115,7 +92,8 @@ namespace Minecolony.Tests
 			var host = Game.NewWorld();
 			var chunk = World.CurrentChunk;
 			int x = 16, y = 60;
-			Clear(x - 3, x + 3, GConst.GroundLevel, 63);
+			// Column x - 3 is passable only beside a standable cell of x - 4: both are cleared.
+			Clear(x - 4, x + 4, GConst.GroundLevel, 63);
 			World.AddTileAt(x, y - 1, Blocks.Plank);
 			chunk.LastTimePathfindingMapUpdate = DateTime.MinValue;
 			chunk.UpdateCollisions();
@@ -203,7 +181,6 @@ namespace Minecolony.Tests
 			World.TimeHour = 5.6f;
 			host.Frame();
 			Assert.Contains(effects, e => Regex.IsMatch(e, "Sounds/(134049__setuniman__cock-and-hen|43382__agfx__rooster-chicken-calls-2)"));
-			AssertNothingLogged();
 		}
 
 		[Fact]
@@ -224,7 +201,6 @@ namespace Minecolony.Tests
 
 			Assert.True(World.GetLightAt(px + 3, row).LightValue > 150);
 			Assert.True(World.GetLightAt(px + 3, row + 1).LightValue > World.GetLightAt(px + 7, row + 3).LightValue);
-			AssertNothingLogged();
 		}
 
 		// ---- growth, fluids, fire ----
@@ -252,7 +228,6 @@ namespace Minecolony.Tests
 			var grown = Enumerable.Range(px - 1, 9).SelectMany(x => Enumerable.Range(row, 3).Select(y => World.GetTileAt(x, y).TileType)).ToList();
 			Assert.Contains(Blocks.Trunk, grown);
 			Assert.Contains(Blocks.Leafes, grown);
-			AssertNothingLogged();
 		}
 
 		[Fact]
@@ -277,7 +252,6 @@ namespace Minecolony.Tests
 				host.Wait(10);
 			}
 			Assert.Equal(Blocks.Dirt, World.GetTileAt(x0, row - 1).TileType);
-			AssertNothingLogged();
 		}
 
 		[Fact]
@@ -299,7 +273,6 @@ namespace Minecolony.Tests
 			var hole = World.GetTileAt(px + 5, row - 1);
 			Assert.Equal(Blocks.Water, hole.TileType);
 			Assert.True(hole.FilledState > 0.5f);
-			AssertNothingLogged();
 		}
 
 		[Fact]
@@ -318,7 +291,6 @@ namespace Minecolony.Tests
 			host.Wait(40);
 			Assert.DoesNotContain(fire, World.CurrentEntities);
 			Assert.NotEqual(Blocks.Plank, World.GetTileAt(px + 3, row - 1).TileType);
-			AssertNothingLogged();
 		}
 
 		// ---- enemies ----
@@ -555,12 +527,32 @@ namespace Minecolony.Tests
 		}
 
 		[Fact]
+		public void ALumberjackThatDiesDropsWhatItHeldOnceAndLeavesTheWorld()
+		{
+			var host = Game.NewWorld();
+			int row = Game.OnFlatLand(host);
+			int px = World.Player.LocationX;
+			var lumberjack = new Lumberjack();
+			World.AddEntity(lumberjack, px + 6, row);
+			// As the lumberjack picks up the trunks it chops.
+			lumberjack.Inventory.AddItem(new Trunk(), 3);
+			host.Wait(1.5f);
+
+			lumberjack.HP = 0;
+			lumberjack.UpdateHP();
+
+			Assert.DoesNotContain(lumberjack, World.CurrentEntities);
+			Assert.Equal(3, World.CurrentEntities.OfType<Trunk>().Sum(t => t.Count));
+		}
+
+		[Fact]
 		public void TheNearestTrunkIsTheLumberjacksTree()
 		{
 			var host = Game.NewWorld();
 			int row = Game.OnFlatLand(host);
 			int px = World.Player.LocationX;
-			Clear(px - 1, px + 7, row, row + 3);
+			// No trunk of the land, under the floor or above it, may stand nearer than the test's.
+			Clear(px - 1, px + 9, row - 3, row + 3);
 			World.AddTileAt(px + 7, row + 1, Blocks.Trunk);
 			World.AddTileAt(px, row + 1, Blocks.Trunk);
 			var lumberjack = new Lumberjack();

@@ -1,6 +1,5 @@
 using System;
 using System.IO;
-using System.Linq;
 using CocosSharp;
 using Minecolony.Entities;
 using Xunit;
@@ -17,8 +16,11 @@ namespace Minecolony.Tests
 			var world = Game.World;
 			var chunk = world.CurrentChunk;
 			// A solid cell (x, y) underground whose mirror cell (x, x) is solid too.
-			var (x, y) = Enumerable.Range(1, 9).SelectMany(i => Enumerable.Range(10, 20).Select(j => (i, j)))
-				.First(c => chunk.solidVoidMap[c.i, c.j] && chunk.solidVoidMap[c.i, c.i]);
+			int x = 5, y = 20;
+			world.AddTileAt(x, y, Blocks.Stone);
+			world.AddTileAt(x, x, Blocks.Stone);
+			chunk.UpdateCollisions();
+			Assert.True(chunk.solidVoidMap[x, y]);
 
 			world.CreateBackgroundTile(chunk, world.GetTileAt(x, y), x, y, true, Blocks.Plank);
 
