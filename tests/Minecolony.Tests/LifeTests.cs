@@ -225,7 +225,9 @@ namespace Minecolony.Tests
 			host.Wait(51);
 			host.Stop();
 
-			var grown = Enumerable.Range(px - 1, 9).SelectMany(x => Enumerable.Range(row, 3).Select(y => World.GetTileAt(x, y).TileType)).ToList();
+			// A sapling's leaf grows in the cell above it, pushed up as the trunk grows on: the two
+			// cleared rows above the saplings count too.
+			var grown = Enumerable.Range(px - 1, 9).SelectMany(x => Enumerable.Range(row, 5).Select(y => World.GetTileAt(x, y).TileType)).ToList();
 			Assert.Contains(Blocks.Trunk, grown);
 			Assert.Contains(Blocks.Leafes, grown);
 		}
@@ -487,7 +489,9 @@ namespace Minecolony.Tests
 			var host = Game.NewWorld();
 			int row = Game.OnFlatLand(host);
 			int px = World.Player.LocationX;
-			Clear(px + 2, px + 9, row, row + 5);
+			// No trunk of the land, under the floor or above it, may stand nearer than the test's.
+			Fill(px + 2, px + 10, row - 3, row - 1, Blocks.Plank);
+			Clear(px + 2, px + 10, row, row + 5);
 			for (int y = row; y < row + 4; y++)
 			{
 				World.AddTileAt(px + 9, y, Blocks.Trunk);
