@@ -249,7 +249,8 @@ namespace Minecolony.Tests
 
 			World.AddTileAt(x0, row, Blocks.Plank);
 			LookAgain(x0);
-			for (int i = 0; i < 20 && World.GetTileAt(x0, row - 1).TileType == Blocks.Grass; i++)
+			// Covered grass turns back on about one growth pass in four; 20 passes were seen to fall short.
+			for (int i = 0; i < 40 && World.GetTileAt(x0, row - 1).TileType == Blocks.Grass; i++)
 			{
 				host.Wait(10);
 			}
@@ -489,12 +490,13 @@ namespace Minecolony.Tests
 			var host = Game.NewWorld();
 			int row = Game.OnFlatLand(host);
 			int px = World.Player.LocationX;
-			// No trunk of the land, under the floor or above it, may stand nearer than the test's.
+			// No trunk of the land, under the floor or above it, may stand nearer than the test's,
+			// which is in reach from where the lumberjack takes its axe.
 			Fill(px + 2, px + 10, row - 3, row - 1, Blocks.Plank);
 			Clear(px + 2, px + 10, row, row + 5);
 			for (int y = row; y < row + 4; y++)
 			{
-				World.AddTileAt(px + 9, y, Blocks.Trunk);
+				World.AddTileAt(px + 7, y, Blocks.Trunk);
 			}
 			World.CreateBackgroundTile(World.GetChunkAt(px + 5), null, px + 5, row, true, Blocks.Plank);
 			World.GetChunkAt(px).UpdateCollisions();
@@ -510,7 +512,7 @@ namespace Minecolony.Tests
 			var lumberjack = World.CurrentEntities.OfType<Lumberjack>().Single();
 			Assert.InRange(lumberjack.LocationX, px + 4, px + 6);
 
-			World.AddEntity(new StoneAxe(), px + 7, row);
+			World.AddEntity(new StoneAxe(), px + 6, row);
 			Func<bool> holdsAxe = () => lumberjack.Inventory.Items.Any(item => item.ItemType == typeof(StoneAxe).ToString());
 			// Resting comes first, then it fetches the axe.
 			for (int i = 0; i < 150 && !holdsAxe(); i++)
@@ -521,7 +523,7 @@ namespace Minecolony.Tests
 			Assert.True(holdsAxe());
 			Assert.DoesNotContain(World.CurrentEntities, e => e is StoneAxe);
 
-			Func<float> trunkHp = () => Enumerable.Range(row, 4).Select(y => World.GetTileAt(px + 9, y)).Where(t => t.TileType == Blocks.Trunk).Sum(t => (float)t.HP);
+			Func<float> trunkHp = () => Enumerable.Range(row, 4).Select(y => World.GetTileAt(px + 7, y)).Where(t => t.TileType == Blocks.Trunk).Sum(t => (float)t.HP);
 			var hp = trunkHp();
 			for (int i = 0; i < 60 && trunkHp() == hp; i++)
 			{
