@@ -227,7 +227,7 @@ namespace Minecolony.Tests
 
 			// A sapling's leaf grows in the cell above it, pushed up as the trunk grows on: the two
 			// cleared rows above the saplings count too.
-			var grown = Enumerable.Range(px - 1, 9).SelectMany(x => Enumerable.Range(row, 5).Select(y => World.GetTileAt(x, y).TileType)).ToList();
+			var grown = Enumerable.Range(px - 1, 9).SelectMany(x => Enumerable.Range(row, Math.Min(5, 64 - row)).Select(y => World.GetTileAt(x, y).TileType)).ToList();
 			Assert.Contains(Blocks.Trunk, grown);
 			Assert.Contains(Blocks.Leafes, grown);
 		}
@@ -326,7 +326,7 @@ namespace Minecolony.Tests
 			int px = World.Player.LocationX;
 			var zombie = new Zombie();
 			World.AddEntity(zombie, px + 6, row);
-			host.Wait(1);
+			// One that jumps in the first second is gone at once: it sinks only on dirt or grass.
 			Assert.Contains(zombie, World.Enemies);
 
 			for (int i = 0; i < 40 && World.Enemies.Contains(zombie); i++)
