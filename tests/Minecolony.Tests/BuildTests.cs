@@ -37,10 +37,14 @@ namespace Minecolony.Tests
 			host.Wait(1.5f);
 		}
 
-		/// <summary>Taps the item's slot on the strip where it is shown.</summary>
+		/// <summary>
+		/// Taps the item's slot on the strip where it is shown, once the strip (rebuilt on a pool
+		/// thread) has put it in its slot: before that it may stand on the hammer's.
+		/// </summary>
 		public static void TapItem<T>(Host host)
 		{
 			var item = Inventory.Items.First(x => x.ItemType == typeof(T).ToString());
+			Until(host, () => item.Entity != null && item.Index > 0 && item.Entity.Node.PositionX == item.Index * 100, 3);
 			var at = Inventory.ItemsNode.PositionWorldspace;
 			host.Tap(2 * (at.X + item.Entity.Node.PositionX), 720 - 2 * at.Y);
 		}
