@@ -542,6 +542,7 @@ namespace Minecolony.Tests
 			World.AddEntity(lumberjack, px + 6, row);
 			// As the lumberjack picks up the trunks it chops.
 			lumberjack.Inventory.AddItem(new Trunk(), 3);
+			// An entity dies only after more than a second in the world.
 			host.Wait(1.5f);
 
 			lumberjack.HP = 0;
