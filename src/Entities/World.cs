@@ -760,7 +760,8 @@ namespace Minecolony.Entities
             CurrentChunk.UpdateLightmap(true);
 
             Inventory.Initialize();
-            Inventory.UpdateInventory(true);
+            // Every item is made again: the world kept after Back has its items off the new strip.
+            Inventory.UpdateInventory(true, true);
             Inventory.ShowInv = true;
             Inventory.Owner = MC.Curr.World.Player;
 

@@ -157,9 +157,6 @@ namespace Minecolony.Scenes
 			world.GameplayLayer = gameplayLayer;
 			world.BackgroundLayer = backgroundLayer;
 			world.Reload();
-			// Reload asks to rebuild only the items not yet on a strip (a loaded world's); the world
-			// kept after Back has them all, so every one is made again.
-			world.Inventory.UpdateInventory(true, true);
 			BuildHud(world);
 			StartPlaying();
 		}
