@@ -485,19 +485,22 @@ namespace Minecolony.Tests
 		}
 
 		[Fact]
-		public void ACitizenAtALumberjackFrameTakesAStoneAxeAndChopsTheNearestTree()
+		public void ACitizenAtALumberjackFrameTakesAStoneAxeAndFellsTheNearestTreesInTurn()
 		{
 			var host = Game.NewWorld();
 			int row = Game.OnFlatLand(host);
 			int px = World.Player.LocationX;
-			// No trunk of the land, under the floor or above it, may stand nearer than the test's,
-			// which is in reach from where the lumberjack takes its axe.
+			// No trunk of the land, under the floor or above it, may stand nearer than the test's two,
+			// which are in reach from where the lumberjack takes its axe.
 			Fill(px + 2, px + 10, row - 3, row - 1, Blocks.Plank);
 			Clear(px + 2, px + 10, row, row + 5);
 			for (int y = row; y < row + 4; y++)
 			{
 				World.AddTileAt(px + 7, y, Blocks.Trunk);
 			}
+			// A second tree in reach, felled after the first.
+			World.AddTileAt(px + 3, row, Blocks.Trunk);
+			World.AddTileAt(px + 3, row + 1, Blocks.Trunk);
 			World.CreateBackgroundTile(World.GetChunkAt(px + 5), null, px + 5, row, true, Blocks.Plank);
 			World.GetChunkAt(px).UpdateCollisions();
 			FreshPathMaps();
@@ -523,13 +526,14 @@ namespace Minecolony.Tests
 			Assert.True(holdsAxe());
 			Assert.DoesNotContain(World.CurrentEntities, e => e is StoneAxe);
 
-			Func<float> trunkHp = () => Enumerable.Range(row, 4).Select(y => World.GetTileAt(px + 7, y)).Where(t => t.TileType == Blocks.Trunk).Sum(t => (float)t.HP);
-			var hp = trunkHp();
-			for (int i = 0; i < 60 && trunkHp() == hp; i++)
+			Func<int> trunks = () => new[] { px + 3, px + 7 }.SelectMany(x => Enumerable.Range(row, 4).Select(y => World.GetTileAt(x, y))).Count(t => t.TileType == Blocks.Trunk);
+			// It chops once every 375 ms of the wall clock.
+			host.RealTime = true;
+			for (int i = 0; i < 90 && trunks() > 0; i++)
 			{
 				host.Wait(1);
 			}
-			Assert.True(trunkHp() < hp);
+			Assert.Equal(0, trunks());
 		}
 
 		[Fact]

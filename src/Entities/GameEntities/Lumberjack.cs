@@ -101,14 +101,14 @@ namespace Minecolony.Entities.GameEntities
 
         /// <summary>
         /// Digs at ActionPoint with the selected item every step; a zero point or a dig that hits
-        /// no tile counts as a felled or lost tree.
+        /// no tile it can break counts as a felled or lost tree.
         /// </summary>
         private void ChopTree()
         {
 
             var result = MC.Curr.World.DoAction(this, ActionTypes.Dig, ActionPoint, Inventory.CurrentItem);
             Punch(ActionPoint);
-            if (ActionPoint == CCPoint.Zero || result.AffectedTile == null)
+            if (ActionPoint == CCPoint.Zero || result.AffectedTile == null || result.StopAction)
             {
                 State = LumberjackState.FindAxe;
                 CancelJob();
