@@ -111,7 +111,8 @@ namespace Minecolony
 								File.Copy(filePath, filePath + ".bak", true);
 							}
 
-							using(Stream stream = File.OpenWrite(filePath))
+							// Create empties an existing file, so a shorter save leaves no old bytes.
+							using(Stream stream = File.Create(filePath))
 							{
 								formatter.Serialize(stream, obj);
 							}

@@ -80,17 +80,20 @@ namespace Minecolony.Entities
                 AssignAnimation(seconds);
 
                 // Follow the path only while the node index is inside the list; an index past the
-                // end falls through to the branch that picks a new destination.
-                if (this.Destination != null && this.CurrentPath != null && this.CurrentPath.Count > 0 && this.CurrentPathNode >= 0 && this.CurrentPathNode < this.CurrentPath.Count)
+                // end falls through to the branch that picks a new destination. Both are read once,
+                // as a search on the pool may swap in a new path meanwhile.
+                var path = this.CurrentPath;
+                var pathNode = this.CurrentPathNode;
+                if (this.Destination != null && path != null && path.Count > 0 && pathNode >= 0 && pathNode < path.Count)
                 {
                     this.IsIdle = false;
-                    var currentNode = this.CurrentPath[this.CurrentPathNode];
+                    var currentNode = path[pathNode];
 
                     if(MC.Curr.ShowDebugPathfinding){
                         var cnk = MC.Curr.World.GetChunkAt(this.Location.X);
                         cnk.ClearDebugDraw();
-                        for(int i = this.CurrentPathNode; i < this.CurrentPath.Count; i++){
-                            cnk.DrawDebugTile(this.CurrentPath[i]);
+                        for(int i = pathNode; i < path.Count; i++){
+                            cnk.DrawDebugTile(path[i]);
                         }
                     }
                     // Path nodes are tile coordinates, so a node above the current row means a
@@ -182,7 +185,7 @@ namespace Minecolony.Entities
         /// </summary>
         private void FixLocation(ref Point location, int mapWidth)
         {
-            if (location.X > mapWidth)
+            if (location.X >= mapWidth)
             {
                 location.X = mapWidth - 1;
             }
@@ -204,8 +207,10 @@ namespace Minecolony.Entities
         {
             try
             {
+                // Read once: the update loop may clear the destination while this search runs.
+                var destination = this.Destination;
                 //if there is not enough map, don't start pathfinding
-                if(Math.Abs(this.Destination.X - this.Location.X) >= 31){
+                if(destination == null || Math.Abs(destination.X - this.Location.X) >= 31){
                     return;
                 }
                 var pathmap = MC.Curr.World.GetPathfindingmap(this.Location.X);
@@ -215,7 +220,7 @@ namespace Minecolony.Entities
                     // Positions are shifted into the map's local columns by subtracting its
                     // starting world X.
                     Point pos = new Point(this.Location.X - mapx, this.Location.Y);
-                    Point dest = new Point(this.Destination.X - mapx, this.Destination.Y);
+                    Point dest = new Point(destination.X - mapx, destination.Y);
 
                     int genWidth = 96;
 
@@ -224,10 +229,12 @@ namespace Minecolony.Entities
 
                     var pf = new PathFinder(new SearchParameters(pos, dest, pathmap.Map, mapx));
 
-                    this.CurrentPath = pf.FindPath();
+                    var path = pf.FindPath();
                     this.failsTravelCount = 0;
-                    // Starts at index 1, taken to be the tile the animal already occupies.
+                    // Starts at index 1, taken to be the tile the animal already occupies; set
+                    // before the path is swapped in.
                     this.CurrentPathNode = 1;
+                    this.CurrentPath = path;
                 }
             }
             catch (Exception ex)

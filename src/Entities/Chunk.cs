@@ -925,8 +925,8 @@ namespace Minecolony.Entities
 
         private void UpdateFlora(float seconds)
         {
-            // Every 10 seconds a flora pass is queued on the thread pool, so the frame callback
-            // never does the scan itself.
+            // Every 10 seconds a flora pass runs here, on the frame thread, which is the one that
+            // reads and draws the map, tiles and nodes the pass changes.
             updateTreesTimer += seconds;
             if (updateTreesTimer > 10)
             {
@@ -934,7 +934,7 @@ namespace Minecolony.Entities
 
                 try
                 {
-                    ThreadPool.QueueUserWorkItem(o => { UpdateFlora(false); });
+                    UpdateFlora(false);
                 }
                 catch (Exception e)
                 {

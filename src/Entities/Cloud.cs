@@ -61,7 +61,8 @@ namespace Minecolony.Entities
             this.Node.PositionX += Speed;
             this.Node.ScaleX += 0.01f * Speed;
             this.Node.ScaleY += 0.002f * Speed;
-            this.Opacity -= 0.05f;
+            // Fades to nothing and stays there until it respawns.
+            this.Opacity = Math.Max(0, this.Opacity - 0.05f);
             this.Sprite.Opacity = (byte)(this.Opacity);
             
             // Past x 700 the cloud respawns at x -100, off the left edge, at full opacity and a
@@ -69,7 +70,8 @@ namespace Minecolony.Entities
             if (this.Node.PositionX > 700)
             {
                 this.Opacity = 255;
-                this.Node.ScaleX = Size;
+                // The sprite already holds the Size scale.
+                this.Node.ScaleX = 1;
                 this.Node.ScaleY = 1;
                 this.Node.PositionY = CCRandom.GetRandomFloat(180, 360f);
                 this.Node.PositionX = -100;

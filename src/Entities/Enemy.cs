@@ -95,16 +95,14 @@ namespace Minecolony.Entities
             {
                 this.DestinationSet = true;
                 int locX = Location.GetLocX(player.Node.PositionX);
-                // The row is computed with GetLocX, so it follows whatever that method does for a
-                // Y coordinate.
-                int locY = Location.GetLocX(player.Node.PositionY);
+                int locY = Location.GetLocY(player.Node.PositionY);
              
                 this.GoToPoint(locX, locY, false);
                 if (this.CurrentPath == null || this.CurrentPath.Count == 0)
                 {
-                    // With no path found, a direct destination is only used when this comparison
-                    // is under 10.
-                    if (Math.Abs(locX - this.LocationY) < 10)
+                    // With no path found, a direct destination is only used when the player is
+                    // under 10 columns away.
+                    if (Math.Abs(locX - this.LocationX) < 10)
                     {
                         this.Destination = new Location(locX, locY);
                         move = true;

@@ -332,9 +332,9 @@ namespace Minecolony.Entities
             {
                 if (this.Sprite != null)
                 {
-                    // Width is the right edge of the current frame's texture rectangle in pixels,
-                    // so it changes as animation frames change.
-                    return this.Sprite.SpriteFrame.TextureRectInPixels.MaxX;
+                    // Width is the width of the current frame's texture rectangle in pixels, so it
+                    // changes as animation frames change.
+                    return this.Sprite.SpriteFrame.TextureRectInPixels.Size.Width;
                 }
                 return 28.8f;
             }
@@ -553,6 +553,7 @@ namespace Minecolony.Entities
                     if (this.originalLightEmitting != null)
                     {
                         this.LightEmitting = this.originalLightEmitting;
+                        this.originalLightEmitting = null;
                         if (this.fireEmiter != null)
                         {
                             this.StopAllFire();
@@ -603,15 +604,21 @@ namespace Minecolony.Entities
         {
             // Living entities lose 2 HP per second of burning with one hit sound; other objects
             // lose 2 HP silently; Fire entities take no damage.
+            // An entity that the first hit kills is disposed: its node is back in the pool, so
+            // neither the second hit nor the flames may touch it.
             if (this is LivingEntity)
             {
                 this.Hit(null, null, true);
-                this.Hit(null, null, false);
+                if (!this.disposedValue) this.Hit(null, null, false);
             }
             else if (!(this is Fire))
             {
                 this.Hit(null, null, false);
-                this.Hit(null, null, false);
+                if (!this.disposedValue) this.Hit(null, null, false);
+            }
+            if (this.disposedValue)
+            {
+                return;
             }
 
             this.fireEmiter = new CCParticleFire(new CCPoint(0,0), CCEmitterMode.Gravity);
@@ -624,9 +631,12 @@ namespace Minecolony.Entities
             this.fireEmiter.SpeedVar = 5;
             this.fireEmiter.AutoRemoveOnFinish = true;
             this.Node.AddChild(this.fireEmiter, 256);
-            // This overwrites the saved light on each burn tick, so after the second tick the
-            // saved light is already the fire light.
-            this.originalLightEmitting = this.LightEmitting;
+            // The light from before the fire is saved at the first burn tick only; later ticks
+            // would save the fire light.
+            if (this.originalLightEmitting == null)
+            {
+                this.originalLightEmitting = this.LightEmitting;
+            }
             this.LightEmitting = new Light(new CCColor3B(255, 190, 0), 255);
 
 
@@ -1042,6 +1052,7 @@ namespace Minecolony.Entities
                         if (zOrderBeforeInWater != 0)
                         {
                             this.Node.ZOrder = zOrderBeforeInWater;
+                            zOrderBeforeInWater = 0;
                             if (this is Player)
                             {
                                 MC.Curr.World.PlayerNode.ZOrder = 999999;
@@ -1124,8 +1135,9 @@ namespace Minecolony.Entities
         {
             if (this.Node != null)
             {
-                // StopAllActions clears actions; the PerformActivity schedule is a separate thing.
+                // StopAllActions clears actions; the PerformActivity schedule is stopped apart.
                 this.Node.StopAllActions();
+                this.Node.Unschedule(this.PerformActivity);
             }
 
         }

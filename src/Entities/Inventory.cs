@@ -385,7 +385,9 @@ namespace Minecolony.Entities
 				// 0 when emptied or absent.
 				itm.Count -= count;
 				if (itm.Count <= 0) {
-					Items.Remove(itm);
+					lock (MC.LockObj) {
+						Items.Remove(itm);
+					}
 					CurrentlySelectedIndex = -1;
 					UpdateInventory(true, true);
 					itm.Count = 0;

@@ -39,6 +39,22 @@ namespace Minecolony.Entities
             }
         }
 
+        /// <summary>The channels carry the colour as it is now, blended or copied alike.</summary>
+        [System.Runtime.Serialization.OnSerializing]
+        void OnSerializing(System.Runtime.Serialization.StreamingContext context)
+        {
+            R = LightColor.R;
+            G = LightColor.G;
+            B = LightColor.B;
+        }
+
+        /// <summary>A read light gets its colour back from the channels.</summary>
+        [System.Runtime.Serialization.OnDeserialized]
+        void OnDeserialized(System.Runtime.Serialization.StreamingContext context)
+        {
+            LightColor = Drawing.Color.FromArgb(R, G, B);
+        }
+
         public Light(CCColor3B c , int value)
         {
             R = c.R;
@@ -190,8 +206,9 @@ namespace Minecolony.Entities
             if (this.LightColor.R != 0 || this.LightColor.G != 0 || this.LightColor.B != 0)
             {
                 var sum = this.LightValue + otherLight.LightValue;
-                // Uses the already blended LightValue, not the value from before this call.
-                var proportion = this.LightValue / sum;
+                // The other light's share of the sum (with this light's already blended value)
+                // moves the colour toward the other's, so the stronger light keeps its colour.
+                var proportion = otherLight.LightValue / sum;
 
                 Xna.Color pColor = Xna.Color.Lerp(start, finish, proportion);
                 LightColor = Drawing.Color.FromArgb(pColor.R, pColor.G, pColor.B);

@@ -191,9 +191,8 @@ namespace Minecolony.Entities
 
         void FixLocation(ref Microsoft.Xna.Framework.Point location, int mapWidth)
         {
-            // An X of exactly mapWidth is not caught by the ">" test and is passed on unclamped;
-            // only larger values become mapWidth - 1.
-            if (location.X > mapWidth)
+            // Columns from mapWidth on become mapWidth - 1, the last column of the map.
+            if (location.X >= mapWidth)
             {
                 location.X = mapWidth - 1;
             }
@@ -231,7 +230,13 @@ namespace Minecolony.Entities
                 {
                     timeSinceLastPathfinding = 0;
                 }
-                int distance = Math.Abs(Destination.X - (int)LocationX);
+                // Read once: the game thread may reset the destination while this search runs.
+                var destination = Destination;
+                if (destination == null)
+                {
+                    return;
+                }
+                int distance = Math.Abs(destination.X - (int)LocationX);
                 var localMap = MC.Curr.World.GetPathfindingmap(LocationX);
                 if (localMap != null)
                 {
@@ -241,7 +246,7 @@ namespace Minecolony.Entities
                     // Points are in map-local columns: a world X of 130 with a map starting at 96
                     // gives column 34.
                     var myLoc = new Microsoft.Xna.Framework.Point(LocationX - startChunkX, LocationY);
-                    var aGoal = new Microsoft.Xna.Framework.Point(Destination.X - startChunkX, Destination.Y);
+                    var aGoal = new Microsoft.Xna.Framework.Point(destination.X - startChunkX, destination.Y);
 
                     // The local pathfinding map is taken as 96 columns wide, and FixLocation
                     // clamps both ends of the search to it.
@@ -251,7 +256,10 @@ namespace Minecolony.Entities
                     FixLocation(ref aGoal, mapWidth);
 
                     var pF = new PathFinder(new SearchParameters(myLoc, aGoal, finalMap.Map, startChunkX));
-                    CurrentPath = pF.FindPath();
+                    var path = pF.FindPath();
+                    // A fresh path restarts at its first node, set before the path is swapped in.
+                    CurrentPathNode = 0;
+                    CurrentPath = path;
                     // An empty path leaves DestinationSet false, which lets PerformPathfinding ask
                     // for a new destination after its retry delay.
                     if(CurrentPath.Count > 0)
@@ -263,9 +271,8 @@ namespace Minecolony.Entities
                         DestinationSet = false;
                     }
 
-                    // A fresh path restarts at its first node with the failure count cleared.
+                    // The failure count starts again with the fresh path.
                     failsTravelCount = 0;
-					CurrentPathNode = 0;
                 }
             }
             catch(Exception ex)
@@ -323,20 +330,23 @@ namespace Minecolony.Entities
                 }
 				if(IsInWater)
 				{
-					// Once an entity has been in water, the interval stays at 2 seconds, since
-					// nothing here sets it back to 0.4.
+					// In water the sounds come every 2 seconds, on land every 0.4.
 					footstepsFreq = 2f;
 				}
-                // The lookup uses the player's current chunk, so entities standing in another
-                // chunk read the tile from that chunk.
-                var currBlock = MC.Curr.World.CurrentChunk.GetTileAt(LocationX, LocationY - 1);
+				else
+				{
+					footstepsFreq = 0.4f;
+				}
+                // The tile under the entity, in whichever chunk it stands; none outside the
+                // loaded land.
+                var currBlock = MC.Curr.World.GetTileAt(LocationX, LocationY - 1);
                 // Stepping onto a different block type pushes the timer past any interval, so the
                 // first step on a new surface sounds at once.
-                if(lastFootstepBlockType == Blocks.Air || currBlock.TileType != lastFootstepBlockType)
+                if(lastFootstepBlockType == Blocks.Air || currBlock == null || currBlock.TileType != lastFootstepBlockType)
                 {
                     footstepsTimer = 10f;
                 }
-                lastFootstepBlockType = currBlock.TileType;
+                lastFootstepBlockType = currBlock == null ? Blocks.Air : currBlock.TileType;
                 // force plays the sound regardless of the timer; landing after a fall uses it.
                 if (footstepsTimer > footstepsFreq || force)
                 {
@@ -475,11 +485,14 @@ namespace Minecolony.Entities
             if (!DoingAction)
             {
                 // Follows the current path only while the node index is inside it; otherwise the
-                // branch below decides whether to idle or ask for a new destination.
-                if (Destination != null && CurrentPath != null && CurrentPath.Count > 0 && CurrentPathNode >= 0 && CurrentPathNode < CurrentPath.Count)
+                // branch below decides whether to idle or ask for a new destination. Both are read
+                // once, as a search on the pool may swap in a new path meanwhile.
+                var path = CurrentPath;
+                var pathNode = CurrentPathNode;
+                if (Destination != null && path != null && path.Count > 0 && pathNode >= 0 && pathNode < path.Count)
                 {
                     IsIdle = false;
-                    var stepDest = CurrentPath[CurrentPathNode];                    
+                    var stepDest = path[pathNode];                    
 
                     // Jumps when the next node is higher and either a solid foreground tile blocks
                     // the way or the entity moved under 2 units in the last second.
@@ -847,11 +860,11 @@ namespace Minecolony.Entities
 
 			int wayDir = diffX > 0 ? 1 : -1;
 			var nextChunk = MC.Curr.World.GetChunkAt(LocationX + wayDir);
-			// The chunk for the next column is used without a null check.
-			var isSolid = nextChunk.IsSolid(nextChunk.GetLocalX(LocationX + wayDir), LocationY + 1);
+			// A column whose chunk is not loaded is neither solid nor standable.
+			var isSolid = nextChunk != null && nextChunk.IsSolid(nextChunk.GetLocalX(LocationX + wayDir), LocationY + 1);
 			if (Math.Abs(diffX) > 32)
             {
-                var canStandInNextLoc = nextChunk.CanStandIn(LocationX + wayDir, LocationY + 1);
+                var canStandInNextLoc = nextChunk != null && nextChunk.CanStandIn(LocationX + wayDir, LocationY + 1);
                 if (DesiredLocationSet() || isPlayer)
                 {
                     var desiredLocation = new Location(DesiredLocation);

@@ -177,9 +177,8 @@ namespace Minecolony.Entities
         }
 
         /// <summary>
-        /// Starts from 15 with four bits set, then clears 4 for a left neighbour, 8 for a right one
-        /// and 2 for one below; nothing clears the top bit. Left and bottom neighbours give 15 - 4
-        /// - 2 = 9.
+        /// Starts from 15 with four bits set, then clears 4 for a left neighbour, 8 for a right one,
+        /// 2 for one below and 1 for one above. Left and bottom neighbours give 15 - 4 - 2 = 9.
         /// </summary>
         private void CalculateReposition(ref Collision col)
         {
@@ -205,6 +204,11 @@ namespace Minecolony.Entities
                 if (HasCollisionAt(col, Direction.Bottom))
                 {
                     renderVal -= 2;
+                }
+
+                if (HasCollisionAt(col, Direction.Top))
+                {
+                    renderVal -= 1;
                 }
 
                 col.Directions = (Directions)renderVal;
@@ -295,9 +299,9 @@ namespace Minecolony.Entities
                     break;
             }
 
-            // An unchanged index means an unhandled direction; a negative index, below the first
-            // row, counts as no neighbour.
-            if (i == c.mapIndex || i < 0 || i > collisionsMap.Length)
+            // An unchanged index means an unhandled direction; an index below the first row or
+            // above the last counts as no neighbour.
+            if (i == c.mapIndex || i < 0 || i >= collisionsMap.Length)
             {
                 return false;
             }
@@ -488,13 +492,17 @@ namespace Minecolony.Entities
         {
             if (!disposedValue)
             {
-                if (disposing)
+                // Both are made by PopulateFrom: before it has run there is nothing to clear.
+                if (disposing && collisions != null)
                 {
                     foreach (var coll in collisions)
                     {
                         coll.Dispose();
                     }
                     collisions = null;
+                }
+                if (disposing && collisionsMap != null)
+                {
                     for (int x = 0; x < World.CHUNK_SIZE_X; x++)
                     {
                         for (int y = 0; y < World.CHUNK_SIZE_Y; y++)

@@ -154,9 +154,8 @@ namespace Minecolony.Entities
                         break;
                     }
                 }
-                // This check runs even when GetChunkAt returned null, so a null chunk throws here
-                // instead of retrying.
-                if (!chunk.ChunkLoaded)
+                // A missing chunk is tried again at the next pass.
+                if (chunk != null && !chunk.ChunkLoaded)
                 {
                     chunk.Reload(false);
                 }

@@ -249,9 +249,9 @@ namespace Minecolony.Entities
         }
 
         /// <summary>
-        /// The Stone check runs once, so all four ore tests apply to the same cell and the last
-        /// match wins. Example: noise 10 with no bonus passes Coal and then Gold; Diamond also
-        /// needs a row below 20.
+        /// The Stone check runs once, so the three ore tests apply to the same cell and the last
+        /// match wins. Example: noise 10 with no bonus passes Coal and then Gold. Diamond needs a
+        /// row below 20, where the mountains put no stone, so it is tested on any cell.
         /// </summary>
         private void GenerateMinerals()
         {
@@ -283,12 +283,12 @@ namespace Minecolony.Entities
                             var tileType = Blocks.Gold;
                             this.chunk.Map[h * 32 + w] = (byte)tileType;
                         }
+                    }
 
-                        if (noise < 13 + caveBonus && h < 20)
-                        {
-                            var tileType = Blocks.Diamond;
-                            this.chunk.Map[h * 32 + w] = (byte)tileType;
-                        }
+                    if (noise < 13 + caveBonus && h < 20)
+                    {
+                        var tileType = Blocks.Diamond;
+                        this.chunk.Map[h * 32 + w] = (byte)tileType;
                     }
                 }
             }

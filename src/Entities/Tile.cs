@@ -1072,7 +1072,9 @@ namespace Minecolony.Entities
                 // If node was removed
                 if (Node == null || IsDisposed)
                 {
+                    // A redrawn tile can be disposed again.
                     IsDisposed = false;
+                    disposedValue = false;
                     colorSet = false;
                     // Handle back node
                     this.Node = MC.Curr.World.GetCCNode(MC.Curr.World.Node);
@@ -1504,7 +1506,7 @@ namespace Minecolony.Entities
             {
                 var skyColor = MC.Curr.World.Sky.SkyColor;
                 var waterLight = new Light(skyColor, (int)(light.LightValue * 0.7f));
-                finalColor = light.GetColor();
+                finalColor = waterLight.GetColor();
 
                 Sprite.BlendFunc = CCBlendFunc.AlphaBlend;
             }
@@ -1635,8 +1637,8 @@ namespace Minecolony.Entities
                         }
                     }
 
-                    // IsDisposed makes Draw fetch a new node, but disposedValue stays true, so a
-                    // second Dispose does nothing.
+                    // IsDisposed makes Draw fetch a new node, and clear disposedValue so that the
+                    // next Dispose gives that node back.
                     IsDisposed = true;
                 }
 

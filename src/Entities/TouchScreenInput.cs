@@ -45,15 +45,14 @@ namespace Minecolony.Entities
 		{
 			CurrentAction = ActionTypes.Dig;
 			this.owner = owner;
-			// This listener sits on the owner's node; the field is reassigned just below, so it no
-			// longer refers to this one afterwards.
+			// This listener sits on the owner's node; the field keeps it for Dispose to remove.
 			touchListener = new CCEventListenerTouchAllAtOnce {OnTouchesMoved = HandleTouchesMoved, OnTouchesBegan = HandleTouchesBegan, OnTouchesEnded = HandleTouchesEnded};
 			owner.Node.AddEventListener(touchListener);
 
 			// Second listener on this node only returns early when play is stopped; it does not
 			// change any state.
-			touchListener = new CCEventListenerTouchAllAtOnce { OnTouchesBegan = HandleTouchesBeganForController };
-			AddEventListener(touchListener);
+			var controllerListener = new CCEventListenerTouchAllAtOnce { OnTouchesBegan = HandleTouchesBeganForController };
+			AddEventListener(controllerListener);
 
 			CCEventListenerKeyboard keyboardListener = new CCEventListenerKeyboard();
 			keyboardListener.OnKeyPressed = HandleKeyPressed;
@@ -74,7 +73,7 @@ namespace Minecolony.Entities
 			DPadLeft.Node.Visible	 = MC.Curr.Options.ControllerType == ControllerType.DPad;
 
 			DPadRight = new DPad("dPad.png", 64);
-			DPadLeft.KeyboardControlled = false;
+			DPadRight.KeyboardControlled = false;
 			DPadRight.Node.PositionX = 488;
 			DPadRight.Node.PositionY = 64;
 			AddChild(DPadRight.Node);
@@ -134,7 +133,7 @@ namespace Minecolony.Entities
 
 		private void DetermineDPadVisibility ()
 		{
-			var showDpads = !MC.Curr.World.Inventory.CraftingUI.Node.Visible && !MC.Curr.World.Inventory.StoveUI.Node.Visible;
+			var showDpads = MC.Curr.Options.ControllerType == ControllerType.DPad && !MC.Curr.World.Inventory.CraftingUI.Node.Visible && !MC.Curr.World.Inventory.StoveUI.Node.Visible;
 			DPadLeft.Node.Visible = showDpads;
 			DPadRight.Node.Visible = showDpads;
 		}
@@ -409,7 +408,7 @@ namespace Minecolony.Entities
 		protected override void Dispose (bool disposing)
 		{
 			base.Dispose (disposing);
-			// Removes whichever listener the field refers to now.
+			// Removes the listener this object put on the owner's node.
 			owner.Node.RemoveEventListener(touchListener);
 		}
 	}

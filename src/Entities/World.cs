@@ -1365,7 +1365,8 @@ namespace Minecolony.Entities
 
                             if (usedInventoryItem.Entity is TreeSapling)
                             {
-                                if (tileAbove.TileType != Blocks.Dirt && tileAbove.TileType != Blocks.Grass)
+                                // A sapling needs dirt or grass under it; no tile is neither.
+                                if (tileAbove == null || (tileAbove.TileType != Blocks.Dirt && tileAbove.TileType != Blocks.Grass))
                                 {
                                     result.Success = false;
                                     return result;
@@ -2190,7 +2191,7 @@ namespace Minecolony.Entities
                                                 Tile tileUpper = MC.Curr.World.GetTileAt(worldX, y + 1);
                                                 if (tileUpper == null || (!tileUpper.IsFluid && !tileUpper.IsSolid))
                                                 {
-                                                    if (!this.Enemies.Any(a => CCPoint.Distance(a.Node.Position, tileLower.Position) < 100))
+                                                    if (!this.Enemies.Any(a => CCPoint.Distance(a.Node.Position, Location.GetLoc(worldX, y)) < 100))
                                                     {
                                                         if (CCRandom.GetRandomInt(0, 100) < 50)
                                                         {
@@ -2238,7 +2239,7 @@ namespace Minecolony.Entities
                                 Tile tileLower = MC.Curr.World.GetTileAt(worldX, y - 1);
                                 var isWater = ((tile != null) && tile.TileType == Blocks.Water) || ((tileLower != null) && tileLower.TileType == Blocks.Water);
 
-                                if (!Animals.Any(a => CCPoint.Distance(a.Node.Position, tileLower.Position) < 100))
+                                if (!Animals.Any(a => CCPoint.Distance(a.Node.Position, Location.GetLoc(worldX, y - 1)) < 100))
                                 {
                                     GameEntity entity = null;
                                     if (isWater)
@@ -2363,7 +2364,7 @@ namespace Minecolony.Entities
                             {
                                 continue;
                             }
-                            if (!Citizens.Any(a => CCPoint.Distance(a.Node.Position, tileLower.Position) < 100))
+                            if (!Citizens.Any(a => CCPoint.Distance(a.Node.Position, Location.GetLoc(worldX, y)) < 100))
                             {
                                 var agent = new Citizen();
 

@@ -265,6 +265,11 @@ namespace CocosSharp
 			CCScheduler.Schedule(this, selector, interval);
 		}
 
+		public void Unschedule(Action<float> selector)
+		{
+			CCScheduler.Unschedule(this, selector);
+		}
+
 		public void UnscheduleAll()
 		{
 			CCScheduler.UnscheduleAll(this);
@@ -331,6 +336,14 @@ namespace CocosSharp
 					return;
 				}
 				entries.Add(new Entry { Node = node, Selector = selector, Interval = interval });
+			}
+		}
+
+		internal static void Unschedule(CCNode node, Action<float> selector)
+		{
+			lock (entries)
+			{
+				entries.RemoveAll(x => x.Node == node && x.Selector.Equals(selector));
 			}
 		}
 

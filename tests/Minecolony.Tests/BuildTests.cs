@@ -268,17 +268,22 @@ namespace Minecolony.Tests
 			var door = world.GetEntitiesAt(x, row).OfType<Door>().Single();
 			Assert.False(door.IsSolid);
 			Assert.Equal(0, Build.Count<Door>());
+			// Placed right of the player, it faces left, mirrored, open or closed.
+			Assert.Equal(Direction.Left, door.Direction);
+			Assert.True(door.Sprite.ScaleX < 0);
 
 			// A door turns at most once a second.
 			host.Wait(1);
 			Build.Tap(host, Build.ScreenOf(x, row));
 			host.Wait(0.5f);
 			Assert.True(door.IsSolid);
+			Assert.True(door.Sprite.ScaleX < 0);
 
 			host.Wait(1);
 			Build.Tap(host, Build.ScreenOf(x, row));
 			host.Wait(0.5f);
 			Assert.False(door.IsSolid);
+			Assert.True(door.Sprite.ScaleX < 0);
 		}
 
 		[Fact]
@@ -513,6 +518,12 @@ namespace Minecolony.Tests
 			Assert.DoesNotContain(typeof(StonePickaxe), Met(Slot<Stick>(5), Slot<CobbleStone>(), new CraftingSlot()));
 			Assert.Equal(new[] { typeof(Torch) }, Met(Slot<CoalIngot>(), Slot<Stick>()));
 			Assert.Empty(Met(Slot<DirtBlock>(), new CraftingSlot(), new CraftingSlot()));
+
+			// Recipes asked a second time answer as the first time.
+			var recipes = new AvailableRecipes();
+			var slots = new List<CraftingSlot> { Slot<CoalIngot>(), Slot<Stick>() };
+			recipes.GetMetRecipes(slots);
+			Assert.Equal(new[] { typeof(Torch) }, recipes.GetMetRecipes(slots).Select(r => r.ProductType));
 		}
 
 		static Stove StoveWith(float energy, params GameEntity[] ingredients)
@@ -543,9 +554,9 @@ namespace Minecolony.Tests
 			host.Wait(0.1f);
 			Assert.Equal(typeof(CoalIngot).ToString(), stove.Product.ItemType);
 			Assert.Equal(1, stove.Product.Count);
-			// The last slot is heated first; the nugget's ingot is not a coal: the nugget is used
-			// up and the product stays coal.
-			Assert.Null(stove.Ingridients[0]);
+			// The last slot is heated first; the nugget's ingot is not a coal: the product stays
+			// coal and the nugget waits, whole, until it is taken.
+			Assert.Equal(1, stove.Ingridients[0].Count);
 			Assert.Null(stove.Ingridients[1]);
 			Assert.Equal(1 - 0.06f, stove.Energy, 2);
 

@@ -203,6 +203,15 @@ namespace Minecolony.Tests
 			Assert.True(World.GetLightAt(px + 3, row + 1).LightValue > World.GetLightAt(px + 7, row + 3).LightValue);
 		}
 
+		[Fact]
+		public void ALightBlendedWithAWeakerOneKeepsMostOfItsColour()
+		{
+			var red = new Light(new CCColor3B(255, 0, 0), 200);
+			red.Blend(new Light(new CCColor3B(0, 0, 255), 50), null);
+
+			Assert.True(red.LightColor.R > red.LightColor.B);
+		}
+
 		// ---- growth, fluids, fire ----
 
 		[Fact]
@@ -296,6 +305,34 @@ namespace Minecolony.Tests
 			Assert.NotEqual(Blocks.Plank, World.GetTileAt(px + 3, row - 1).TileType);
 		}
 
+		[Fact]
+		public void ABurningThingShinesUntilTheFireIsOutAndOneItKillsTakesNoFlamesAlong()
+		{
+			var host = Game.NewWorld();
+			int row = Game.OnFlatLand(host);
+			int px = World.Player.LocationX;
+			var stone = new CobbleStone();
+			World.AddEntity(stone, px + 5, row);
+			stone.HP = 100;
+			stone.IsOnFire = true;
+			host.Wait(2.5f);
+			Assert.Equal(255, stone.LightEmitting.LightValue);
+			stone.IsOnFire = false;
+			host.Frame();
+			Assert.Equal(0, stone.LightEmitting.LightValue);
+
+			// Its node goes back to the pool as it dies, and stays bare there.
+			var chicken = new Chicken();
+			World.AddEntity(chicken, px + 7, row);
+			host.Wait(1.5f);
+			var node = chicken.Node;
+			chicken.HP = 1;
+			chicken.IsOnFire = true;
+			host.Wait(1.2f);
+			Assert.DoesNotContain(chicken, World.Animals);
+			Assert.DoesNotContain(node.Children, c => c is CCParticleFire);
+		}
+
 		// ---- enemies ----
 
 		[Fact]
@@ -316,6 +353,60 @@ namespace Minecolony.Tests
 
 			Assert.True(World.Player.HP < 10);
 			Assert.True(Count(host.Screen(), "sprite heart.png") < 10);
+		}
+
+		[Fact]
+		public void AZombieWithNoPathToANearPlayerHeadsStraightForIt()
+		{
+			var host = Game.NewWorld();
+			int row = Game.OnFlatLand(host, Blocks.Dirt);
+			int px = World.Player.LocationX;
+			// Walled in and roofed over, on two more layers (a body may swim up through a floor
+			// with water under it): no path reaches the player.
+			Fill(px - 1, px + 1, row - 3, row - 2, Blocks.Plank);
+			Fill(px - 1, px - 1, row, row + 2, Blocks.Plank);
+			Fill(px + 1, px + 1, row, row + 2, Blocks.Plank);
+			Fill(px, px, row + 2, row + 2, Blocks.Plank);
+			FreshPathMaps();
+			var zombie = new Zombie();
+			World.AddEntity(zombie, px + 4, row);
+
+			var found = (bool)typeof(Enemy).GetMethod("SearchForPlayer", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).Invoke(zombie, null);
+
+			Assert.True(found);
+			Assert.Empty(zombie.CurrentPath);
+			Assert.Equal(px, zombie.Destination.X);
+		}
+
+		[Fact]
+		public void AZombieComingFromTheNextChunkIsHeardOnTheGrass()
+		{
+			var host = Game.NewWorld();
+			// The player stands in chunk 0 by its left edge, on grass laid from chunk -1.
+			int top = Enumerable.Range(-8, 13).Max(x => World.GetHeightAt(x));
+			int row = Math.Min(top + 2, 58);
+			Fill(-8, 4, row - 1, row - 1, Blocks.Grass);
+			Clear(-8, 4, row, row + 5);
+			// Chunk 0's own cells in the same local columns are no grass.
+			Clear(24, 31, row - 1, row - 1);
+			World.Player.Node.Position = new CCPoint(2 * 32, row * 32 + 8);
+			World.TimeHour = 22;
+			host.Wait(1);
+			FreshPathMaps();
+			var zombie = new Zombie();
+			World.AddEntity(zombie, -6, row);
+			var effects = CCAudioEngine.SharedEngine.EffectsPlayed;
+
+			// Each frame's sounds count while the zombie is still in chunk -1.
+			bool heard = false;
+			for (int i = 0; i < 600 && !heard && zombie.LocationX < 0 && World.Player.HP == 10; i++)
+			{
+				effects.Clear();
+				host.Frame();
+				heard = zombie.LocationX < 0 && effects.Contains("Sounds/footsteps-grass");
+			}
+
+			Assert.True(heard);
 		}
 
 		[Fact]
@@ -438,6 +529,16 @@ namespace Minecolony.Tests
 
 			Assert.Single(World.Ships);
 			Assert.Contains(World.Animals, a => a is Fish);
+
+			// A fish by the player flees, and keeps fleeing while the player is near.
+			var fish = new Fish();
+			World.AddEntity(fish, px + 1, row);
+			Build.Until(host, () => fish.Fleeing, 1);
+			for (int i = 0; i < 3; i++)
+			{
+				Assert.True(fish.Fleeing);
+				host.Frame();
+			}
 		}
 
 		// ---- the colony ----

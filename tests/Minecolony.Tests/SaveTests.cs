@@ -189,6 +189,12 @@ namespace Minecolony.Tests
 			Game.WaitForSaves();
 			Assert.Equal("second", GameController.LoadObject("world2.sav"));
 
+			// A coloured light reads back in its colour.
+			GameController.SaveObject(new Light(new CocosSharp.CCColor3B(255, 190, 0), 255), "light.sav");
+			Game.WaitForSaves();
+			var color = ((Light)GameController.LoadObject("light.sav")).LightColor;
+			Assert.Equal((255, 190, 0), (color.R, color.G, color.B));
+
 			File.WriteAllBytes(Path.Combine(Game.Saves, "world2.sav"), new byte[] { 9 });
 			Assert.Equal("first", GameController.LoadObject("world2.sav"));
 

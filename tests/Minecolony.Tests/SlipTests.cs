@@ -43,6 +43,23 @@ namespace Minecolony.Tests
 			chunk.Dispose();
 
 			Assert.Null(chunk.lightMap[3 * 32 + 5]);
+			// Collisions a chunk has not built yet are disposed too.
+			new MapCollisions().Dispose();
+		}
+
+		[Fact]
+		public void ATileDisposedAgainAfterItWasRedrawnGivesBackItsNode()
+		{
+			Game.NewWorld();
+			var tile = Game.World.AddTileAt(10, 62, Blocks.Plank);
+			tile.Draw();
+			tile.Dispose();
+			tile.Draw();
+			Assert.NotNull(tile.Node);
+
+			tile.Dispose();
+
+			Assert.Null(tile.Node);
 		}
 
 		[Serializable]

@@ -35,6 +35,27 @@ namespace Minecolony.Tests
 			Assert.NotNull(world.GetChunkAtChunkX(-1));
 			Assert.NotNull(world.GetChunkAtChunkX(1));
 			Assert.True(world.ActiveChunks.All(c => c.InitialFluidsFill && c.InitialTreeGrowthDone && c.InitialUndergroundStuffAdded && c.InitialTreasuresAdded));
+
+			// With the screen controller (saved options may hold it) the pads stay hidden.
+			MC.Curr.Options.ControllerType = Entities.UI.ControllerType.Standard;
+			host.Frame();
+			Assert.Equal(0, Count(host.Screen(), "sprite dPad.png"));
+		}
+
+		[Fact]
+		public void TheDeepRowsGetStoneForDiamonds()
+		{
+			Game.Start();
+			// Mountains put stone from row 34 up; the diamonds grow on stone below row 16.
+			bool deepStone = false;
+			for (int x = 0; x < 20 && !deepStone; x++)
+			{
+				var chunk = new Entities.Chunk(x);
+				chunk.GenerateChunk(1, false);
+				deepStone = Enumerable.Range(32, 19 * 32).Any(i => chunk.Map[i] == (byte)Entities.Blocks.Stone);
+			}
+
+			Assert.True(deepStone);
 		}
 
 		[Fact]
@@ -57,6 +78,12 @@ namespace Minecolony.Tests
 			startX = player.Node.PositionX;
 			Game.HoldLeftPad(host, -100, 0, 0.5f);
 			Assert.True(player.Node.PositionX < startX - 32);
+
+			// Let go anywhere, the knob comes back to the very centre.
+			Game.HoldLeftPad(host, 30, 30, 0.2f);
+			host.Wait(1);
+			Assert.Equal(0, MC.Curr.TouchScreen.DPadLeft.HorizontalRatio);
+			Assert.Equal(0, MC.Curr.TouchScreen.DPadLeft.VerticalRatio);
 		}
 
 		[Fact]

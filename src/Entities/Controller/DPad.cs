@@ -127,7 +127,7 @@ namespace Minecolony.Entities.Controller
 
         /// <summary>
         /// Runs every frame. While the pad is not held, it moves the knob back toward Center by 4
-        /// units per axis per frame, whatever the frame time.
+        /// units per axis per frame, whatever the frame time, and stops at Center.
         /// </summary>
         private void Activity(float seconds)
         {
@@ -136,11 +136,11 @@ namespace Minecolony.Entities.Controller
                 if (!IsHolding)
                 {
                     // centraliza o pypec
-                    if (pypec.Position.X < Center.X)  pypec.PositionX += 4;
-                    if (pypec.Position.X > Center.X)  pypec.PositionX -= 4;
+                    if (pypec.Position.X < Center.X)  pypec.PositionX = Math.Min(pypec.PositionX + 4, Center.X);
+                    if (pypec.Position.X > Center.X)  pypec.PositionX = Math.Max(pypec.PositionX - 4, Center.X);
 
-                    if (pypec.Position.Y < Center.Y)  pypec.PositionY += 4;
-                    if (pypec.Position.Y > Center.Y)  pypec.PositionY -= 4;
+                    if (pypec.Position.Y < Center.Y)  pypec.PositionY = Math.Min(pypec.PositionY + 4, Center.Y);
+                    if (pypec.Position.Y > Center.Y)  pypec.PositionY = Math.Max(pypec.PositionY - 4, Center.Y);
                 }
 
                 // acumula timeout

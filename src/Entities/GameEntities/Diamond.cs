@@ -59,6 +59,7 @@ namespace Minecolony.Entities.GameEntities
                 // UpdatePosition overwrites the z-order, so -49 must be assigned after it.
                 UpdatePosition();
                 this.Node.ZOrder = -49;
+                return true;
             }
             return false;
         }

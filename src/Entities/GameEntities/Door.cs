@@ -117,9 +117,9 @@ namespace Minecolony.Entities.GameEntities
 
 			if (Direction == Direction.Left)
 			{
-				// This multiplies the current ScaleX, so each call flips a left-facing sprite
-				// again.
-				Sprite.ScaleX *= -1;
+				// Mirrored whatever it was before, so every call leaves a left-facing sprite
+				// mirrored.
+				Sprite.ScaleX = -Math.Abs(Sprite.ScaleX);
 			}
 			
 			SpritePositionY = 16f;

@@ -95,7 +95,7 @@ namespace Minecolony.Entities.GameEntities
 							GoToPoint(LocationX + 3, LocationY, true);
 						}
 					}
-					else
+					else if (Math.Abs(distanceToPlayer) >= 64)
 					{
 						// Outside the flee range the fish returns to normal speed. The next close
 						// approach can trigger a flee again.

@@ -127,10 +127,14 @@ namespace Minecolony.Entities.GameEntities
                                 else
                                 {
                                     // A product different from the one already held is not added,
-                                    // but the ingredient is still used up.
+                                    // and the ingredient waits until the product is taken.
                                     if (currentIngridient.Entity.TransformedEntityType == Product.ItemType)
                                     {
                                         Product.Count += 1;
+                                    }
+                                    else
+                                    {
+                                        continue;
                                     }
                                 }
                                 currentIngridient.Count--;

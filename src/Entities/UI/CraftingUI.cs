@@ -492,7 +492,7 @@ namespace Minecolony.Entities.UI
             }
             foreach(var slot in this.resultSlots){
                 if(slot.InventoryItem != null){
-                    this.Node.RemoveChild(slot.Node,true);
+                    this.craftingNode.RemoveChild(slot.Node,true);
                     slot.Node.RemoveAllChildren(true);
                     slot.InventoryItem = null;
                     slot.IsSelected = false;
@@ -512,7 +512,8 @@ namespace Minecolony.Entities.UI
                 // Back works in two steps. From the recipe list it returns to the crafting view,
                 // and only from the crafting view does it hide the panel.
                 if(this.recipesNode.Visible){
-                    this.craftButton.Node.Visible = true;
+                    // As in CheckRecipe, Craft shows only when a recipe is met.
+                    this.craftButton.Node.Visible = this.resultSlots.Count > 0;
                     this.recipesNode.Visible = false;
                     this.craftingNode.Visible = true;
                     this.recipesButton.Node.Visible = true;

@@ -37,6 +37,11 @@ namespace Minecolony.Entities.UI
             // with the amount of the ingridients in the slots
 
             int count = 0;
+            // Marks from an earlier call are cleared, so each call starts with none checked.
+            foreach (var i in Ingridients)
+            {
+                i.Checked = false;
+            }
             foreach (var slot in slots)
             {
                 if (slot.InventoryItem != null && slot.InventoryItem.Entity != null)
