@@ -1108,6 +1108,10 @@ namespace Minecolony.Entities
                 {
                     citizens.Remove(entity);
                 }
+                else if (entity is Ship)
+                {
+                    ships.Remove(entity);
+                }
             }
             else if (entity is Enemy)
             {

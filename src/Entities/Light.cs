@@ -208,7 +208,7 @@ namespace Minecolony.Entities
                 var sum = this.LightValue + otherLight.LightValue;
                 // The other light's share of the sum (with this light's already blended value)
                 // moves the colour toward the other's, so the stronger light keeps its colour.
-                var proportion = otherLight.LightValue / sum;
+                var proportion = sum > 0 ? otherLight.LightValue / sum : 0;
 
                 Xna.Color pColor = Xna.Color.Lerp(start, finish, proportion);
                 LightColor = Drawing.Color.FromArgb(pColor.R, pColor.G, pColor.B);

@@ -1153,7 +1153,7 @@ namespace Minecolony.Entities
 
                                 visualNode.Rotation = 0;
 
-                                visualNode.Sprite = MC.Curr.World.GetSprite(SpriteFileName);
+                                visualNode.Sprite = ix > 0 ? MC.Curr.World.GetSprite(SpriteFileName) : Sprite;
                                 visualNode.Sprite.BlendFunc = CCBlendFunc.NonPremultiplied;
                                 // Set Sprite Center
                                 visualNode.Sprite.AnchorPoint = CCPoint.AnchorMiddle;
@@ -1426,18 +1426,15 @@ namespace Minecolony.Entities
 
         public override bool Equals(object obj)
         {
-            // This throws InvalidCastException for anything that is not a Tile, and
-            // NullReferenceException for null.
-            Tile tile = (Tile)obj;
+            // Tiles are equal by position and kind, and hash by them too.
+            Tile tile = obj as Tile;
 
-            // Tiles are equal by position and kind, but GetHashCode uses the reference. Equal
-            // tiles can therefore hash differently in sets and dictionaries.
-            return this.worldX == tile.worldX && this.worldY == tile.worldY && this.TileType == tile.TileType;
+            return tile != null && this.worldX == tile.worldX && this.worldY == tile.worldY && this.TileType == tile.TileType;
         }
 
         public override int GetHashCode()
         {
-            return base.GetHashCode();
+            return HashCode.Combine(worldX, worldY, TileType);
         }
 
         internal bool HasSimilarNeighbour(bool includeBackgrounds, Tile excludedTile)

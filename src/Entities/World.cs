@@ -942,7 +942,6 @@ namespace Minecolony.Entities
                     }
                     GameplayLayer.AddChild(PlayerNode, entity.Node.ZOrder, 220);
                     PlayerNode.AddChild(entity.Node, entity.Node.ZOrder);
-                    Node.AddChild(entity.Node, entity.Node.ZOrder);
                 }
                 else if (entity is Particle)
                 {

@@ -247,6 +247,7 @@ namespace Minecolony.Scenes
 			var offset = center - world.Player.Node.Position;
 			world.Node.Position = offset;
 			world.ParticleNode.Position = offset;
+			world.PlayerNode.Position = offset;
 
 			var width = GConst.ScreenWidth * MC.Curr.TouchScreen.CurrentZoom / GConst.MaxZoom;
 			var height = width * GameView.ViewSize.Height / GameView.ViewSize.Width;
