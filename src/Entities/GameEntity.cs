@@ -767,19 +767,19 @@ namespace Minecolony.Entities
                     double timeAtEndOfLastFrame = this.timeIntoAnimation.TotalSeconds + time;
                     // Wraps elapsed time into the animation length, for example 1.3 s into a 1.0 s
                     // animation gives 0.3 s.
-                    double simModestTime = timeAtEndOfLastFrame % this.CurrentAnimation.Duration.TotalSeconds;
+                    double wrappedTime = timeAtEndOfLastFrame % this.CurrentAnimation.Duration.TotalSeconds;
 
                     // if the sim time past modulo is less than the time at end of last frame then that means
                     // that the animation will have looped
-                    if (simModestTime < timeAtEndOfLastFrame && !this.IsLoopingAnimation)
+                    if (wrappedTime < timeAtEndOfLastFrame && !this.IsLoopingAnimation)
                     {
                         // Don't want to loop, so just show the last frame of animation.
                         // We'll give a little buffer here by just showing the *second* to last
                         // frame.
-                        simModestTime = this.CurrentAnimation.Duration.TotalSeconds - this.CurrentAnimation.Frames.Last().Duration.TotalSeconds * .5;
+                        wrappedTime = this.CurrentAnimation.Duration.TotalSeconds - this.CurrentAnimation.Frames.Last().Duration.TotalSeconds * .5;
                     }
 
-                    this.timeIntoAnimation = TimeSpan.FromSeconds(simModestTime);
+                    this.timeIntoAnimation = TimeSpan.FromSeconds(wrappedTime);
 
                     AnimationFrame frame = this.CurrentAnimation.GetAnimationFrameAtTime(this.timeIntoAnimation);
                     CCRect rectangleToUse = this.CurrentAnimation.GetRectangleAtTime(frame);

@@ -240,13 +240,13 @@ namespace Minecolony.Entities
                 var localMap = MC.Curr.World.GetPathfindingmap(LocationX);
                 if (localMap != null)
                 {
-                    var startChunkX = localMap.MapStartWorldX;
+                    var mapStartWorldX = localMap.MapStartWorldX;
                     var finalMap = localMap;
 
                     // Points are in map-local columns: a world X of 130 with a map starting at 96
                     // gives column 34.
-                    var myLoc = new Microsoft.Xna.Framework.Point(LocationX - startChunkX, LocationY);
-                    var aGoal = new Microsoft.Xna.Framework.Point(destination.X - startChunkX, destination.Y);
+                    var myLoc = new Microsoft.Xna.Framework.Point(LocationX - mapStartWorldX, LocationY);
+                    var aGoal = new Microsoft.Xna.Framework.Point(destination.X - mapStartWorldX, destination.Y);
 
                     // The local pathfinding map is taken as 96 columns wide, and FixLocation
                     // clamps both ends of the search to it.
@@ -255,7 +255,7 @@ namespace Minecolony.Entities
                     FixLocation(ref myLoc, mapWidth);
                     FixLocation(ref aGoal, mapWidth);
 
-                    var pF = new PathFinder(new SearchParameters(myLoc, aGoal, finalMap.Map, startChunkX));
+                    var pF = new PathFinder(new SearchParameters(myLoc, aGoal, finalMap.Map, mapStartWorldX));
                     var path = pF.FindPath();
                     // A fresh path restarts at its first node, set before the path is swapped in.
                     CurrentPathNode = 0;
@@ -924,14 +924,14 @@ namespace Minecolony.Entities
             {
                 if (!IsHit)
                 {
-                    Direction dirEnemyWants = CurrentFacingDir;
+                    Direction wantedDirection = CurrentFacingDir;
                     if (diffX < -maxDistance)
                     {
-                        dirEnemyWants = Direction.Left;
+                        wantedDirection = Direction.Left;
                     }
                     else if (diffX > maxDistance)
                     {
-                        dirEnemyWants = Direction.Right;
+                        wantedDirection = Direction.Right;
                     }
                     else
                     {
@@ -1004,14 +1004,14 @@ namespace Minecolony.Entities
                             ClimbingDirection = Direction.Center;
                         }
                     }
-                    else if (dirEnemyWants == CurrentFacingDir || IsOnGround || IsFloating)
+                    else if (wantedDirection == CurrentFacingDir || IsOnGround || IsFloating)
                     {
-                        if (dirEnemyWants == Direction.Left)
+                        if (wantedDirection == Direction.Left)
                         {
                             VelocityX = -MaxSpeed;
                             CurrentFacingDir = Direction.Left;
                         }
-                        else if (dirEnemyWants == Direction.Right)
+                        else if (wantedDirection == Direction.Right)
                         {
                             VelocityX = MaxSpeed;
                             CurrentFacingDir = Direction.Right;
@@ -1098,23 +1098,23 @@ namespace Minecolony.Entities
         /// </summary>
         public bool CanMove(Direction direction, bool skipBackgroundTiles = false)
         {
-            var on = LocationX;
-            var under = LocationY;
+            var x = LocationX;
+            var y = LocationY;
             switch (direction)
             {
                 case Direction.Left:
                 case Direction.BottomLeft:
                 case Direction.TopLeft:
-                    return ((!MC.Curr.World.IsThereSomeTile(on - 1, under, skipBackgroundTiles)
-                        && !MC.Curr.World.IsThereSomeTile(on - 1, under + 1, skipBackgroundTiles)) ||
-                        (!MC.Curr.World.IsThereSomeTile(on - 1, under + 1, skipBackgroundTiles) && !MC.Curr.World.IsThereSomeTile(on - 1, under + 2, skipBackgroundTiles)));
+                    return ((!MC.Curr.World.IsThereSomeTile(x - 1, y, skipBackgroundTiles)
+                        && !MC.Curr.World.IsThereSomeTile(x - 1, y + 1, skipBackgroundTiles)) ||
+                        (!MC.Curr.World.IsThereSomeTile(x - 1, y + 1, skipBackgroundTiles) && !MC.Curr.World.IsThereSomeTile(x - 1, y + 2, skipBackgroundTiles)));
 
                 case Direction.Right:
                 case Direction.BottomRight:
                 case Direction.TopRight:
-                    return ((!MC.Curr.World.IsThereSomeTile(on + 1, under, skipBackgroundTiles)
-                        && !MC.Curr.World.IsThereSomeTile(on + 1, under + 1, skipBackgroundTiles)) ||
-                        (!MC.Curr.World.IsThereSomeTile(on + 1, under + 1, skipBackgroundTiles) && !MC.Curr.World.IsThereSomeTile(on + 1, under + 2, skipBackgroundTiles)));
+                    return ((!MC.Curr.World.IsThereSomeTile(x + 1, y, skipBackgroundTiles)
+                        && !MC.Curr.World.IsThereSomeTile(x + 1, y + 1, skipBackgroundTiles)) ||
+                        (!MC.Curr.World.IsThereSomeTile(x + 1, y + 1, skipBackgroundTiles) && !MC.Curr.World.IsThereSomeTile(x + 1, y + 2, skipBackgroundTiles)));
 
             }
             return false;
@@ -1399,8 +1399,8 @@ namespace Minecolony.Entities
                         equippedNode.Visible = true;
                         // The held item is rebuilt from its type name by reflection at most once a
                         // second, and only when the type changes.
-                        var itemType = Assembly.GetExecutingAssembly().GetName().Name;
-                        var item = (GameEntity)Activator.CreateInstance(itemType, Inventory.CurrentItem.ItemType).Unwrap();
+                        var assemblyName = Assembly.GetExecutingAssembly().GetName().Name;
+                        var item = (GameEntity)Activator.CreateInstance(assemblyName, Inventory.CurrentItem.ItemType).Unwrap();
                         item.IsInitialized = false;
                         item.Initialize();
                         item.IsAttached = true;
@@ -1502,8 +1502,8 @@ namespace Minecolony.Entities
             {
                 foreach(var item in Inventory.Items)
                 {
-                    var itemType = Assembly.GetExecutingAssembly().GetName().Name;
-                    var newEntity = (GameEntity)Activator.CreateInstance(itemType, item.ItemType).Unwrap();
+                    var assemblyName = Assembly.GetExecutingAssembly().GetName().Name;
+                    var newEntity = (GameEntity)Activator.CreateInstance(assemblyName, item.ItemType).Unwrap();
                     // An item not yet shown on a strip (an NPC's never is) has no entity of its
                     // own: the new one stands for it when the items are removed below.
                     item.Entity = item.Entity ?? newEntity;

@@ -215,11 +215,11 @@ namespace Minecolony.Entities
                     endY = LocationY + extra;
 
                 closestCollisions = new List<Collision>();
-                for (int ex = startX; ex <= endX; ex++)
+                for (int cx = startX; cx <= endX; cx++)
                 {
                     for (int cy = startY; cy <= endY; cy++)
                     {
-                        Collision c = Chunk.GetCollisionAt(ex, cy, Chunk);
+                        Collision c = Chunk.GetCollisionAt(cx, cy, Chunk);
 
                         if (c != null)
                         {
@@ -313,9 +313,9 @@ namespace Minecolony.Entities
             }
         }
 
-            float halfSquaredAcceleration = seconds * seconds / 2;
-            Node.PositionX += VelocityX * seconds + AccelerationX * halfSquaredAcceleration;
-            Node.PositionY += VelocityY * seconds + AccelerationY * halfSquaredAcceleration;
+            float halfSecondsSquared = seconds * seconds / 2;
+            Node.PositionX += VelocityX * seconds + AccelerationX * halfSecondsSquared;
+            Node.PositionY += VelocityY * seconds + AccelerationY * halfSecondsSquared;
 
             VelocityX += AccelerationX * seconds;
             VelocityY += AccelerationY * seconds;

@@ -199,15 +199,15 @@ namespace Minecolony.Entities.GameEntities
                         // tile, so the two never coexist in the world.
                         int x = LocationX, y = LocationY;
                         MC.Curr.World.RemoveEntity(this);
-                        var citizen = new Lumberjack();
+                        var lumberjack = new Lumberjack();
 
                         // The frame is occupied by the new Lumberjack, not by this citizen, so
                         // later searches skip it.
-                        gameEntity.Occupy(citizen);
+                        gameEntity.Occupy(lumberjack);
 
 
-                        MC.Curr.World.AddEntity(citizen, x, y, false, true);
-                        citizen.JobItem = gameEntity;
+                        MC.Curr.World.AddEntity(lumberjack, x, y, false, true);
+                        lumberjack.JobItem = gameEntity;
                         return true;
                     }
                 }

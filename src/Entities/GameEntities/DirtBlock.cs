@@ -32,8 +32,8 @@ namespace Minecolony.Entities.GameEntities
 				LoadAnimations("Content/Animations/entitiesanimations.achx");
 				// Find returns null when no animation is named "DirtBlock", leaving the block with
 				// no current animation.
-				var item = animations.Find(item => item.Name == "DirtBlock");
-				CurrentAnimation = item;
+				var animation = animations.Find(item => item.Name == "DirtBlock");
+				CurrentAnimation = animation;
 
 				// A very high Z order keeps the block drawn above most other nodes.
 				Node.ZOrder = 9999999;

@@ -50,20 +50,20 @@ namespace Minecolony.Entities.GameEntities
 		{
 			// A door needs an empty tile; a null tile or one already holding entities is refused.
 			if (tile != null && tile.Entities.Count == 0) {
-				var wordX = tile.worldX;
-				var wordY = tile.worldY;
+				var worldX = tile.worldX;
+				var worldY = tile.worldY;
 
 				// Check for solid floor and ceiling for attaching the door
-				var neighborBlock = MC.Curr.World.GetTile(wordX, wordY - 1);
+				var floorTile = MC.Curr.World.GetTile(worldX, worldY - 1);
 				// The door is two tiles tall. It needs solid ground at y-1, free space at y and
 				// y+1, and a solid block at y+2 above it.
-				if (neighborBlock != null && neighborBlock.IsSolid) {
-					var neighborBlockUp = MC.Curr.World.GetTile(wordX, wordY + 2);
-					var neighborBlockUp2 = MC.Curr.World.GetTile(wordX, wordY + 1);
-					var tileOnDestination = MC.Curr.World.GetTile(wordX, wordY);
-					if (neighborBlockUp2 == null || !neighborBlockUp2.IsSolid) {
+				if (floorTile != null && floorTile.IsSolid) {
+					var ceilingTile = MC.Curr.World.GetTile(worldX, worldY + 2);
+					var upperDoorTile = MC.Curr.World.GetTile(worldX, worldY + 1);
+					var tileOnDestination = MC.Curr.World.GetTile(worldX, worldY);
+					if (upperDoorTile == null || !upperDoorTile.IsSolid) {
 						if (tileOnDestination == null || !tileOnDestination.IsSolid) {
-							if (neighborBlockUp != null && neighborBlockUp.IsSolid) {
+							if (ceilingTile != null && ceilingTile.IsSolid) {
 								var door = new Door();
 								base.Attach(tile, direction, playSound);
 

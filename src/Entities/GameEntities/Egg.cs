@@ -30,10 +30,10 @@ namespace Minecolony.Entities.GameEntities
 				IsSolid = false;
 
 				LoadAnimations("Content/Animations/entitiesanimations.achx");
-				var item = animations.Find(item => item.Name == "Egg");
+				var animation = animations.Find(item => item.Name == "Egg");
 
 				Node.ZOrder = 9999999;
-				CurrentAnimation = item;
+				CurrentAnimation = animation;
 				// Scale 4 makes the egg much larger than the 0.8 used by other items.
 				Node.Scale = 4f;
 				return true;

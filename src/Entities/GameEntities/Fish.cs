@@ -41,7 +41,7 @@ namespace Minecolony.Entities.GameEntities
 				swimLeftAnimation = animations.Find(item => item.Name == "WalkLeft");
 				swimRightAnimation = animations.Find(item => item.Name == "WalkRight");
 
-				LookForDestination += Chicken_LookForDestination;
+				LookForDestination += Fish_LookForDestination;
 
 				return true;
 			}
@@ -51,11 +51,11 @@ namespace Minecolony.Entities.GameEntities
 
 		#region General Behavior
 
-		private void Chicken_LookForDestination(object sender, EventArgs e)
+		private void Fish_LookForDestination(object sender, EventArgs e)
 		{
 			// Up to 10 random tiles within ±10 x and ±4 y are tried. If none is water, no
 			// destination is set this time.
-			for (int x = 0; x < 10; x++)
+			for (int attempt = 0; attempt < 10; attempt++)
 			{
 				int locX = LocationX + CCRandom.GetRandomInt(-10, 10);
 				int locY = LocationY + CCRandom.GetRandomInt(-4, 4);

@@ -28,11 +28,11 @@ namespace Minecolony.Entities.GameEntities
 				IsSolid = true;
 
 				LoadAnimations("Content/Animations/entitiesanimations.achx");
-				var item = animations.Find(item => item.Name == "GoldBlock");
+				var animation = animations.Find(item => item.Name == "GoldBlock");
 
 				// The high Z order draws the block above most scene nodes.
 				Node.ZOrder = 9999999;
-				CurrentAnimation = item;
+				CurrentAnimation = animation;
 				// A 0.8 scale draws the item smaller than a full tile.
 				Node.Scale = 0.8f;
 				return true;

@@ -36,8 +36,8 @@ namespace Minecolony.Entities.GameEntities
 
 				LoadAnimations("Content/Animations/entitiesanimations.achx");
 				// If no animation is named "GoldenNugget", CurrentAnimation is left null.
-				var item = animations.Find(item => item.Name == "GoldenNugget");
-				CurrentAnimation = item;
+				var animation = animations.Find(item => item.Name == "GoldenNugget");
+				CurrentAnimation = animation;
 
 				Node.ZOrder = 9999999;
 				Node.Scale = 0.8f;

@@ -28,9 +28,9 @@ namespace Minecolony.Entities.GameEntities
 
 				LoadAnimations("Content/Animations/entitiesanimations.achx");
 				// If no animation is named "Hedge", CurrentAnimation is left null.
-				var item = animations.Find(item => item.Name == "Hedge");
+				var animation = animations.Find(item => item.Name == "Hedge");
 
-				CurrentAnimation = item;
+				CurrentAnimation = animation;
 
 				// The high Z order keeps the item drawn above most nodes.
 				Node.ZOrder = 9999999;

@@ -31,8 +31,8 @@ namespace Minecolony.Entities.GameEntities
 
 				LoadAnimations("Content/Animations/entitiesanimations.achx");
 				// If no animation is named "IronNugget", CurrentAnimation is left null.
-				var item = animations.Find(item => item.Name == "IronNugget");
-				CurrentAnimation = item;
+				var animation = animations.Find(item => item.Name == "IronNugget");
+				CurrentAnimation = animation;
 
 				// The high Z order draws it above most nodes.
 				Node.ZOrder = 9999999;

@@ -32,11 +32,11 @@ namespace Minecolony.Entities.GameEntities
 				IsSolid = false;
 
 				LoadAnimations("Content/Animations/entitiesanimations.achx");
-				var item = animations.Find(item => item.Name == "Ladder");
+				var animation = animations.Find(item => item.Name == "Ladder");
 				// The side sprite is used when the ladder hangs on the left or right face of a
 				// block.
 				ladderSide = animations.Find(item => item.Name == "LadderSide");
-				CurrentAnimation = item;
+				CurrentAnimation = animation;
 				
 
 				// This Z order is ten times the value used by other items, so ladders draw above

@@ -30,8 +30,8 @@ namespace Minecolony.Entities.GameEntities
 
 				LoadAnimations("Content/Animations/entitiesanimations.achx");
 				// Chickens look for Leaf entities to peck and then remove.
-				var item = animations.Find(item => item.Name == "Leaf");
-				CurrentAnimation = item;
+				var animation = animations.Find(item => item.Name == "Leaf");
+				CurrentAnimation = animation;
 
 				Node.ZOrder = 9999999;
 				Node.Scale = 0.8f;

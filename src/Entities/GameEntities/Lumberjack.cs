@@ -50,13 +50,13 @@ namespace Minecolony.Entities.GameEntities
 
                 // Citizen.Initialize has already attached the base handler, so both the citizen
                 // and lumberjack handlers run on each event.
-                LookForDestination += Citizen_LookForDestination;
+                LookForDestination += Lumberjack_LookForDestination;
                 return true;
             }
             return false;
         }
 
-        void Citizen_LookForDestination(object sender, EventArgs e)
+        void Lumberjack_LookForDestination(object sender, EventArgs e)
         {
             // The decision waits for more than one second since the last one and for any current
             // walk to end.

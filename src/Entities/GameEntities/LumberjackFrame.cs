@@ -17,8 +17,8 @@ namespace Minecolony.Entities.GameEntities
 			InitialHP = 1;
 			HP = InitialHP;
 			LoadAnimations("Content/Animations/entitiesanimations.achx");
-			var item = animations.Find(item => item.Name == "LumberjackFrame");
-			CurrentAnimation = item;
+			var animation = animations.Find(item => item.Name == "LumberjackFrame");
+			CurrentAnimation = animation;
 			
 		}
 

@@ -28,8 +28,8 @@ namespace Minecolony.Entities.GameEntities
 				IsSolid = true;
 
 				LoadAnimations("Content/Animations/entitiesanimations.achx");
-				var item = animations.Find(item => item.Name == "Plank");
-				CurrentAnimation = item;
+				var animation = animations.Find(item => item.Name == "Plank");
+				CurrentAnimation = animation;
 
 				Node.ZOrder = 9999999;
 				Node.Scale = 0.8f;

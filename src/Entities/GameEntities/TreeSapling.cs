@@ -27,8 +27,8 @@ namespace Minecolony.Entities.GameEntities
 				IsPlaceable = true;
 
 				LoadAnimations("Content/Animations/entitiesanimations.achx");
-				var item = animations.Find(item => item.Name == "TreeSapling");
-				CurrentAnimation = item;
+				var animation = animations.Find(item => item.Name == "TreeSapling");
+				CurrentAnimation = animation;
 
 				Node.ZOrder = 9999999;
 				Node.Scale = 0.8f;
