@@ -236,12 +236,11 @@ namespace Minecolony.Entities
                 {
                     return;
                 }
-                int distance = Math.Abs(destination.X - (int)LocationX);
+                int distance = Math.Abs(destination.X - LocationX);
                 var localMap = MC.Curr.World.GetPathfindingmap(LocationX);
                 if (localMap != null)
                 {
                     var mapStartWorldX = localMap.MapStartWorldX;
-                    var finalMap = localMap;
 
                     // Points are in map-local columns: a world X of 130 with a map starting at 96
                     // gives column 34.
@@ -255,7 +254,7 @@ namespace Minecolony.Entities
                     FixLocation(ref myLoc, mapWidth);
                     FixLocation(ref aGoal, mapWidth);
 
-                    var pF = new PathFinder(new SearchParameters(myLoc, aGoal, finalMap.Map, mapStartWorldX));
+                    var pF = new PathFinder(new SearchParameters(myLoc, aGoal, localMap.Map, mapStartWorldX));
                     var path = pF.FindPath();
                     // A fresh path restarts at its first node, set before the path is swapped in.
                     CurrentPathNode = 0;
@@ -974,7 +973,7 @@ namespace Minecolony.Entities
                         {
                             if (MC.Curr.World.Player.IsOnLadder(Node.Position))
                             {
-                                MC.Curr.World.Player.Climb(new Location(LocationX, (int)locationY));
+                                MC.Curr.World.Player.Climb(new Location(LocationX, locationY));
                             }
                             else
                             {
@@ -988,7 +987,7 @@ namespace Minecolony.Entities
                             {
                                 // Pulling the pad down past -50 multiplies speed by the positive
                                 // ratio, e.g. -60 gives 0.6.
-                                VelocityX *= -((float)MC.Curr.TouchScreen.DPadLeft.VerticalRatio / 100);
+                                VelocityX *= -(MC.Curr.TouchScreen.DPadLeft.VerticalRatio / 100);
                             }
                         }
                         if (MC.Curr.TouchScreen.DPadLeft.VerticalRatio < -20)
