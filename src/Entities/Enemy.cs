@@ -169,7 +169,7 @@ namespace Minecolony.Entities
         internal bool CanDig(CCPoint digPoint)
         {
             // Digging reaches under 1.5 tiles (48 pixels) from the node position.
-            return CCPoint.Distance(digPoint, this.Node.Position) / (16 * 2) < 1.5f;
+            return CCPoint.Distance(digPoint, this.Node.Position) / GConst.TileWidth < 1.5f;
         
         }
     }

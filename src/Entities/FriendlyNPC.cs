@@ -93,7 +93,7 @@ namespace Minecolony.Entities
             // Distance is divided by 32 to count in tiles, so a spot is in reach only when it lies
             // under 1.5 tiles away; for example 40 units is 1.25 tiles and can be dug, 48 units is
             // exactly 1.5 and cannot.
-            return (CCPoint.Distance(digPoint, Node.Position) / 32) < 1.5f;
+            return (CCPoint.Distance(digPoint, Node.Position) / GConst.TileWidth) < 1.5f;
         }
     }
 }

@@ -810,10 +810,9 @@ namespace Minecolony.Entities
         {
             if (!this.IsInventoryItem)
             {
-                // Tile coordinates become pixels at 16 pixels per tile times a scale of 2, for
-                // example tile (3, 4) is at (96, 128).
-                this.Node.PositionX = (x * 2) * 16;
-                this.Node.PositionY = (y * 2) * 16;
+                // Tile coordinates become pixels, for example tile (3, 4) is at (96, 128).
+                this.Node.PositionX = x * GConst.TileWidth;
+                this.Node.PositionY = y * GConst.TileHeight;
             }
         }
 

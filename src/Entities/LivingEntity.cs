@@ -202,9 +202,9 @@ namespace Minecolony.Entities
             }
 
             // Rows are clamped to 0..63, the height range of the pathfinding map.
-            if (location.Y > 63)
+            if (location.Y > World.CHUNK_SIZE_Y - 1)
             {
-                location.Y = 63;
+                location.Y = World.CHUNK_SIZE_Y - 1;
             }
             else if (location.Y < 0)
             {
@@ -247,9 +247,9 @@ namespace Minecolony.Entities
                     var myLoc = new Microsoft.Xna.Framework.Point(LocationX - mapStartWorldX, LocationY);
                     var aGoal = new Microsoft.Xna.Framework.Point(destination.X - mapStartWorldX, destination.Y);
 
-                    // The local pathfinding map is taken as 96 columns wide, and FixLocation
+                    // The local pathfinding map spans three chunks (96 columns), and FixLocation
                     // clamps both ends of the search to it.
-                    var mapWidth = 96;
+                    var mapWidth = 3 * World.CHUNK_SIZE_X;
 
                     FixLocation(ref myLoc, mapWidth);
                     FixLocation(ref aGoal, mapWidth);
@@ -386,7 +386,7 @@ namespace Minecolony.Entities
 
         private bool PlayerCanHearMe()
         {
-            if(CCPoint.Distance(Center, MC.Curr.World.Player.Center) < 400)
+            if(CCPoint.Distance(Center, MC.Curr.World.Player.Center) < GConst.CanHearEnemyRange)
             {
                 return true;
             }
@@ -507,7 +507,7 @@ namespace Minecolony.Entities
 
                     // Path nodes are tile coordinates; multiplying by 32 gives the node's position
                     // in world units.
-                    float distX = stepDest.X * 32 - Node.Position.X;
+                    float distX = stepDest.X * GConst.TileWidth - Node.Position.X;
                     if (distX < 0)
                     {
                         CurrentFacingDir = Direction.Left;
@@ -516,10 +516,10 @@ namespace Minecolony.Entities
                     {
                         CurrentFacingDir = Direction.Right;
                     }
-                    DesiredLocation.X = (float)stepDest.X * 32;
-                    DesiredLocation.Y = (float)stepDest.Y * 32;
+                    DesiredLocation.X = (float)stepDest.X * GConst.TileWidth;
+                    DesiredLocation.Y = (float)stepDest.Y * GConst.TileHeight;
 
-                    var nodeDestinationPoint = new CCPoint((float)stepDest.X * 32, (float)stepDest.Y * 32);
+                    var nodeDestinationPoint = new CCPoint((float)stepDest.X * GConst.TileWidth, (float)stepDest.Y * GConst.TileHeight);
                     var distance = CCPoint.Distance(Node.Position, nodeDestinationPoint);
                     // Within 48 units (1.5 tiles) the node counts as reached and the next node
                     // becomes the target.
@@ -914,10 +914,10 @@ namespace Minecolony.Entities
 			}
 			PreviousPosition = Node.Position;
 			// Stops within 16 units of the target, or 4 units for enemies and friendly NPCs.
-			var maxDistance = 16f;
+			var maxDistance = GConst.MinPlayerDesiredLocation;
 			if (this is Enemy || this is FriendlyNPC)
 			{
-				maxDistance = 4f;
+				maxDistance = GConst.MinEnemyDesiredLocation;
 			}
             if (isPlayer || (DesiredLocationSet() && Math.Abs(diffX) > maxDistance))
             {
@@ -1157,7 +1157,7 @@ namespace Minecolony.Entities
             // A JumpVelocity of 0 means the default jump speed of 300.
             if (JumpVelocity == 0)
             {
-                VelocityY = 300;
+                VelocityY = GConst.JumpVelocity;
             }
             else
             {
@@ -1181,7 +1181,7 @@ namespace Minecolony.Entities
             {
                 var targetTile = MC.Curr.World.GetTile(loc.X, loc.Y);
                 var raytraceFrom = new Microsoft.Xna.Framework.Point((int)(Node.Position.X + from.X), (int)(Node.Position.Y + from.Y));
-                var raytraceTo = new Microsoft.Xna.Framework.Point(loc.X * 32, loc.Y * 32);
+                var raytraceTo = new Microsoft.Xna.Framework.Point(loc.X * GConst.TileWidth, loc.Y * GConst.TileHeight);
                 if (MC.Curr.ShowDebugInfo)
                 {
                     var rayStart = new CCPoint(raytraceFrom.X, raytraceFrom.Y) - Node.PositionWorldspace;

@@ -276,7 +276,7 @@ namespace Minecolony.Entities
                 {
                     // Default gravity only applies while airborne and not climbing; a negative
                     // FallingAcceleration overrides it.
-                    AccelerationY = -720;
+                    AccelerationY = GConst.GravityAcceleration;
                 }
             }
 
@@ -323,7 +323,7 @@ namespace Minecolony.Entities
             // Fall speed is capped at 600 and rise speed at 300 after each step.
             if (VelocityY < 0)
             {
-                VelocityY = Math.Max(VelocityY, -600);
+                VelocityY = Math.Max(VelocityY, GConst.MaxFallingSpeed);
             }
             else
             {
@@ -426,14 +426,14 @@ namespace Minecolony.Entities
                     if (newIsInWater)
                     {
                         // Buoyancy scales with waterForce from 0 to 1, up to 200.
-                        AccelerationY = waterForce * 200;
+                        AccelerationY = waterForce * GConst.WaterUpAcceleration;
                     }
 
                     if (this is Player)
                     {
                         if (MC.Curr.TouchScreen.DPadLeft.VerticalRatio < -50)
                         {
-                            AccelerationY = -200;
+                            AccelerationY = -GConst.WaterAcceleration;
                         }
 
                         if (MC.Curr.TouchScreen.DPadLeft.VerticalRatio > -10 && MC.Curr.TouchScreen.DPadLeft.VerticalRatio < 10 && IsFullyInWater)
@@ -444,7 +444,7 @@ namespace Minecolony.Entities
 
                     // Above a vertical speed of 100 in water, or 75 in lava, acceleration is
                     // dropped so the drag multipliers slow the entity.
-                    if (Math.Abs(VelocityY) > 100)
+                    if (Math.Abs(VelocityY) > GConst.WaterMaxVelocity)
                     {
                         AccelerationY = 0;
                     }
@@ -469,14 +469,14 @@ namespace Minecolony.Entities
             {
                 if (IsFloating & newIsInLava)
                 {
-                    AccelerationY = 100;
+                    AccelerationY = GConst.LavaAcceleration;
                 }
 
                 if (this is Player)
                 {
                     if (MC.Curr.TouchScreen.DPadLeft.VerticalRatio < -50)
                     {
-                        AccelerationY = -100;
+                        AccelerationY = -GConst.LavaAcceleration;
                     }
 
                     if (MC.Curr.TouchScreen.DPadLeft.VerticalRatio > -10 && MC.Curr.TouchScreen.DPadLeft.VerticalRatio < 10)
@@ -485,7 +485,7 @@ namespace Minecolony.Entities
                     }
                 }
 
-                if (Math.Abs(VelocityY) > 75)
+                if (Math.Abs(VelocityY) > GConst.LavaMaxVelocity)
                 {
                     AccelerationY = 0;
                 }
@@ -580,8 +580,8 @@ namespace Minecolony.Entities
 
                         // The liquid surface sits 32·(1−FilledState) below the tile's Y; at
                         // FilledState 0.5 that is 16 below.
-                        float diffPos = headY - (t2.PositionY - (32 * (1 - t2.FilledState)));
-                        if (diffPos < 0 || Math.Abs(diffPos) < 32 * t2.FilledState * 0.5)
+                        float diffPos = headY - (t2.PositionY - (GConst.TileHeight * (1 - t2.FilledState)));
+                        if (diffPos < 0 || Math.Abs(diffPos) < GConst.TileHeight * t2.FilledState * 0.5)
                         {
                             isInLava1 = true;
                         }
@@ -618,8 +618,8 @@ namespace Minecolony.Entities
 
                         if (t1 != null)
                         {
-                            diffPos = headY - (t1.PositionY - (32 * (1 - t1.FilledState)));
-                            if (diffPos < 0 || Math.Abs(diffPos) < 32 * t1.FilledState * 0.9f)
+                            diffPos = headY - (t1.PositionY - (GConst.TileHeight * (1 - t1.FilledState)));
+                            if (diffPos < 0 || Math.Abs(diffPos) < GConst.TileHeight * t1.FilledState * 0.9f)
                             {
                                 newApplyLavaForce = true;
                             }
@@ -629,8 +629,8 @@ namespace Minecolony.Entities
                         {
                             if (t2 != null && t2.TileType == Blocks.Lava)
                             {
-                                diffPos = headY - (t2.PositionY + (32 * (1 - t2.FilledState)));
-                                if (diffPos < 0 || Math.Abs(diffPos) < 32 * t2.FilledState)
+                                diffPos = headY - (t2.PositionY + (GConst.TileHeight * (1 - t2.FilledState)));
+                                if (diffPos < 0 || Math.Abs(diffPos) < GConst.TileHeight * t2.FilledState)
                                 {
                                     newApplyLavaForce = true;
                                 }
@@ -678,8 +678,8 @@ namespace Minecolony.Entities
                     else
                     {
 
-                        float diffPos = headY - (t2.PositionY - (32 * (1 - t2.FilledState)));
-                        if (diffPos < 0 || Math.Abs(diffPos) < 32 * t2.FilledState * 0.5)
+                        float diffPos = headY - (t2.PositionY - (GConst.TileHeight * (1 - t2.FilledState)));
+                        if (diffPos < 0 || Math.Abs(diffPos) < GConst.TileHeight * t2.FilledState * 0.5)
                         {
                             isInWater2 = true;
                         }
@@ -716,8 +716,8 @@ namespace Minecolony.Entities
 
                         if (t1 != null)
                         {
-                            diffPos = headY - (t1.PositionY - (32 * (1 - t1.FilledState)));
-                            if (diffPos < 0 || Math.Abs(diffPos) < 32 * t1.FilledState * 0.9f)
+                            diffPos = headY - (t1.PositionY - (GConst.TileHeight * (1 - t1.FilledState)));
+                            if (diffPos < 0 || Math.Abs(diffPos) < GConst.TileHeight * t1.FilledState * 0.9f)
                             {
                                 applyWaterForce = true;
                             }
@@ -727,8 +727,8 @@ namespace Minecolony.Entities
                         {
                             if (t2 != null && t2.TileType == Blocks.Water)
                             {
-                                diffPos = headY - (t2.PositionY + (32 * (1 - t2.FilledState)));
-                                if (diffPos < 0 || Math.Abs(diffPos) < 32 * t2.FilledState)
+                                diffPos = headY - (t2.PositionY + (GConst.TileHeight * (1 - t2.FilledState)));
+                                if (diffPos < 0 || Math.Abs(diffPos) < GConst.TileHeight * t2.FilledState)
                                 {
                                     applyWaterForce = true;
                                 }
@@ -746,11 +746,11 @@ namespace Minecolony.Entities
                                 // Partial submersion gives force 1 − |diffPos|/32, so diffPos 8
                                 // gives 0.75; anything under 0.3 becomes 0, giving no lift near
                                 // the surface.
-                                waterForce = 1 - Math.Abs(diffPos) / 32;
+                                waterForce = 1 - Math.Abs(diffPos) / GConst.TileHeight;
                             }
                             else
                             {
-                                waterForce = Math.Abs(diffPos) / 32;
+                                waterForce = Math.Abs(diffPos) / GConst.TileHeight;
                             }
 
                             if (waterForce > 1)

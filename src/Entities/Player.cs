@@ -66,7 +66,7 @@ namespace Minecolony.Entities
                 Node.ZOrder = 999999999;
                 Node.Scale = 3.7f;
 
-                MaxSpeed = 120f;
+                MaxSpeed = GConst.MaxHorizontalSpeed;
 
                 hitSound = "ouch";
 
@@ -109,7 +109,7 @@ namespace Minecolony.Entities
             // life does not carry over.
             AssignAnimation(0);
 
-            InitialHP = 10;
+            InitialHP = GConst.InitialPlayerHP;
             HP = InitialHP;
 
             Stop();

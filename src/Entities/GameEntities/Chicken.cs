@@ -102,7 +102,7 @@ namespace Minecolony.Entities.GameEntities
 				
 				// Beyond 600 px the base movement is skipped, but the pecking and egg timers still
 				// run.
-				if (distance < 600)
+				if (distance < GConst.AnimalActiveRange)
 				{
 					base.PerformActivity(seconds);
 				}

@@ -76,7 +76,7 @@ namespace Minecolony.Entities.GameEntities
 				var distanceToPlayer = CCPoint.Distance(Center, MC.Curr.World.Player.Center);
 
 				// Fish more than 600 px from the player skip their behaviour completely.
-				if (distanceToPlayer < 600)
+				if (distanceToPlayer < GConst.AnimalActiveRange)
 				{
 					// Within 64 px the fish flees 3 tiles away from the player at double speed.
 					// The flag stops it re-fleeing every frame.

@@ -66,7 +66,7 @@ namespace Minecolony.Entities.GameEntities
                     goUnderground = false;
                     // Outside 600 units the skeleton neither moves nor attacks, which spares
                     // distant updates.
-                    if (CCPoint.Distance(Center, MC.Curr.World.Player.Center) < 600)
+                    if (CCPoint.Distance(Center, MC.Curr.World.Player.Center) < GConst.EnemysActiveRange)
                     {
                         base.PerformActivity(seconds);
                         AttackPlayerIfNear(seconds);
@@ -121,7 +121,7 @@ namespace Minecolony.Entities.GameEntities
                 timeSinceLastAttack = 0;
                 float distLeg = CCPoint.Distance(Center, MC.Curr.World.Player.Center - new CCPoint(0, 16));
                 float distHead = CCPoint.Distance(Center, MC.Curr.World.Player.Center + new CCPoint(0, 16));
-                if (distLeg < 45 || distHead < 45)
+                if (distLeg < GConst.EnemysAttackRange || distHead < GConst.EnemysAttackRange)
                 {
                     Location playerLoc = new Location(MC.Curr.World.Player.Node.Position);
                     if (distHead < 16 || distLeg < 16  || CanReach(Node.Position, playerLoc))
