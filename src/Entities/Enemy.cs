@@ -33,8 +33,7 @@ namespace Minecolony.Entities
                 this.punchLeftAnimation = this.animations.Find(item => item.Name == "PunchLeft");
                 this.punchRightAnimation = this.animations.Find(item => item.Name == "PunchRight");
                 this.Node.ZOrder = 99999999;
-                // Scale 3.7 also shrinks the fire emitter scale in PerformOnFire and sets the
-                // detection range below.
+                // Scale 3.7 also shrinks the fire emitter scale in PerformOnFire.
                 Node.Scale = 3.7f;
                 this.LookForDestination += Enemy_LookForDestination;
 

@@ -77,8 +77,8 @@ namespace Minecolony.Entities
 
         public CCPoint Center
         {
-            // Offsets the node position by one tile width (16 * 2 = 32 pixels at the doubled
-            // scale) to reach the sprite's middle, for example (100, 50) gives (116, 82).
+            // Offsets the node position by half a tile across and a whole tile up to reach the
+            // sprite's middle, for example (100, 50) gives (116, 82).
             get { return this.Node.Position + new CCPoint(16, 2*16); }
         }
 

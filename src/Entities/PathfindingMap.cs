@@ -4,7 +4,7 @@ using System;
 namespace Minecolony.Entities
 {
     /// <summary>
-    /// Walkability grid for one world chunk, stamped with the time it was built.
+    /// Walkability grid of one world chunk and its two neighbours, stamped with the time it was built.
     /// </summary>
     public class PathfindingMap
     {

@@ -48,7 +48,7 @@ namespace Minecolony.Entities.GameEntities
         }
 
         /// <summary>
-        /// Adds one stack of 1 to 4 golden coins, because the CCRandom upper bound is exclusive.
+        /// Adds one stack of 1 to 5 golden coins (CCRandom includes both ends of its range).
         /// Does nothing before Initialize has created Items.
         /// </summary>
         public void AddGoldenCoins()
