@@ -639,22 +639,22 @@ namespace Minecolony.Entities
                 {
                     source = Node.Position + new CCPoint(26, 0);
                 }
-                var lava = new CCParticleSmoke(source, CCEmitterMode.Gravity);
+                var smoke = new CCParticleSmoke(source, CCEmitterMode.Gravity);
                 {
-                    lava.Duration = 1f;
-                    lava.StartSize = 0.1f;
-                    lava.EndSize = 0.5f;
-                    lava.Speed = 40;
-                    lava.StartRadius = 0.1f;
-                    lava.EndRadius = 1f;
-                    lava.EndRadius = 16;
-                    lava.Life = 0.1f;
-                    lava.EndColor = new CCColor4F(50, 47, 226, 255);
-                    lava.StartColor = new CCColor4F(50, 47, 226, 255);
-                    lava.TotalParticles = 10;
-                    lava.AutoRemoveOnFinish = true;
+                    smoke.Duration = 1f;
+                    smoke.StartSize = 0.1f;
+                    smoke.EndSize = 0.5f;
+                    smoke.Speed = 40;
+                    smoke.StartRadius = 0.1f;
+                    smoke.EndRadius = 1f;
+                    smoke.EndRadius = 16;
+                    smoke.Life = 0.1f;
+                    smoke.EndColor = new CCColor4F(50, 47, 226, 255);
+                    smoke.StartColor = new CCColor4F(50, 47, 226, 255);
+                    smoke.TotalParticles = 10;
+                    smoke.AutoRemoveOnFinish = true;
                 }
-                GameplayLayer.AddChild(lava, 0);
+                GameplayLayer.AddChild(smoke, 0);
             }
         }
 
