@@ -553,9 +553,9 @@ namespace Minecolony.Entities
             var localY = worldY;
             // Fitting only needs y and y+1 free. IsSolid treats anything outside this chunk's
             // 32x64 grid as free.
-            var down = IsSolid(localX, localY + 1);
+            var aboveSolid = IsSolid(localX, localY + 1);
             var current = IsSolid(localX, localY);
-            return !current && !down;
+            return !current && !aboveSolid;
         }
 
         /// <summary>
@@ -566,10 +566,10 @@ namespace Minecolony.Entities
         {
             var localX = GetLocalX(worldX);
             var localY = worldY;
-            var down = IsSolid(localX, localY + 1);
+            var aboveSolid = IsSolid(localX, localY + 1);
             var current = IsSolid(localX, localY);
-            var up = IsSolid(localX, localY - 1);
-            var res = (up && !current && !down);
+            var belowSolid = IsSolid(localX, localY - 1);
+            var res = (belowSolid && !current && !aboveSolid);
 
             if (!res)
             {
@@ -913,8 +913,8 @@ namespace Minecolony.Entities
         /// </summary>
         public Blocks GetBlockType(int x, int y)
         {
-            var localX = GetWorldX(x);
-            var tile = MC.Curr.World.GetTileAt(localX, y);
+            var worldX = GetWorldX(x);
+            var tile = MC.Curr.World.GetTileAt(worldX, y);
             if (tile != null)
             {
                 return tile.TileType;
@@ -1706,30 +1706,30 @@ namespace Minecolony.Entities
                     tileRes.LocalX = localPosition.X;
                     tileRes.LocalY = localPosition.Y;
                     tileRes.SetLocation(localPosition.X + X * 32, y);
-                    // A fluid placed under a water tile turns that water tile into a full, non-top
+                    // A fluid placed above a water tile turns that water tile into a full, non-top
                     // block, resetting its sprite and first visual node to full height.
                     if (tileRes.IsFluid)
                     {
-                        //if tile above is fluid, reset the current filled state
+                        //if tile below is fluid, reset the current filled state
                         tileRes.SetFluidFillLevel(0, null, false);
-                        var above = MC.Curr.World.GetTileAt(tileRes.worldX, tileRes.worldY - 1);
-                        if (above != null)
+                        var below = MC.Curr.World.GetTileAt(tileRes.worldX, tileRes.worldY - 1);
+                        if (below != null)
                         {
-                            if (above.TileType == Blocks.Water)
+                            if (below.TileType == Blocks.Water)
                             {
-                                above.IsTopFluid = false;
-                                above.FilledState = 1;
+                                below.IsTopFluid = false;
+                                below.FilledState = 1;
 
-                                above.Sprite.ScaleY = 1;
-                                above.Sprite.PositionY = 0;
+                                below.Sprite.ScaleY = 1;
+                                below.Sprite.PositionY = 0;
 
-                                if (above.VisualNodes != null && above.VisualNodes.Count > 0)
+                                if (below.VisualNodes != null && below.VisualNodes.Count > 0)
                                 {
-                                    above.VisualNodes[0].Sprite.ScaleY = 1;
-                                    above.VisualNodes[0].Sprite.PositionY = 0;
+                                    below.VisualNodes[0].Sprite.ScaleY = 1;
+                                    below.VisualNodes[0].Sprite.PositionY = 0;
                                 }
 
-                                above.UpdatePosition();
+                                below.UpdatePosition();
                             }
                         }
                     }
@@ -2027,12 +2027,12 @@ namespace Minecolony.Entities
                 new Torch().Attach(right, Direction.Center);
             }
 
-            var above = MC.Curr.World.GetTileAt(GetWorldX(x), y - 1);
-            if (above != null)
+            var below = MC.Curr.World.GetTileAt(GetWorldX(x), y - 1);
+            if (below != null)
             {
                 var chest = new Chest();
                 chest.AddGoldenCoins();
-                chest.Attach(above, Direction.Center);
+                chest.Attach(below, Direction.Center);
             }
 
             // The occupant is bones 50% of the time, a skeleton 25% and a zombie 25%.

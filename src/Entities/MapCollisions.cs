@@ -89,14 +89,14 @@ namespace Minecolony.Entities
                                     // Tile positions are centres, so the box starts half a block
                                     // lower and further left: with BLOCK_SIZE 32, world X 3 and
                                     // node X 0, it spans 80 to 112.
-                                    float boxLeft = chunk.GetWorldX(x) * Chunk.BLOCK_SIZE + chunk.Node.PositionX;
-                                    float boxBottom = y * Chunk.BLOCK_SIZE + chunk.Node.PositionY;
-                                    float col = boxLeft - (Chunk.BLOCK_SIZE / 2);
-                                    float bl = boxBottom - (Chunk.BLOCK_SIZE / 2);
+                                    float centerX = chunk.GetWorldX(x) * Chunk.BLOCK_SIZE + chunk.Node.PositionX;
+                                    float centerY = y * Chunk.BLOCK_SIZE + chunk.Node.PositionY;
+                                    float left = centerX - (Chunk.BLOCK_SIZE / 2);
+                                    float bottom = centerY - (Chunk.BLOCK_SIZE / 2);
                                     Collision raw = new Collision
                                     {
-                                        Left = col,
-                                        Bottom = bl,
+                                        Left = left,
+                                        Bottom = bottom,
                                         Width = Chunk.BLOCK_SIZE,
                                         Height = Chunk.BLOCK_SIZE,
                                         locX = workTile.worldX,
@@ -393,26 +393,26 @@ namespace Minecolony.Entities
                     // Width stands in for Height here; boxes built by PopulateFrom are BLOCK_SIZE
                     // on each side.
                     float collisionCenterY = collision.Bottom + (collision.Width / 2);
-                    bool leftEh = (collision.Directions & Directions.Left) == Directions.Left && (rectCenterX < collisionCenterX || (rectCenterX > collisionCenterX && entity.VelocityX > 0));
-                    bool rightEh = (collision.Directions & Directions.Right) == Directions.Right && (rectCenterX > collisionCenterX || (rectCenterX < collisionCenterX && entity.VelocityX < 0));
+                    bool pushLeft = (collision.Directions & Directions.Left) == Directions.Left && (rectCenterX < collisionCenterX || (rectCenterX > collisionCenterX && entity.VelocityX > 0));
+                    bool pushRight = (collision.Directions & Directions.Right) == Directions.Right && (rectCenterX > collisionCenterX || (rectCenterX < collisionCenterX && entity.VelocityX < 0));
 
-                    // upEh uses the Down face and moves the entity below the box; downEh uses the
+                    // pushDown uses the Down face and moves the entity below the box; pushUp uses the
                     // Up face and lifts it on top.
-                    bool upEh = (collision.Directions & Directions.Down) == Directions.Down && (rectCenterY < collisionCenterY || (rectCenterY > collisionCenterY && entity.VelocityY > 0));
-                    bool downEh = (collision.Directions & Directions.Up) == Directions.Up && (rectCenterY > collisionCenterY || (rectCenterY < collisionCenterY && entity.VelocityY < 0));
+                    bool pushDown = (collision.Directions & Directions.Down) == Directions.Down && (rectCenterY < collisionCenterY || (rectCenterY > collisionCenterY && entity.VelocityY > 0));
+                    bool pushUp = (collision.Directions & Directions.Up) == Directions.Up && (rectCenterY > collisionCenterY || (rectCenterY < collisionCenterY && entity.VelocityY < 0));
 
 
                     // Flags Collided when the entity is within one block vertically and no push is
                     // available in the direction it faces.
                     if (Math.Abs(rectCenterY - collisionCenterY) < Chunk.BLOCK_SIZE)
                     {
-                        if (entity.CurrentFacingDir == Direction.Right && !rightEh || entity.CurrentFacingDir == Direction.Left && !leftEh)
+                        if (entity.CurrentFacingDir == Direction.Right && !pushRight || entity.CurrentFacingDir == Direction.Left && !pushLeft)
                         {
                             entity.Collided = true;
                         }
                     }
 
-                    if (leftEh)
+                    if (pushLeft)
                     {
                         // For example, an entity whose right edge is at 90 against a box starting
                         // at 80 gets a push of -10.
@@ -425,7 +425,7 @@ namespace Minecolony.Entities
                         }
                     }
 
-                    if (rightEh)
+                    if (pushRight)
                     {
                         float distX2 = (collision.Left + collision.Width) - rect.LowerLeft.X;
                         if (distX2 > 0 && distX2 < dist)
@@ -436,7 +436,7 @@ namespace Minecolony.Entities
                         }
                     }
 
-                    if (downEh)
+                    if (pushUp)
                     {
                         float distY2 = (collision.Bottom + collision.Height) - rect.Origin.Y;
                         if (distY2 > 0 && distY2 < dist)
@@ -447,7 +447,7 @@ namespace Minecolony.Entities
                         }
                     }
 
-                    if (upEh)
+                    if (pushDown)
                     {
                         float distY = rect.UpperRight.Y - collision.Bottom;
                         if (distY > 0 && distY < dist)

@@ -188,9 +188,9 @@ namespace Minecolony.Entities
                 {
                     // Lightmaps are refreshed before SunLightValue is recomputed below, so they
                     // use the value from the previous refresh.
-                    foreach (var worldMapSpriteFrame in MC.Curr.World.ActiveChunks)
+                    foreach (var chunk in MC.Curr.World.ActiveChunks)
                     {
-                        worldMapSpriteFrame.UpdateLightmap();
+                        chunk.UpdateLightmap();
                     }
 
                     GetSunAndSkyColor(TimeHour);

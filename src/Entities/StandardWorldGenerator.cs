@@ -96,12 +96,11 @@ namespace Minecolony.Entities
 
         private void GenerateBounds()
         {
-            // With x fixed at 0 the index is just y, so this fills row 0, columns 0–31, with
-            // Bedrock.
-            var x = 0;
-            for(int y = 0; y < 32; y++)
+            // Fills row 0, columns 0–31, with Bedrock.
+            var row = 0;
+            for(int x = 0; x < 32; x++)
             {
-                this.chunk.Map[x * 32 + y] = (byte)Blocks.Bedrock;
+                this.chunk.Map[row * 32 + x] = (byte)Blocks.Bedrock;
             }
         }
 

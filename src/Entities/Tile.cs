@@ -226,28 +226,28 @@ namespace Minecolony.Entities
         {
             if (IsTopFluid)
             {
-                var leftTile = MC.Curr.World.GetTileAt(worldX - 1, worldY);
+                var neighbourTile = MC.Curr.World.GetTileAt(worldX - 1, worldY);
 
-                if (leftTile == null || leftTile.TileType != TileType)
+                if (neighbourTile == null || neighbourTile.TileType != TileType)
                 {
-                    leftTile = MC.Curr.World.GetTileAt(worldX + 1, worldY);
+                    neighbourTile = MC.Curr.World.GetTileAt(worldX + 1, worldY);
                 }
 
-                if (leftTile != null && leftTile.VisualNodes != null && leftTile.VisualNodes.Count > 0 && leftTile.TileType == TileType)
+                if (neighbourTile != null && neighbourTile.VisualNodes != null && neighbourTile.VisualNodes.Count > 0 && neighbourTile.TileType == TileType)
                 {
-                    var leftVisualNode = leftTile.VisualNodes[0];
+                    var neighbourVisualNode = neighbourTile.VisualNodes[0];
 
-                    if (Math.Abs(leftVisualNode.PositionY - VisualNodes[0].PositionY) > 2)
+                    if (Math.Abs(neighbourVisualNode.PositionY - VisualNodes[0].PositionY) > 2)
                     {
-                        if (leftVisualNode.PositionY < leftVisualNode.MaxPositionY)
+                        if (neighbourVisualNode.PositionY < neighbourVisualNode.MaxPositionY)
                         {
-                            VisualNodes[0].PositionY = (leftVisualNode.PositionY + VisualNodes[0].PositionY) * 0.5f;
-                            VisualNodes[0].MoveYDir = leftVisualNode.MoveYDir;
+                            VisualNodes[0].PositionY = (neighbourVisualNode.PositionY + VisualNodes[0].PositionY) * 0.5f;
+                            VisualNodes[0].MoveYDir = neighbourVisualNode.MoveYDir;
                         }
                         else
                         {
-                            VisualNodes[0].PositionY = (leftVisualNode.PositionY + VisualNodes[0].PositionY) * 0.5f;
-                            VisualNodes[0].MoveYDir = -leftVisualNode.MoveYDir;
+                            VisualNodes[0].PositionY = (neighbourVisualNode.PositionY + VisualNodes[0].PositionY) * 0.5f;
+                            VisualNodes[0].MoveYDir = -neighbourVisualNode.MoveYDir;
                         }
                     }
                 }

@@ -1360,21 +1360,21 @@ namespace Minecolony.Entities
                         {
                             result.Success = true;
 
-                            var tileAbove = GetTileAt(actionPoint.X, actionPoint.Y - 1);
+                            var tileBelow = GetTileAt(actionPoint.X, actionPoint.Y - 1);
 
                             if (usedInventoryItem.Entity is TreeSapling)
                             {
                                 // A sapling needs dirt or grass under it; no tile is neither.
-                                if (tileAbove == null || (tileAbove.TileType != Blocks.Dirt && tileAbove.TileType != Blocks.Grass))
+                                if (tileBelow == null || (tileBelow.TileType != Blocks.Dirt && tileBelow.TileType != Blocks.Grass))
                                 {
                                     result.Success = false;
                                     return result;
                                 }
                             }
 
-                            if (tileAbove != null && tileAbove.TileType == Blocks.Grass)
+                            if (tileBelow != null && tileBelow.TileType == Blocks.Grass)
                             {
-                                RemoveTile(chunk, tileAbove);
+                                RemoveTile(chunk, tileBelow);
                                 chunk.AddTile(Blocks.Dirt, actionPoint.X, actionPoint.Y - 1);
                             }
 
@@ -1725,10 +1725,10 @@ namespace Minecolony.Entities
                     }
                 }
 
-                var tileAbove = GetTileAt(x, y - 3);
-                if (tileAbove != null)
+                var tileThreeBelow = GetTileAt(x, y - 3);
+                if (tileThreeBelow != null)
                 {
-                    if (tileAbove.IsSolid || tileAbove.IsBackground)
+                    if (tileThreeBelow.IsSolid || tileThreeBelow.IsBackground)
                     {
                         for (int i = y - 1; i >= y - 2; i--)
                         {
@@ -1793,7 +1793,7 @@ namespace Minecolony.Entities
 
                 var surroundingTilesDiagonal = GetSurroundingTilesDiagonal(x, y);
 
-                Tile underTile = null;
+                Tile tileAbove = null;
                 foreach (var item in surroundingTilesDiagonal)
                 {
                     if (!item.IsNatural && item.IsBackground)
@@ -1809,8 +1809,8 @@ namespace Minecolony.Entities
                             }
                             else
                             {
-                                underTile = chunk.GetTileAt(item.worldX, item.worldY + 1);
-                                if (underTile != null && underTile.TileType == Blocks.Void)
+                                tileAbove = chunk.GetTileAt(item.worldX, item.worldY + 1);
+                                if (tileAbove != null && tileAbove.TileType == Blocks.Void)
                                 {
                                     item.Initialize(Blocks.Void);
                                     item.IsBackground = false;
@@ -1828,10 +1828,10 @@ namespace Minecolony.Entities
                 {
                     if (!tile.IsNatural && hasSimilarNeighbour)
                     {
-                        underTile = chunk.GetTileAt(tile.worldX, tile.worldY + 1);
+                        tileAbove = chunk.GetTileAt(tile.worldX, tile.worldY + 1);
                         var leftTile = chunk.GetTileAt(tile.worldX - 1, tile.worldY);
                         var rightTile = chunk.GetTileAt(tile.worldX + 1, tile.worldY);
-                        if (underTile == null || (underTile != null && underTile.TileType == Blocks.Void && !underTile.IsBackground))
+                        if (tileAbove == null || (tileAbove != null && tileAbove.TileType == Blocks.Void && !tileAbove.IsBackground))
                         {
                             if (leftTile.TileType != tile.TileType && rightTile.TileType != tile.TileType)
                             {
@@ -1846,16 +1846,16 @@ namespace Minecolony.Entities
                     }
                     else if (tile.IsNatural && hasNaturalNeighbour)
                     {
-                        underTile = chunk.GetTileAt(tile.worldX, tile.worldY + 1);
+                        tileAbove = chunk.GetTileAt(tile.worldX, tile.worldY + 1);
                         var leftTile = chunk.GetTileAt(tile.worldX - 1, tile.worldY);
                         var rightTile = chunk.GetTileAt(tile.worldX + 1, tile.worldY);
                         tile.IsBackground = false;
                         tile.IsSolid = false;
-                        var tileRightIsSolid = leftTile != null && leftTile.IsSolid;
-                        var tileLeftIsSolid = rightTile != null && rightTile.IsSolid;
-                        if (tileRightIsSolid==false || tileLeftIsSolid==false)
+                        var leftIsSolid = leftTile != null && leftTile.IsSolid;
+                        var rightIsSolid = rightTile != null && rightTile.IsSolid;
+                        if (leftIsSolid==false || rightIsSolid==false)
                         {
-                            if (tile.worldY > 45 && underTile != null && underTile.TileType == Blocks.Void && !underTile.IsBackground)
+                            if (tile.worldY > 45 && tileAbove != null && tileAbove.TileType == Blocks.Void && !tileAbove.IsBackground)
                             {
                                 if (leftTile != null && leftTile.IsBackground && leftTile.TileType == tile.TileType)
                                 {
@@ -1961,8 +1961,8 @@ namespace Minecolony.Entities
                     RemoveTile(chunk, tile);
                     if (dirX != 0)
                     {
-                        var tileLeft = MC.Curr.World.GetTileAt(worldX + dirX, locY);
-                        CheckLeafLife(tileLeft, dirX);
+                        var nextTile = MC.Curr.World.GetTileAt(worldX + dirX, locY);
+                        CheckLeafLife(nextTile, dirX);
                     }
                 }
             }
@@ -2047,10 +2047,10 @@ namespace Minecolony.Entities
             {
                 if (xx != x)
                 {
-                    var leftTile = GetTileAt(xx, y);
-                    if (leftTile != null)
+                    var tile = GetTileAt(xx, y);
+                    if (tile != null)
                     {
-                        list.Add(leftTile);
+                        list.Add(tile);
                     }
                 }
             }
@@ -2058,10 +2058,10 @@ namespace Minecolony.Entities
             {
                 if (yy != y)
                 {
-                    var leftTile = GetTileAt(x, yy);
-                    if (leftTile != null)
+                    var tile = GetTileAt(x, yy);
+                    if (tile != null)
                     {
-                        list.Add(leftTile);
+                        list.Add(tile);
                     }
                 }
             }
@@ -2096,10 +2096,10 @@ namespace Minecolony.Entities
                 {
                     if (xx != x || yy != y)
                     {
-                        var leftTile = GetTileAt(xx, yy);
-                        if (leftTile != null)
+                        var tile = GetTileAt(xx, yy);
+                        if (tile != null)
                         {
-                            list.Add(leftTile);
+                            list.Add(tile);
                         }
                     }
                 }
@@ -2384,10 +2384,9 @@ namespace Minecolony.Entities
             var list = new List<GameEntity>();
             var worldX = (float)(x * 32);
             var worldY = (float)(y * 32);
-            var chunk = GetChunkAt(x);
-            foreach (var chunkk in ActiveChunks)
+            foreach (var chunk in ActiveChunks)
             {
-                var list2 = GetEntitiesAt(worldX, worldY, distance, chunkk).ToList();
+                var list2 = GetEntitiesAt(worldX, worldY, distance, chunk).ToList();
                 if (list2 != null)
                 {
                     list.AddRange(list2);
