@@ -43,7 +43,7 @@ namespace Minecolony.Entities
             angle = (-1 * (MC.Curr.World.TimeHour - 20) / (8)) * 3.14 + 3.14;
             if (MC.Curr.World.TimeHour >= 0 && MC.Curr.World.TimeHour < 20)
             {
-                angle = ((1f - ((float)MC.Curr.World.TimeHour / (8f))) * 3.14) - 1.57;
+                angle = ((1f - (MC.Curr.World.TimeHour / (8f))) * 3.14) - 1.57;
             }
 
             int x = (int)(300 + (double)a * Math.Cos(angle));

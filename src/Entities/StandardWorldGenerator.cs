@@ -192,8 +192,7 @@ namespace Minecolony.Entities
         private void GenerateTree(int px, int py)
         {
             // A tree is a single DecorativeTree cell.
-            var tileType = Blocks.DecorativeTree;
-            chunk.Map[py * 32 + px] = (byte)tileType;
+            chunk.Map[py * 32 + px] = (byte)Blocks.DecorativeTree;
         }
         private void GenerateTreeOld(int px, int py)
         {
@@ -216,7 +215,7 @@ namespace Minecolony.Entities
                         GenerateLeaves(px, y, 1, currentHeight, treeHeight);
                     }
 
-                    chunk.Map[y * 32 + px] = (byte)tile;
+                    chunk.Map[y * 32 + px] = tile;
                 }
             }
         }
@@ -267,27 +266,23 @@ namespace Minecolony.Entities
 
                         if (noise < 64 + caveBonus)
                         {
-                            var tileType = Blocks.Coal;
-                            this.chunk.Map[h * 32 + w] = (byte)tileType;
+                            this.chunk.Map[h * 32 + w] = (byte)Blocks.Coal;
                         }
 
                         if (noise > 15 && noise < 29 + caveBonus)
                         {
-                            var tileType = Blocks.Silver;
-                            this.chunk.Map[h * 32 + w] = (byte)tileType;
+                            this.chunk.Map[h * 32 + w] = (byte)Blocks.Silver;
                         }
 
                         if (noise > 5 && noise < 15 + caveBonus)
                         {
-                            var tileType = Blocks.Gold;
-                            this.chunk.Map[h * 32 + w] = (byte)tileType;
+                            this.chunk.Map[h * 32 + w] = (byte)Blocks.Gold;
                         }
                     }
 
                     if (noise < 13 + caveBonus && h < 20)
                     {
-                        var tileType = Blocks.Diamond;
-                        this.chunk.Map[h * 32 + w] = (byte)tileType;
+                        this.chunk.Map[h * 32 + w] = (byte)Blocks.Diamond;
                     }
                 }
             }

@@ -80,7 +80,7 @@ namespace Minecolony.Entities
             colorInner.R = redInner;
             colorInner.G = greenInner;
             colorInner.B = blueInner;
-            colorInner.A = (byte)alphaInner;
+            colorInner.A = alphaInner;
 
             //middle
             Byte redMiddle = t2;

@@ -597,8 +597,8 @@ namespace Minecolony.Entities
                             // The sprite is scaled to the fill level and moved down so its bottom
                             // stays in place. For example, level 0.5 gives ScaleY 0.5 and
                             // PositionY -10.
-                            Sprite.ScaleY = (float)this.FilledState;
-                            Sprite.PositionY = -(1 - (float)this.FilledState) * 20f;
+                            Sprite.ScaleY = this.FilledState;
+                            Sprite.PositionY = -(1 - this.FilledState) * 20f;
                             Sprite.Visible = true;
                             Node.Visible = true;
                         }

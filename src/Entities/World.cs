@@ -1082,7 +1082,7 @@ namespace Minecolony.Entities
                 var diffX = MC.Curr.World.PlayerInitialPositionX - MC.Curr.World.Player.Node.PositionX;
                 var diffY = MC.Curr.World.PlayerInitialPositionY - MC.Curr.World.Player.Node.PositionY;
 
-                var offset = new CCPoint((float)diffX, (float)diffY);
+                var offset = new CCPoint(diffX, diffY);
 
                 if (currentAction == ActionTypes.Place)
                 {
