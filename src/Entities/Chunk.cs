@@ -131,7 +131,7 @@ namespace Minecolony.Entities
         {
             try
             {
-                groundLevel = 35;
+                groundLevel = GConst.GroundLevel;
                 scale = 0.02f;
 
                 var worldGenerator = new StandardWorldGenerator(this, seed);
@@ -928,7 +928,7 @@ namespace Minecolony.Entities
             // Every 10 seconds a flora pass runs here, on the frame thread, which is the one that
             // reads and draws the map, tiles and nodes the pass changes.
             updateTreesTimer += seconds;
-            if (updateTreesTimer > 10)
+            if (updateTreesTimer > GConst.TreeGrowthRate)
             {
                 updateTreesTimer = 0;
 
@@ -1158,7 +1158,7 @@ namespace Minecolony.Entities
                         }
 
                         // Trees stop growing once the run reaches 8 cells.
-                        if (height >= 8)
+                        if (height >= GConst.MaxTreeSize)
                         {
                             continue;
                         }
@@ -1435,7 +1435,7 @@ namespace Minecolony.Entities
                 // The visible width scales with zoom: at zoom 512 it is 600 points. Margins of 288
                 // points left and right and 128 above and below extend it, so tiles are prepared
                 // before they scroll into view.
-                var percentageZoomVisibleArea = 600 * (MC.Curr.TouchScreen.CurrentZoom / 512f);
+                var percentageZoomVisibleArea = GConst.ScreenWidth * (MC.Curr.TouchScreen.CurrentZoom / GConst.MaxZoom);
 
                 var startX = ((-deltaX + camera.CenterInWorldspace.X) -
                               percentageZoomVisibleArea / 2) -
@@ -1858,7 +1858,7 @@ namespace Minecolony.Entities
         {
             for (var x = 0; x < 32; x++)
             {
-                for (var y = 15; y >= 0; y--)
+                for (var y = GConst.DiamondsLevel; y >= 0; y--)
                 {
                     var worldX = GetWorldX(x);
                     var tile = MC.Curr.World.GetTileAt(worldX, y);
@@ -2064,11 +2064,11 @@ namespace Minecolony.Entities
             // The flag is set first, so only about a third of chunks ever try for a dungeon, and
             // each tries once.
             InitialTreasuresAdded = true;
-            if (CCRandom.GetRandomInt(0, 100) < 33)
+            if (CCRandom.GetRandomInt(0, 100) < GConst.DungeonProbability)
             {
                 for (var x = 0; x < 32; x++)
                 {
-                    for (var y = 30; y >= 0; y--)
+                    for (var y = GConst.DungeonsLevel; y >= 0; y--)
                     {
                         // The first cell found, scanning columns left to right and rows from 30
                         // down, inside the noise band gets the dungeon, provided the chunk holds
@@ -2106,7 +2106,7 @@ namespace Minecolony.Entities
             {
                 // Every non-solid cell in rows 0..5 becomes full lava; nothing stops the scan
                 // early.
-                for (var y = 5; y >= 0; y--)
+                for (var y = GConst.LavaLevel; y >= 0; y--)
                 {
                     try
                     {
@@ -2140,7 +2140,7 @@ namespace Minecolony.Entities
             {
                 // Each column fills with full water from row 45 downward until its first solid
                 // cell, painting sand within radius 2 of each water cell.
-                for (var y = 45; y >= 0; y--)
+                for (var y = GConst.SeaLevel; y >= 0; y--)
                 {
                     try
                     {
@@ -2181,8 +2181,8 @@ namespace Minecolony.Entities
         {
             var worldX = GetWorldX(x);
             // Vines and algae run up to the random height but never past row 63.
-            var height = CCRandom.GetRandomInt(1, 7);
-            for (var dY = y; dY < System.Math.Min(y + height, 64); dY++)
+            var height = CCRandom.GetRandomInt(1, GConst.MaxVinesHeight);
+            for (var dY = y; dY < System.Math.Min(y + height, World.CHUNK_SIZE_Y); dY++)
             {
                 var tile = MC.Curr.World.GetTileAt(worldX, dY);
                 if (tile != null && tile.TileType == Blocks.Background && tile.Entities.Count == 0)
@@ -2195,8 +2195,8 @@ namespace Minecolony.Entities
         private void GenerateAlgae(int x, int y)
         {
             var worldX = GetWorldX(x);
-            var height = CCRandom.GetRandomInt(1, 7);
-            for (var dY = y; dY < System.Math.Min(y + height, 64); dY++)
+            var height = CCRandom.GetRandomInt(1, GConst.MaxAlgaeHeight);
+            for (var dY = y; dY < System.Math.Min(y + height, World.CHUNK_SIZE_Y); dY++)
             {
                 var tile = MC.Curr.World.GetTileAt(worldX, dY);
                 if (tile == null || tile.TileType != Blocks.Water)

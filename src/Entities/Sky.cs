@@ -126,7 +126,7 @@ namespace Minecolony.Entities
 
                 // Clouds
                 this.clouds = new List<Cloud>();
-                for(var i = 0; i < 5; i++)
+                for(var i = 0; i < GConst.MaxCloudsNumber; i++)
                 {
                     var cloud = new Cloud();
                     cloud.Node.PositionX = CCRandom.GetRandomFloat(0, 600);
@@ -203,8 +203,8 @@ namespace Minecolony.Entities
                     var brightnessA = GetColorBrightness(a);
                     // A floor of 40 keeps night from going fully dark; at midnight the sun colour
                     // is black.
-                    if (brightnessA < 40) {
-                        brightnessA = 40;
+                    if (brightnessA < GConst.MinSunLightValue) {
+                        brightnessA = GConst.MinSunLightValue;
                     }
                     MC.Curr.World.SunLightValue = brightnessA;
 

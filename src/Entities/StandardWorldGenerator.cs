@@ -55,7 +55,7 @@ namespace Minecolony.Entities
             // band is kept only about 90 times in 100.
             for (int w = 0; w < 32; w++)
             {
-                for (int h = 0; h < 35; h++)
+                for (int h = 0; h < GConst.CavesLevel; h++)
                 {
                     var noise = chunk.GetNoise2D(w, h, 0.05f);
                     if (noise > 170 && noise < 180 && CCRandom.GetRandomInt(0, 100) < 90)

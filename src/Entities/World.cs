@@ -274,7 +274,7 @@ namespace Minecolony.Entities
             for (int i = chunks.Count - 1; i >= 0; i--)
             {
                 var chunk = chunks.Values.ElementAt(i);
-                if (chunk.X < CurrentChunk.X - 2 || chunk.X > CurrentChunk.X + 2)
+                if (chunk.X < CurrentChunk.X - GConst.UnLoadChunkRange || chunk.X > CurrentChunk.X + GConst.UnLoadChunkRange)
                 {
                     chunk.ChunkLoaded = false;
                 }
@@ -590,7 +590,7 @@ namespace Minecolony.Entities
                     chunks.ElementAt(i).Value.Save();
                 }
                 MC.Curr.World.Player.Save();
-                GameController.SaveObject(MC.Curr.World, "world1.sav");
+                GameController.SaveObject(MC.Curr.World, GConst.SavegameFile);
             }
             catch (Exception ex)
             {
@@ -1098,7 +1098,7 @@ namespace Minecolony.Entities
 
             var result = new ActionResult();
 
-            if (distance > 80)
+            if (distance > GConst.ActionMaxRange)
             {
                 return result;
             }
@@ -1509,7 +1509,7 @@ namespace Minecolony.Entities
 
         void DoDamageToNearbyEnemies(LivingEntity livingEntity, Location actionPoint, InventoryItem usedItem)
         {
-            var nearbyEnemies = this.GetEntitiesAt(actionPoint.X, actionPoint.Y, 64);
+            var nearbyEnemies = this.GetEntitiesAt(actionPoint.X, actionPoint.Y, GConst.AttackMaxRange);
             foreach (var enemy in nearbyEnemies.Where(e => !e.Equals(livingEntity) && e is PhysicsEntity).ToList())
             {
                 var locX = Math.Abs((float)actionPoint.X - enemy.LocationX);
@@ -1946,7 +1946,7 @@ namespace Minecolony.Entities
                 if (lifeLeft == false)
                 {
                     PhysicsEntity item = null;
-                    if (CCRandom.GetRandomInt(0, 100) < 2)
+                    if (CCRandom.GetRandomInt(0, 100) < GConst.SaplingProbability)
                     {
                         item = new TreeSapling();
                     }
@@ -1989,7 +1989,7 @@ namespace Minecolony.Entities
             if (lifeIsLeft == false)
             {
                 PhysicsEntity item = null;
-                if (CCRandom.GetRandomInt(0, 100) < 2)
+                if (CCRandom.GetRandomInt(0, 100) < GConst.SaplingProbability)
                 {
                     item = new TreeSapling();
                 }
@@ -2149,12 +2149,12 @@ namespace Minecolony.Entities
                 MaxAnimalCount = 0;
                 foreach (var chunk in chunks.Values.ToList())
                 {
-                    MaxAnimalCount += 3;
+                    MaxAnimalCount += GConst.MaxAnimalsPerChunk;
                     MaxCitizenCount += chunk.Entities.Count(e => (e is Door) && e.IsAttached);
-                    this.MaxShipsCount += 1;
-                    if (this.MaxShipsCount >= 1)
+                    this.MaxShipsCount += GConst.MaxShipsPerChunk;
+                    if (this.MaxShipsCount >= GConst.MaxShipsPerWorld)
                     {
-                        this.MaxShipsCount = 1;
+                        this.MaxShipsCount = GConst.MaxShipsPerWorld;
                     }
                 }
             }
@@ -2165,7 +2165,7 @@ namespace Minecolony.Entities
 
         private void SpawnEnemies(Chunk chunk)
         {
-            if (chunk.Enemies.Count < 8)
+            if (chunk.Enemies.Count < GConst.MaxEnemiesPerChunk)
             {
                 for (int localX = 0; localX < 32; localX++)
                 {
@@ -2176,7 +2176,7 @@ namespace Minecolony.Entities
                         {
                             if (chunk.lightMap[mapIndex].LightValue > 1 || y <= 35)
                             {
-                                if (chunk.lightMap[mapIndex].LightValue < 70 && chunk.LightmapAtLeastOnceCalculated == true)
+                                if (chunk.lightMap[mapIndex].LightValue < GConst.EnemySpawnMaxLightValue && chunk.LightmapAtLeastOnceCalculated == true)
                                 {
                                     var worldX = localX + chunk.X * 32;
                                     if (CCRandom.GetRandomInt(0, 100) < 8)
@@ -2190,7 +2190,7 @@ namespace Minecolony.Entities
                                                 Tile tileUpper = MC.Curr.World.GetTileAt(worldX, y + 1);
                                                 if (tileUpper == null || (!tileUpper.IsFluid && !tileUpper.IsSolid))
                                                 {
-                                                    if (!this.Enemies.Any(a => CCPoint.Distance(a.Node.Position, Location.GetLoc(worldX, y)) < 100))
+                                                    if (!this.Enemies.Any(a => CCPoint.Distance(a.Node.Position, Location.GetLoc(worldX, y)) < GConst.EnemyMinimumSpawnDistance))
                                                     {
                                                         if (CCRandom.GetRandomInt(0, 100) < 50)
                                                         {
@@ -2200,7 +2200,7 @@ namespace Minecolony.Entities
                                                         {
                                                             SpawnEntity(typeof(Minecolony.Entities.GameEntities.Skeleton), worldX, y);
                                                         }
-                                                        if (chunk.Enemies.Count >= 8)
+                                                        if (chunk.Enemies.Count >= GConst.MaxEnemiesPerChunk)
                                                         {
                                                             return;
                                                         }
@@ -2238,7 +2238,7 @@ namespace Minecolony.Entities
                                 Tile tileLower = MC.Curr.World.GetTileAt(worldX, y - 1);
                                 var isWater = ((tile != null) && tile.TileType == Blocks.Water) || ((tileLower != null) && tileLower.TileType == Blocks.Water);
 
-                                if (!Animals.Any(a => CCPoint.Distance(a.Node.Position, Location.GetLoc(worldX, y - 1)) < 100))
+                                if (!Animals.Any(a => CCPoint.Distance(a.Node.Position, Location.GetLoc(worldX, y - 1)) < GConst.AnimalMinimumSpawnDistance))
                                 {
                                     GameEntity entity = null;
                                     if (isWater)
@@ -2259,7 +2259,7 @@ namespace Minecolony.Entities
                             }
                         }
                     }
-                    if (chunkAnimals.Count >= 3 || animals.Count >= this.MaxAnimalCount)
+                    if (chunkAnimals.Count >= GConst.MaxAnimalsPerChunk || animals.Count >= this.MaxAnimalCount)
                     {
                         return;
                     }
@@ -2305,7 +2305,7 @@ namespace Minecolony.Entities
                             }
                         }
                     }
-                    if (chunkItems.Count >= 1 || items.Count >= this.MaxShipsCount)
+                    if (chunkItems.Count >= GConst.MaxShipsPerChunk || items.Count >= this.MaxShipsCount)
                     {
                         return;
                     }
@@ -2363,7 +2363,7 @@ namespace Minecolony.Entities
                             {
                                 continue;
                             }
-                            if (!Citizens.Any(a => CCPoint.Distance(a.Node.Position, Location.GetLoc(worldX, y)) < 100))
+                            if (!Citizens.Any(a => CCPoint.Distance(a.Node.Position, Location.GetLoc(worldX, y)) < GConst.CitizenMinimumSpawnDistance))
                             {
                                 var agent = new Citizen();
 
@@ -2371,7 +2371,7 @@ namespace Minecolony.Entities
                             }
                         }
                     }
-                    if (chunk.Citizens.Count >= 2 || Citizens.Count >= this.MaxCitizenCount)
+                    if (chunk.Citizens.Count >= GConst.MaxCitizensPerChunk || Citizens.Count >= this.MaxCitizenCount)
                     {
                         return;
                     }
