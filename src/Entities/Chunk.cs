@@ -17,7 +17,7 @@ namespace Minecolony.Entities
     [Serializable]
     public class Chunk : IDisposable
     {
-        public const int BLOCK_SIZE = 32;
+        public const int BLOCK_SIZE = GConst.TileWidth;
 
         [NonSerialized] private CCNode node;
 
@@ -94,12 +94,12 @@ namespace Minecolony.Entities
         /// </summary>
         public int GetHeightAt(int localX)
         {
-            if (localX >= 0 && localX < 32)
+            if (localX >= 0 && localX < GConst.ChunkWidth)
             {
-                for (var y = 63; y >= 0; y--)
+                for (var y = GConst.ChunkHeight - 1; y >= 0; y--)
                 {
                     // map is row-major: index y * 32 + x, 32 columns by 64 rows, 2048 bytes.
-                    var blockId = map[y * 32 + localX];
+                    var blockId = map[y * GConst.ChunkWidth + localX];
                     var tile = Tiles.Instance.TempTiles[blockId];
                     if (tile.IsSolid || tile.IsFluid)
                     {
@@ -136,7 +136,7 @@ namespace Minecolony.Entities
 
                 var worldGenerator = new StandardWorldGenerator(this, seed);
                 // The byte map is allocated here, before the generator runs.
-                map = new byte[2048];
+                map = new byte[GConst.ChunkWidth * GConst.ChunkHeight];
                 if (async)
                 {
                     await Task.Run(() => { worldGenerator.GenerateProceduralWorld(); });
@@ -253,12 +253,12 @@ namespace Minecolony.Entities
         public Chunk(int x)
         {
             X = x;
-            solidVoidMap = new bool[32, 64];
+            solidVoidMap = new bool[GConst.ChunkWidth, GConst.ChunkHeight];
 
             Initialize();
             ChunkLoaded = false;
             Entities = new List<GameEntity>();
-            TileMap = new Tile[32, 64];
+            TileMap = new Tile[GConst.ChunkWidth, GConst.ChunkHeight];
         }
 
         /// <summary>
@@ -348,15 +348,15 @@ namespace Minecolony.Entities
                                     startY = 0;
                                 }
 
-                                if (endY >= 64)
+                                if (endY >= GConst.ChunkHeight)
                                 {
-                                    endY = 63;
+                                    endY = GConst.ChunkHeight - 1;
                                 }
 
                                 // The first sweep runs left to right and the second right to left,
                                 // so light from a source can spread in both directions within one
                                 // update.
-                                for (var x = 0; x < 32; x++)
+                                for (var x = 0; x < GConst.ChunkWidth; x++)
                                 {
                                     for (var y = startY; y < endY; y++)
                                     {
@@ -364,7 +364,7 @@ namespace Minecolony.Entities
                                     }
                                 }
 
-                                for (var x = 31; x >= 0; x--)
+                                for (var x = GConst.ChunkWidth - 1; x >= 0; x--)
                                 {
                                     for (var y = endY; y >= startY; y--)
                                     {
@@ -460,9 +460,9 @@ namespace Minecolony.Entities
 
             // globalMap must have at least startX + 32 columns and 64 rows. This chunk's column c
             // lands at startX + c.
-            for (int y = 0; y < 64; y++)
+            for (int y = 0; y < GConst.ChunkHeight; y++)
             {
-                for (int x = startX; x < startX + 32; x++)
+                for (int x = startX; x < startX + GConst.ChunkWidth; x++)
                 {
                     globalMap[x, y] = localPathMap[x - startX, y];
                 }
@@ -473,9 +473,9 @@ namespace Minecolony.Entities
         {
             try
             {
-                for (int y = 0; y < 64; y++)
+                for (int y = 0; y < GConst.ChunkHeight; y++)
                 {
-                    for (int x = 0; x < 32; x++)
+                    for (int x = 0; x < GConst.ChunkWidth; x++)
                     {
                         var tile = MC.Curr.World.GetTileAt(GetWorldX(x), y);
                         if (tile != null)
@@ -518,10 +518,10 @@ namespace Minecolony.Entities
                         UpdateSolidVoidMap();
                     }
 
-                    localPathMap = new bool[32, 64];
-                    for (var y = 0; y < 64; y++)
+                    localPathMap = new bool[GConst.ChunkWidth, GConst.ChunkHeight];
+                    for (var y = 0; y < GConst.ChunkHeight; y++)
                     {
-                        for (var x = 0; x < 32; x++)
+                        for (var x = 0; x < GConst.ChunkWidth; x++)
                         {
                             CanPass(x, y);
                         }
@@ -589,7 +589,7 @@ namespace Minecolony.Entities
         /// </summary>
         public bool IsSolid(int localX, int localY)
         {
-            return (localX >= 0) && (localX < 32) && (localY >= 0) && (localY < 64) &&
+            return (localX >= 0) && (localX < GConst.ChunkWidth) && (localY >= 0) && (localY < GConst.ChunkHeight) &&
                    (solidVoidMap[localX, localY]);
         }
 
@@ -614,7 +614,7 @@ namespace Minecolony.Entities
             // CanStandIn.
             if (res)
             {
-                localPathMap[x, System.Math.Min(63, y + 1)] = true;
+                localPathMap[x, System.Math.Min(GConst.ChunkHeight - 1, y + 1)] = true;
             }
 
             if (!res)
@@ -628,13 +628,13 @@ namespace Minecolony.Entities
                      CanStandIn(worldX + 1, localY) || CanStandIn(worldX - 1, localY - 1) ||
                      CanStandIn(worldX + 1, localY - 1)))
                 {
-                    localPathMap[x, System.Math.Min(y + 1, 63)] = true;
+                    localPathMap[x, System.Math.Min(y + 1, GConst.ChunkHeight - 1)] = true;
                     localPathMap[x, y] = true;
-                    for (var i = System.Math.Min(localY - 1, 63); i >= System.Math.Max(localY - 6, 0); i--)
+                    for (var i = System.Math.Min(localY - 1, GConst.ChunkHeight - 1); i >= System.Math.Max(localY - 6, 0); i--)
                     {
                         if (IsSolid(x, i))
                         {
-                            for (var j = i + 1; j < System.Math.Min(localY - 1, 63); j++)
+                            for (var j = i + 1; j < System.Math.Min(localY - 1, GConst.ChunkHeight - 1); j++)
                             {
                                 localPathMap[x, j] = true;
                             }
@@ -679,11 +679,11 @@ namespace Minecolony.Entities
                 if (ent.LightEmitting != null && ent.LightEmitting.LightValue > 0)
                 {
                     var locationY = ent.LocationY;
-                    if (locationY >= 0 && locationY < 64)
+                    if (locationY >= 0 && locationY < GConst.ChunkHeight)
                     {
                         var locationX = GetLocalX(ent.LocationX);
 
-                        var idx = locationY * 32 + locationX;
+                        var idx = locationY * GConst.ChunkWidth + locationX;
 
                         var lightHere = lightMap[idx];
 
@@ -708,14 +708,14 @@ namespace Minecolony.Entities
                 return;
             }
 
-            for (var x = 0; x < 32; x++)
+            for (var x = 0; x < GConst.ChunkWidth; x++)
             {
                 float lightValue = MC.Curr.World.SunLightValue;
                 var hitLeafes = false;
 
-                for (var y = 63; y >= 0; y--)
+                for (var y = GConst.ChunkHeight - 1; y >= 0; y--)
                 {
-                    var idx = y * 32 + x;
+                    var idx = y * GConst.ChunkWidth + x;
 
                     var tmp = (Blocks) map[idx];
 
@@ -785,9 +785,9 @@ namespace Minecolony.Entities
         internal void Reload(bool fromSave)
         {
             Initialize();
-            for (var x = 0; x < 32; x++)
+            for (var x = 0; x < GConst.ChunkWidth; x++)
             {
-                for (var y = 0; y < 64; y++)
+                for (var y = 0; y < GConst.ChunkHeight; y++)
                 {
                     var tile = TileMap[x, y];
                     if (tile != null)
@@ -859,7 +859,7 @@ namespace Minecolony.Entities
         private void Initialize()
         {
             Collisions = new MapCollisions();
-            lightMap = new Light[32 * 64];
+            lightMap = new Light[GConst.ChunkWidth * GConst.ChunkHeight];
             ResetLight();
             drawNode = new CCDrawNode();
             Node.AddChild(drawNode, -1000);
@@ -955,9 +955,9 @@ namespace Minecolony.Entities
                 treeLocations = new List<Location>();
                 dirtLocations = new List<Location>();
                 grassLocations = new List<Location>();
-                for (var x = 0; x < 32; x++)
+                for (var x = 0; x < GConst.ChunkWidth; x++)
                 {
-                    for (var y = 0; y < 64; y++)
+                    for (var y = 0; y < GConst.ChunkHeight; y++)
                     {
                         var block = GetBlockType(x, y);
                         if (block != Blocks.Trunk && block != Blocks.TreeSapling && block != Blocks.Dirt &&
@@ -1357,9 +1357,9 @@ namespace Minecolony.Entities
         public void SetLight(int x, int y, byte lightValue)
         {
             // x must already be a local column.
-            if (x >= 0 && x < 32 && y >= 0 && y < 64)
+            if (x >= 0 && x < GConst.ChunkWidth && y >= 0 && y < GConst.ChunkHeight)
             {
-                var idx = y * 32 + GetLocalX(x);
+                var idx = y * GConst.ChunkWidth + GetLocalX(x);
 
                 if (lightMap[idx] != null)
                 {
@@ -1384,7 +1384,7 @@ namespace Minecolony.Entities
                 return;
             }
 
-            var idx = y * 32 + x;
+            var idx = y * GConst.ChunkWidth + x;
 
             var tile = Tiles.Instance.TempTiles[map[idx]];
             if (tile != null && tile.LightEmitting != null && tile.LightEmitting.LightValue > 0)
@@ -1472,9 +1472,9 @@ namespace Minecolony.Entities
                 }
 
                 Tile t = null;
-                for (var x = 0; x < 32; x++)
+                for (var x = 0; x < GConst.ChunkWidth; x++)
                 {
-                    for (var y = 0; y < 64; y++)
+                    for (var y = 0; y < GConst.ChunkHeight; y++)
                     {
                         try
                         {
@@ -1605,9 +1605,9 @@ namespace Minecolony.Entities
 
             // x must be local here. A row outside 0..63 returns null even when the column is in
             // range.
-            if (x >= 0 && x < 32 && y >= 0 && y < 64)
+            if (x >= 0 && x < GConst.ChunkWidth && y >= 0 && y < GConst.ChunkHeight)
             {
-                var idx = y * 32 + GetLocalX(x);
+                var idx = y * GConst.ChunkWidth + GetLocalX(x);
                 if (lightMap[idx] != null)
                 {
                     return lightMap[idx];
@@ -1615,7 +1615,7 @@ namespace Minecolony.Entities
 
                 return null;
             }
-            else if (x >= 32)
+            else if (x >= GConst.ChunkWidth)
             {
                 if (checkFromChunk == this && RightChunk != null)
                 {
@@ -1642,7 +1642,7 @@ namespace Minecolony.Entities
         public Collision GetCollisionAt(int x, int y, Chunk checkFromChunk)
         {
             GetLocalX(x);
-            if (x >= 0 && x < 32 && y >= 0 && y < 64)
+            if (x >= 0 && x < GConst.ChunkWidth && y >= 0 && y < GConst.ChunkHeight)
             {
                 var idx = GetIndex(x, y);
                 // The collision map is built on first use if it is missing.
@@ -1658,7 +1658,7 @@ namespace Minecolony.Entities
 
                 return null;
             }
-            else if (x >= 32)
+            else if (x >= GConst.ChunkWidth)
             {
                 if (checkFromChunk == this && RightChunk != null)
                 {
@@ -1692,7 +1692,7 @@ namespace Minecolony.Entities
             try
             {
                 x = GetLocalX(x);
-                var idxMap = y * 32 + x;
+                var idxMap = y * GConst.ChunkWidth + x;
                 if (idxMap >= 0 && idxMap < map.Length)
                 {
                     var toRemove = TileMap[x, y];
@@ -1705,7 +1705,7 @@ namespace Minecolony.Entities
                     var localPosition = GetLocalPosition(x, y);
                     tileRes.LocalX = localPosition.X;
                     tileRes.LocalY = localPosition.Y;
-                    tileRes.SetLocation(localPosition.X + X * 32, y);
+                    tileRes.SetLocation(localPosition.X + X * GConst.ChunkWidth, y);
                     // A fluid placed above a water tile turns that water tile into a full, non-top
                     // block, resetting its sprite and first visual node to full height.
                     if (tileRes.IsFluid)
@@ -1806,7 +1806,7 @@ namespace Minecolony.Entities
 
         public int GetIndex(int x, int y)
         {
-            return 32 * y + GetLocalX(x);
+            return GConst.ChunkWidth * y + GetLocalX(x);
         }
 
         /// <summary>
@@ -1816,7 +1816,7 @@ namespace Minecolony.Entities
         internal void RemoveTile(Tile tile, bool force = false)
         {
             MC.Curr.World.TilesCount--;
-            var idx = tile.LocalY * 32 + tile.LocalX;
+            var idx = tile.LocalY * GConst.ChunkWidth + tile.LocalX;
             if (idx >= 0 && idx < map.Length)
             {
                 map[idx] = 0;
@@ -1856,7 +1856,7 @@ namespace Minecolony.Entities
         /// </summary>
         private void AddDiamonds()
         {
-            for (var x = 0; x < 32; x++)
+            for (var x = 0; x < GConst.ChunkWidth; x++)
             {
                 for (var y = GConst.DiamondsLevel; y >= 0; y--)
                 {
@@ -1900,7 +1900,7 @@ namespace Minecolony.Entities
 
         private void AddVines()
         {
-            for (var x = 0; x < 32; x++)
+            for (var x = 0; x < GConst.ChunkWidth; x++)
             {
                 for (var y = 35; y >= 0; y--)
                 {
@@ -1924,7 +1924,7 @@ namespace Minecolony.Entities
 
         public int GetWorldX(int localX)
         {
-            return localX + X * 32;
+            return localX + X * GConst.ChunkWidth;
         }
 
         public int GetLocalX(int worldX)
@@ -1933,7 +1933,7 @@ namespace Minecolony.Entities
             {
                 // Values already in 0..31 come back unchanged, so callers may pass either a local
                 // or a world column here.
-                return worldX % 32;
+                return worldX % GConst.ChunkWidth;
             }
 
             if (worldX < 0)
@@ -1941,7 +1941,7 @@ namespace Minecolony.Entities
                 // Negative world columns are shifted up by whole chunk widths so the result lands
                 // in 0..31. If DivisionByChunkWidth is 1/32, worldX = -33 gives ceil(33/32) = 2,
                 // and -33 + 64 = 31; worldX = -32 gives 1, and -32 + 32 = 0.
-                worldX += (int) System.Math.Ceiling(-(worldX * MC.Curr.DivisionByChunkWidth)) * 32;
+                worldX += (int) System.Math.Ceiling(-(worldX * MC.Curr.DivisionByChunkWidth)) * GConst.ChunkWidth;
             }
 
             return worldX;
@@ -1971,7 +1971,7 @@ namespace Minecolony.Entities
         /// </summary>
         public float GetNoise2D(float x, float y, float? customScale = null)
         {
-            x = 100000 + X * 32 + x;
+            x = 100000 + X * GConst.ChunkWidth + x;
             if (customScale != null)
             {
                 // The result is scaled by 128 and shifted by 128, so a generator output in [-1, 1]
@@ -1985,7 +1985,7 @@ namespace Minecolony.Entities
 
         public float GetNoise1D(float x)
         {
-            x = 100000 + X * 32 + x;
+            x = 100000 + X * GConst.ChunkWidth + x;
             return (SimplexNoise.Generate(x * scale) * 128f + 128f);
         }
 
@@ -2066,7 +2066,7 @@ namespace Minecolony.Entities
             InitialTreasuresAdded = true;
             if (CCRandom.GetRandomInt(0, 100) < GConst.DungeonProbability)
             {
-                for (var x = 0; x < 32; x++)
+                for (var x = 0; x < GConst.ChunkWidth; x++)
                 {
                     for (var y = GConst.DungeonsLevel; y >= 0; y--)
                     {
@@ -2102,7 +2102,7 @@ namespace Minecolony.Entities
 
         private void FillLava()
         {
-            for (var x = 0; x < 32; x++)
+            for (var x = 0; x < GConst.ChunkWidth; x++)
             {
                 // Every non-solid cell in rows 0..5 becomes full lava; nothing stops the scan
                 // early.
@@ -2136,7 +2136,7 @@ namespace Minecolony.Entities
             List<Blocks> noBeachTile = new List<Blocks>();
             noBeachTile.Add(Blocks.Dirt);
             noBeachTile.Add(Blocks.Grass);
-            for (var x = 0; x < 32; x++)
+            for (var x = 0; x < GConst.ChunkWidth; x++)
             {
                 // Each column fills with full water from row 45 downward until its first solid
                 // cell, painting sand within radius 2 of each water cell.
@@ -2182,7 +2182,7 @@ namespace Minecolony.Entities
             var worldX = GetWorldX(x);
             // Vines and algae run up to the random height but never past row 63.
             var height = CCRandom.GetRandomInt(1, GConst.MaxVinesHeight);
-            for (var dY = y; dY < System.Math.Min(y + height, World.CHUNK_SIZE_Y); dY++)
+            for (var dY = y; dY < System.Math.Min(y + height, GConst.ChunkHeight); dY++)
             {
                 var tile = MC.Curr.World.GetTileAt(worldX, dY);
                 if (tile != null && tile.TileType == Blocks.Background && tile.Entities.Count == 0)
@@ -2196,7 +2196,7 @@ namespace Minecolony.Entities
         {
             var worldX = GetWorldX(x);
             var height = CCRandom.GetRandomInt(1, GConst.MaxAlgaeHeight);
-            for (var dY = y; dY < System.Math.Min(y + height, World.CHUNK_SIZE_Y); dY++)
+            for (var dY = y; dY < System.Math.Min(y + height, GConst.ChunkHeight); dY++)
             {
                 var tile = MC.Curr.World.GetTileAt(worldX, dY);
                 if (tile == null || tile.TileType != Blocks.Water)
@@ -2218,7 +2218,7 @@ namespace Minecolony.Entities
 
                 if (lightMap != null)
                 {
-                    for (var x = 0; x < 32; x++)
+                    for (var x = 0; x < GConst.ChunkWidth; x++)
                     {
                         for (var y = 0; y < 32; y++)
                         {
@@ -2239,7 +2239,7 @@ namespace Minecolony.Entities
                     Collisions.Node.Dispose();
                 }
 
-                for (var i = 0; i < 32 * 64; i++)
+                for (var i = 0; i < GConst.ChunkWidth * GConst.ChunkHeight; i++)
                 {
                     if (lightMap != null && lightMap[i] != null)
                     {

@@ -202,9 +202,9 @@ namespace Minecolony.Entities
             }
 
             // Rows are clamped to 0..63, the height range of the pathfinding map.
-            if (location.Y > World.CHUNK_SIZE_Y - 1)
+            if (location.Y > GConst.ChunkHeight - 1)
             {
-                location.Y = World.CHUNK_SIZE_Y - 1;
+                location.Y = GConst.ChunkHeight - 1;
             }
             else if (location.Y < 0)
             {
@@ -249,7 +249,7 @@ namespace Minecolony.Entities
 
                     // The local pathfinding map spans three chunks (96 columns), and FixLocation
                     // clamps both ends of the search to it.
-                    var mapWidth = 3 * World.CHUNK_SIZE_X;
+                    var mapWidth = 3 * GConst.ChunkWidth;
 
                     FixLocation(ref myLoc, mapWidth);
                     FixLocation(ref aGoal, mapWidth);

@@ -335,7 +335,7 @@ namespace Minecolony.Entities
         }
 
         /// <summary>
-        /// Row-major: with CHUNK_SIZE_X 16, (3, 2) gives 16 * 2 + 3 = 35.
+        /// Row-major: with CHUNK_SIZE_X 32, (3, 2) gives 32 * 2 + 3 = 67.
         /// </summary>
         public int GetIndex(int x, int y)
         {

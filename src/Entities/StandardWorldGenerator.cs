@@ -53,26 +53,26 @@ namespace Minecolony.Entities
         {
             // Only rows 0–34 get caves. Three noise scales each mark Cave independently; the first
             // band is kept only about 90 times in 100.
-            for (int w = 0; w < 32; w++)
+            for (int w = 0; w < GConst.ChunkWidth; w++)
             {
                 for (int h = 0; h < GConst.CavesLevel; h++)
                 {
                     var noise = chunk.GetNoise2D(w, h, 0.05f);
                     if (noise > 170 && noise < 180 && CCRandom.GetRandomInt(0, 100) < 90)
                     {
-                        this.chunk.Map[h * 32 + w] = (byte)Blocks.Cave;
+                        this.chunk.Map[h * GConst.ChunkWidth + w] = (byte)Blocks.Cave;
                     }
 
                     noise = chunk.GetNoise2D(w, h, 0.1f);
                     if (noise > 160 && noise < 190)
                     {
-                        this.chunk.Map[h * 32 + w] = (byte)Blocks.Cave;
+                        this.chunk.Map[h * GConst.ChunkWidth + w] = (byte)Blocks.Cave;
                     }
 
                     noise = chunk.GetNoise2D(w, h, 0.025f);
                     if (noise < 50)
                     {
-                        this.chunk.Map[h * 32 + w] = (byte)Blocks.Cave;
+                        this.chunk.Map[h * GConst.ChunkWidth + w] = (byte)Blocks.Cave;
                     }
                 }
             }
@@ -85,7 +85,7 @@ namespace Minecolony.Entities
             {
                 for (int startY = y - width / 2; startY < y + width / 2 + 1; startY++)
                 {
-                    int index = startY * 32 + startX;
+                    int index = startY * GConst.ChunkWidth + startX;
                     if (index >= 0 && index < this.chunk.Map.Length)
                     {
                         this.chunk.Map[index] = (byte)tileType;
@@ -98,9 +98,9 @@ namespace Minecolony.Entities
         {
             // Fills row 0, columns 0–31, with Bedrock.
             var row = 0;
-            for(int x = 0; x < 32; x++)
+            for(int x = 0; x < GConst.ChunkWidth; x++)
             {
-                this.chunk.Map[row * 32 + x] = (byte)Blocks.Bedrock;
+                this.chunk.Map[row * GConst.ChunkWidth + x] = (byte)Blocks.Bedrock;
             }
         }
 
@@ -109,7 +109,7 @@ namespace Minecolony.Entities
         /// </summary>
         private void GenerateFlatLand()
         {
-            for(var x = 0; x < 32; x++)
+            for(var x = 0; x < GConst.ChunkWidth; x++)
             {
                 for(var y = 0; y < chunk.GroundLevel; y++)
                 {
@@ -118,7 +118,7 @@ namespace Minecolony.Entities
                     {
                         block = Blocks.Grass;
                     }
-                    chunk.Map[y * 32 + x] = (byte)block;
+                    chunk.Map[y * GConst.ChunkWidth + x] = (byte)block;
                 }
             }
         }
@@ -127,13 +127,13 @@ namespace Minecolony.Entities
         {
             // Columns 4–27 only, where the 1D noise is below 150. The column is scanned top down
             // and a tree can go above every grass cell that passes CanPlaceTree.
-            for (int x = 4; x < 32 - 4; x++)
+            for (int x = 4; x < GConst.ChunkWidth - 4; x++)
             {
                 if (chunk.GetNoise1D(x) < 150)
                 {
-                    for (int y = 63; y >= 0; y--)
+                    for (int y = GConst.ChunkHeight - 1; y >= 0; y--)
                     {
-                        if (chunk.Map[y * 32 + x] == (byte)Blocks.Grass && CanPlaceTree(chunk, x, y + 1))
+                        if (chunk.Map[y * GConst.ChunkWidth + x] == (byte)Blocks.Grass && CanPlaceTree(chunk, x, y + 1))
                         {
                             GenerateTree(x, y + 1);
                         }
@@ -150,13 +150,13 @@ namespace Minecolony.Entities
         {
             for(var iy = y - 8; iy < y + 8; iy++)
             {
-                if(iy >= 64)
+                if(iy >= GConst.ChunkHeight)
                 {
                     break;
                 }
                 for(var ix = x - 5; ix < x + 5; ix++)
                 {
-                    if(chunk.Map[iy * 32 + ix] == (byte)Blocks.DecorativeTree)
+                    if(chunk.Map[iy * GConst.ChunkWidth + ix] == (byte)Blocks.DecorativeTree)
                     {
                         return false;
                     }
@@ -192,7 +192,7 @@ namespace Minecolony.Entities
         private void GenerateTree(int px, int py)
         {
             // A tree is a single DecorativeTree cell.
-            chunk.Map[py * 32 + px] = (byte)Blocks.DecorativeTree;
+            chunk.Map[py * GConst.ChunkWidth + px] = (byte)Blocks.DecorativeTree;
         }
         private void GenerateTreeOld(int px, int py)
         {
@@ -201,7 +201,7 @@ namespace Minecolony.Entities
             {
                 byte tile = (byte)Blocks.Wood;
 
-                if (y < 64)
+                if (y < GConst.ChunkHeight)
                 {
                     if (y == py + treeHeight - 1)
                     {
@@ -215,7 +215,7 @@ namespace Minecolony.Entities
                         GenerateLeaves(px, y, 1, currentHeight, treeHeight);
                     }
 
-                    chunk.Map[y * 32 + px] = tile;
+                    chunk.Map[y * GConst.ChunkWidth + px] = tile;
                 }
             }
         }
@@ -235,9 +235,9 @@ namespace Minecolony.Entities
             while (Math.Abs(px - ix) < moveOutXSpan)
             {
                 ix = ix + dirX;
-                if (ix >= 0 && ix < 32)
+                if (ix >= 0 && ix < GConst.ChunkWidth)
                 {
-                    var i = iy * 32 + ix;
+                    var i = iy * GConst.ChunkWidth + ix;
                     if (chunk.Map[i] != (byte)Blocks.Wood)
                     {
                         chunk.Map[i] = (byte)Blocks.Leaf;
@@ -253,36 +253,36 @@ namespace Minecolony.Entities
         /// </summary>
         private void GenerateMinerals()
         {
-            for (var w = 0; w < 32; w++)
+            for (var w = 0; w < GConst.ChunkWidth; w++)
             {
-                for (var h = 0; h < 64; h++)
+                for (var h = 0; h < GConst.ChunkHeight; h++)
                 {
                     var noise = chunk.GetNoise2D(w, h);
                     float caveBonus = 0;
 
-                    if (this.chunk.Map[h * 32 + w] == (byte)Blocks.Stone)
+                    if (this.chunk.Map[h * GConst.ChunkWidth + w] == (byte)Blocks.Stone)
                     {
                         caveBonus = GetCaveBonus(w, h);
 
                         if (noise < 64 + caveBonus)
                         {
-                            this.chunk.Map[h * 32 + w] = (byte)Blocks.Coal;
+                            this.chunk.Map[h * GConst.ChunkWidth + w] = (byte)Blocks.Coal;
                         }
 
                         if (noise > 15 && noise < 29 + caveBonus)
                         {
-                            this.chunk.Map[h * 32 + w] = (byte)Blocks.Silver;
+                            this.chunk.Map[h * GConst.ChunkWidth + w] = (byte)Blocks.Silver;
                         }
 
                         if (noise > 5 && noise < 15 + caveBonus)
                         {
-                            this.chunk.Map[h * 32 + w] = (byte)Blocks.Gold;
+                            this.chunk.Map[h * GConst.ChunkWidth + w] = (byte)Blocks.Gold;
                         }
                     }
 
                     if (noise < 13 + caveBonus && h < 20)
                     {
-                        this.chunk.Map[h * 32 + w] = (byte)Blocks.Diamond;
+                        this.chunk.Map[h * GConst.ChunkWidth + w] = (byte)Blocks.Diamond;
                     }
                 }
             }
@@ -298,7 +298,7 @@ namespace Minecolony.Entities
             {
                 for (int yy = y - 1; yy < y + 1; yy++)
                 {
-                    var index = yy * 32 + xx;
+                    var index = yy * GConst.ChunkWidth + xx;
                     if (index >= 0 && index < this.chunk.Map.Length)
                     {
                         if (this.chunk.Map[index] == (byte)Blocks.Cave)
@@ -315,18 +315,18 @@ namespace Minecolony.Entities
         {
             var dir = 1;
             var ix = 0;
-            for (; ix >= 0 && ix < 32; ix += dir)
+            for (; ix >= 0 && ix < GConst.ChunkWidth; ix += dir)
             {
                 // Noise 0 gives GroundLevel and noise 255 gives 64, clamped to 63 so the column
                 // stays inside 64 rows.
-                var currentHeight = Convert.ToInt32((chunk.GetNoise1D(ix) / 255.0f) * (64 - chunk.GroundLevel) + chunk.GroundLevel);
+                var currentHeight = Convert.ToInt32((chunk.GetNoise1D(ix) / 255.0f) * (GConst.ChunkHeight - chunk.GroundLevel) + chunk.GroundLevel);
                 if(currentHeight < chunk.GroundLevel)
                 {
                     currentHeight = chunk.GroundLevel;
                 }
 
-                if(currentHeight >= 64) {
-                    currentHeight = 63;
+                if(currentHeight >= GConst.ChunkHeight) {
+                    currentHeight = GConst.ChunkHeight - 1;
                 }
 
                 var currentTile = (byte)Blocks.Stone;
@@ -339,7 +339,7 @@ namespace Minecolony.Entities
                     {
                         currentTile = (byte)Blocks.Grass;
                     }
-                    this.chunk.Map[y * 32 + ix] = currentTile;
+                    this.chunk.Map[y * GConst.ChunkWidth + ix] = currentTile;
                 }
             }
         }

@@ -72,7 +72,7 @@ namespace Minecolony.Entities
         public int LocalY { get; internal set; }
         public int LocalX { get; internal set; }
 
-        public float PositionX { get => worldX * 32; }
+        public float PositionX { get => worldX * GConst.TileWidth; }
 
         public float PositionY
         {
@@ -81,10 +81,10 @@ namespace Minecolony.Entities
                 if (IsFluid && VisualNodes != null)
                 {
                     var visualNode = VisualNodes[0];
-                    return worldY * 32 - visualNode.MaxPositionY + visualNode.PositionY;
+                    return worldY * GConst.TileHeight - visualNode.MaxPositionY + visualNode.PositionY;
                 }
 
-                return worldY * 32;
+                return worldY * GConst.TileHeight;
             }
         }
 
@@ -707,7 +707,7 @@ namespace Minecolony.Entities
                         // The node is shifted down by the wave amplitude and then up by the
                         // current offset. The surface therefore moves between worldY*32 - Max and
                         // worldY*32. PositionY reads the same formula.
-                        Node.PositionY = worldY * 32 - visualNode.MaxPositionY + visualNode.PositionY;
+                        Node.PositionY = worldY * GConst.TileHeight - visualNode.MaxPositionY + visualNode.PositionY;
                     }
                 }
 

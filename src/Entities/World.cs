@@ -14,8 +14,8 @@ namespace Minecolony.Entities
     [Serializable]
     public class World : IDisposable
     {
-        public const int CHUNK_SIZE_X = 32;
-        public const int CHUNK_SIZE_Y = 64;
+        public const int CHUNK_SIZE_X = GConst.ChunkWidth;
+        public const int CHUNK_SIZE_Y = GConst.ChunkHeight;
 
         #region Public Properties
 
@@ -328,17 +328,17 @@ namespace Minecolony.Entities
                 }
 
                 // three chunks side by side: left, current and right
-                bool[,] grid = new bool[96, 64];
-                int mapStartWorldX = chunk.GetWorldX(0) - 32;
+                bool[,] grid = new bool[3 * GConst.ChunkWidth, GConst.ChunkHeight];
+                int mapStartWorldX = chunk.GetWorldX(0) - GConst.ChunkWidth;
 
-                chunk.GetMapForPathFinder(ref grid, 32, mapStartWorldX);
+                chunk.GetMapForPathFinder(ref grid, GConst.ChunkWidth, mapStartWorldX);
                 if (chunk.LeftChunk != null)
                 {
                     chunk.LeftChunk.GetMapForPathFinder(ref grid, 0, mapStartWorldX);
                 }
                 if (chunk.RightChunk != null)
                 {
-                    chunk.RightChunk.GetMapForPathFinder(ref grid, 64, mapStartWorldX);
+                    chunk.RightChunk.GetMapForPathFinder(ref grid, 2 * GConst.ChunkWidth, mapStartWorldX);
                 }
 
                 map = new PathfindingMap();
@@ -1041,8 +1041,8 @@ namespace Minecolony.Entities
 
             if (locY < 0)
                 locY = 0;
-            else if (locY >= 64)
-                locY = 63;
+            else if (locY >= GConst.ChunkHeight)
+                locY = GConst.ChunkHeight - 1;
             return chunk.GetLight(localX, locY, chunk);
         }
 
@@ -1055,8 +1055,8 @@ namespace Minecolony.Entities
 
             if (locY < 0)
                 locY = 0;
-            else if (locY >= 64)
-                locY = 63;
+            else if (locY >= GConst.ChunkHeight)
+                locY = GConst.ChunkHeight - 1;
             return chunk.GetLight(localX, locY, chunk);
         }
 
@@ -1604,8 +1604,8 @@ namespace Minecolony.Entities
             float distance2 = -1;
             foreach (var item in entities)
             {
-                var xx = Math.Abs(item.Node.Position.X - (float)actionPoint.X * 32);
-                var yy = Math.Abs(item.Node.Position.Y - (float)actionPoint.Y * 32);
+                var xx = Math.Abs(item.Node.Position.X - (float)actionPoint.X * GConst.TileWidth);
+                var yy = Math.Abs(item.Node.Position.Y - (float)actionPoint.Y * GConst.TileHeight);
                 var dist = xx + yy;
                 if (xx <= 32 && yy < 32)
                 {
@@ -1971,7 +1971,7 @@ namespace Minecolony.Entities
         {
             if (tile == null)
                 return;
-            int worldX = tile.LocalX + chunk.X * 32;
+            int worldX = tile.LocalX + chunk.X * GConst.ChunkWidth;
             int locY = tile.LocalY;
             var lifeIsLeft = false;
             for (int xx = worldX - 1; xx <= worldX + 1; xx++)
@@ -2028,14 +2028,14 @@ namespace Minecolony.Entities
 
         int GetMapIndexAt(int x, int y)
         {
-            var index = (y * 32) + CurrentChunk.GetLocalX(x);
+            var index = (y * GConst.ChunkWidth) + CurrentChunk.GetLocalX(x);
             if (index < 0)
             {
                 index = 0;
             }
-            else if (index > 2047)
+            else if (index > GConst.ChunkWidth * GConst.ChunkHeight - 1)
             {
-                index = 2047;
+                index = GConst.ChunkWidth * GConst.ChunkHeight - 1;
             }
             return index;
         }
@@ -2167,18 +2167,18 @@ namespace Minecolony.Entities
         {
             if (chunk.Enemies.Count < GConst.MaxEnemiesPerChunk)
             {
-                for (int localX = 0; localX < 32; localX++)
+                for (int localX = 0; localX < GConst.ChunkWidth; localX++)
                 {
-                    for (int y = 0; y < 64; y++)
+                    for (int y = 0; y < GConst.ChunkHeight; y++)
                     {
-                        var mapIndex = y * 32 + localX;
+                        var mapIndex = y * GConst.ChunkWidth + localX;
                         if (chunk.lightMap != null && chunk.lightMap[mapIndex] != null)
                         {
                             if (chunk.lightMap[mapIndex].LightValue > 1 || y <= 35)
                             {
                                 if (chunk.lightMap[mapIndex].LightValue < GConst.EnemySpawnMaxLightValue && chunk.LightmapAtLeastOnceCalculated == true)
                                 {
-                                    var worldX = localX + chunk.X * 32;
+                                    var worldX = localX + chunk.X * GConst.ChunkWidth;
                                     if (CCRandom.GetRandomInt(0, 100) < 8)
                                     {
 
@@ -2223,11 +2223,11 @@ namespace Minecolony.Entities
         {
             var animals = this.Animals.ToList();
             var chunkAnimals = chunk.Animals.ToList();
-            for (int localX = 0; localX < 32; localX++)
+            for (int localX = 0; localX < GConst.ChunkWidth; localX++)
             {
-                for (int y = 35; y < 64; y++)
+                for (int y = 35; y < GConst.ChunkHeight; y++)
                 {
-                    var worldX = localX + chunk.X * 32;
+                    var worldX = localX + chunk.X * GConst.ChunkWidth;
                     if (CCRandom.GetRandomInt(0, 100) < 8)
                     {
                         if (CanSpawn(worldX, y))
@@ -2270,11 +2270,11 @@ namespace Minecolony.Entities
         {
             var items = this.Ships.ToList();
             var chunkItems = chunk.Ships.ToList();
-            for (int localX = 0; localX < 32; localX++)
+            for (int localX = 0; localX < GConst.ChunkWidth; localX++)
             {
-                for (int y = 35; y < 64; y++)
+                for (int y = 35; y < GConst.ChunkHeight; y++)
                 {
-                    var worldX = localX + chunk.X * 32;
+                    var worldX = localX + chunk.X * GConst.ChunkWidth;
                     if (CCRandom.GetRandomInt(0, 100) < 8)
                     {
                         if (CanSpawn(worldX, y))
@@ -2340,11 +2340,11 @@ namespace Minecolony.Entities
 
         private void SpawnCitizens(Chunk chunk)
         {
-            for (int localX = 0; localX < 32; localX++)
+            for (int localX = 0; localX < GConst.ChunkWidth; localX++)
             {
-                for (int y = 35; y < 64; y++)
+                for (int y = 35; y < GConst.ChunkHeight; y++)
                 {
-                    var worldX = localX + chunk.X * 32;
+                    var worldX = localX + chunk.X * GConst.ChunkWidth;
                     if (CCRandom.GetRandomInt(0, 100) < 8)
                     {
                         if (CanSpawn(worldX, y))
@@ -2382,8 +2382,8 @@ namespace Minecolony.Entities
         public List<GameEntity> GetEntitiesAt(int x, int y, float distance)
         {
             var list = new List<GameEntity>();
-            var worldX = (float)(x * 32);
-            var worldY = (float)(y * 32);
+            var worldX = (float)(x * GConst.TileWidth);
+            var worldY = (float)(y * GConst.TileHeight);
             foreach (var chunk in ActiveChunks)
             {
                 var list2 = GetEntitiesAt(worldX, worldY, distance, chunk).ToList();
@@ -2440,7 +2440,7 @@ namespace Minecolony.Entities
         }
         public bool CanSpawn(int x, int y)
         {
-            if (CCPoint.Distance(Player.Node.Position, new CCPoint(x * 32, y * 32)) > 320)
+            if (CCPoint.Distance(Player.Node.Position, new CCPoint(x * GConst.TileWidth, y * GConst.TileHeight)) > 320)
             {
                 var chunk = GetChunkAt(x);
                 if (chunk != null)

@@ -187,7 +187,7 @@ namespace Minecolony.Entities.GameEntities
             int Range = 32;
             for (int i = LocationX - Range; i < LocationX + Range; i++)
             {
-                for (int j = 35; j < World.CHUNK_SIZE_Y; j++)
+                for (int j = 35; j < GConst.ChunkHeight; j++)
                 {
                     var tile = MC.Curr.World.GetTileAt(i, j);
                     if (tile != null)
