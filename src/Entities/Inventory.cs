@@ -148,12 +148,12 @@ namespace Minecolony.Entities
 				try {
 					// Only touches in the bottom 140 units of the screen reach the strip.
 					if (touches.Count > 0 && touches[0].LocationOnScreen.Y < 140) {
-						var direction = touches[0].Delta;
-						scrollSpeed = direction.X;
+						var delta = touches[0].Delta;
+						scrollSpeed = delta.X;
 						UsedInventoryTimeout = 0f;
 
 						// A downward drag of more than 5 units reopens the strip.
-						if (direction.Y < -5) {
+						if (delta.Y < -5) {
 							MC.Curr.Tutorial.CompleteStep(TutorialStepName.Inventory);
 							ShowInventory();
 						}
@@ -281,7 +281,6 @@ namespace Minecolony.Entities
 						UsedInventoryTimeout = 0f;
 						var caption = "";
 						var touch = touches[0];
-						var i = 0;
 						foreach (var item in Items) {
 							if (item.Entity != null && item.Entity.Sprite != null) {
 								var itemBoundingBox = item.Entity.Sprite.BoundingBoxTransformedToParent;  
@@ -301,7 +300,6 @@ namespace Minecolony.Entities
 										break;
 									}
 								}
-								i++;
 							}
 						}
 						lblItemCaption.Text = caption;
@@ -344,13 +342,13 @@ namespace Minecolony.Entities
 			}
 		}
 
-		public InventoryItem AddItem(GameEntity item, int count = 1, int index = -1)
+		public InventoryItem AddItem(GameEntity entity, int count = 1, int index = -1)
 		{
 			// A count of 0 adds one item.
 			if (count == 0)
 				count = 1;
 			// Items stack by full type name, one entry per type.
-			var itm = Items.FirstOrDefault(x => x.ItemType == item.GetType().ToString());
+			var itm = Items.FirstOrDefault(x => x.ItemType == entity.GetType().ToString());
 			if (itm != null) {
 				itm.Count += count;
 				if (ShowInv) {
@@ -358,7 +356,7 @@ namespace Minecolony.Entities
 				}
 			} else {
 				itm = new InventoryItem();
-				itm.ItemType = item.GetType().ToString();
+				itm.ItemType = entity.GetType().ToString();
 				itm.Count = count;
 				lock (MC.LockObj) {
 					if (index > -1) {
@@ -377,9 +375,9 @@ namespace Minecolony.Entities
 			return itm;
 		}
 
-		public int RemoveItem(GameEntity item, int count = 1)
+		public int RemoveItem(GameEntity entity, int count = 1)
 		{
-			var itm = Items.FirstOrDefault(x => x.ItemType == item.GetType().ToString());
+			var itm = Items.FirstOrDefault(x => x.ItemType == entity.GetType().ToString());
 			if (itm != null) {
 				// At zero or below the entry is removed; the return value is the remaining count,
 				// 0 when emptied or absent.
@@ -464,9 +462,9 @@ namespace Minecolony.Entities
 						ItemsNode.AddChild(lblItemCaption);
 					}
 
-					var i = 0;
-					var j = 0;
-					var counter = 0;
+					var x = 0;
+					var y = 0;
+					var slotIndex = 0;
 					lock (MC.LockObj) {
 						foreach (var itm in Items) {
 							// Only items with no entity yet, with an entity never placed (X still
@@ -486,7 +484,7 @@ namespace Minecolony.Entities
 
 									// Index counts shown slots only and drives the caption
 									// position in HandleTouchesBegan.
-									itm.Index = counter;
+									itm.Index = slotIndex;
 									itm.Entity.IsInventoryItem = true;
 									itm.Entity.IsInitialized = false;
 									itm.Entity.Initialize();
@@ -512,12 +510,12 @@ namespace Minecolony.Entities
 											itm.DrawNode.DrawRect(new CCRect(-32, -32, 64, 64), new CCColor4B(10, 10, 10, 60), 0, new CCColor4B(0, 0, 0, 0));
 										}
 										ItemsNode.AddChild(itm.Node, 9999);
-										itm.Node.PositionX = i;
-										itm.Node.PositionY = j;
+										itm.Node.PositionX = x;
+										itm.Node.PositionY = y;
 										itm.UpdateLabel();
 										ItemsNode.AddChild(itm.Entity.Node, 99999);
-										itm.Entity.Node.PositionX = i;
-										itm.Entity.Node.PositionY = j;
+										itm.Entity.Node.PositionX = x;
+										itm.Entity.Node.PositionY = y;
 										// Cancels the entity's scale on the count label, e.g. a
 										// node scale of 2 gives a label scale of 0.5.
 										itm.ItmCountLabel.Scale = 1f / itm.Entity.Node.ScaleX;
@@ -538,8 +536,8 @@ namespace Minecolony.Entities
 										}
 										// Slots sit 100 units apart, matching the Index * 100 used
 										// for the caption.
-										i += 100;
-										counter++;
+										x += 100;
+										slotIndex++;
 									}
 								}
 							}
