@@ -35,7 +35,7 @@ namespace Minecolony.Entities
 		public InventoryItem DigInventoryItem { get; private set; }
 		public InventoryItem PlaceInventoryItem { get; private set; }
 
-		public float CurrentZoom = 412;
+		public float CurrentZoom = GConst.InitialZoom;
 		public float PreviousZoom;
 		private float lastActionTime;
 
@@ -160,13 +160,13 @@ namespace Minecolony.Entities
 					}
 					// Jump and action checks run only when DesiredLocation counts as set.
 					if (owner.DesiredLocationSet ()) {
-						var tmpY = owner.DesiredLocation.Y - owner.Node.Position.Y;
-						var tmpX = owner.DesiredLocation.X - owner.Node.Position.X;
+						var dy = owner.DesiredLocation.Y - owner.Node.Position.Y;
+						var dx = owner.DesiredLocation.X - owner.Node.Position.X;
 						if (WasActionPressed == false) {
 						// A tap more than 45 above the character jumps only when the tapped tile
 						// is empty or cannot be destroyed, so tapping a diggable block above does
 						// not also jump; no jump is considered while an action is held.
-						if (owner.DesiredLocation.Y > owner.Node.PositionY && Math.Abs (tmpY) > 45) {
+						if (owner.DesiredLocation.Y > owner.Node.PositionY && Math.Abs (dy) > GConst.MinJumpDistance) {
 							var loc = new Location (owner.DesiredLocation);
 							var tile = MC.Curr.World.GetTile (loc.X, loc.Y);
 							if (tile == null || (tile != null && !tile.IsDestroyable)) {
@@ -178,16 +178,16 @@ namespace Minecolony.Entities
 						}
 						// A tap within 80 on both axes becomes the action target; farther taps
 						// clear the action so the character just walks there.
-						if (Math.Abs (tmpY) < 80 && Math.Abs (tmpX) < 80) {
+						if (Math.Abs (dy) < GConst.ActionMaxRange && Math.Abs (dx) < GConst.ActionMaxRange) {
 							ActionPoint = owner.DesiredLocation;
 							WasActionPressed = true;
 							var loc = new Location (ActionPoint);
 							var tile = MC.Curr.World.GetTile (loc.X, loc.Y);
-							var nextLoc = new CCPoint (owner.Node.Position.X, owner.Node.Position.Y + 32);
+							var positionAbove = new CCPoint (owner.Node.Position.X, owner.Node.Position.Y + GConst.TileHeight);
 							// Reach is tested from the character and from one tile (32) above, so
 							// a target is valid from either height; when neither reaches, the
 							// point resets to (0, 0) while the action stays pressed.
-							if (owner.CanReach (owner.Node.Position, loc) || owner.CanReach (nextLoc, loc)) {
+							if (owner.CanReach (owner.Node.Position, loc) || owner.CanReach (positionAbove, loc)) {
 								if (tile != null) {
 									tile.Highlight ();
 								}
@@ -231,17 +231,17 @@ namespace Minecolony.Entities
 			float x = 0;
 			float y = 0;
 			if (DPadRight.VerticalRatio > 66) {
-				y = owner.Node.PositionY + 32;
+				y = owner.Node.PositionY + GConst.TileHeight;
 			} else if (DPadRight.VerticalRatio < -66) {
-				y = owner.Node.PositionY - 32;
+				y = owner.Node.PositionY - GConst.TileHeight;
 			} else {
 				y = owner.Node.PositionY;
 			}
 
 			if (DPadRight.HorizontalRatio < 0) {
-				x = owner.Node.PositionX - 32;
+				x = owner.Node.PositionX - GConst.TileWidth;
 			} else {
-				x = owner.Node.PositionX + 32;
+				x = owner.Node.PositionX + GConst.TileWidth;
 			}
 			ActionPoint = new CCPoint (x, y);
 		}
@@ -276,12 +276,12 @@ namespace Minecolony.Entities
 				}
 
 				// Keeps the zoom within 312..512.
-				if (CurrentZoom < 312) {
-					CurrentZoom = 312;
+				if (CurrentZoom < GConst.MinZoom) {
+					CurrentZoom = GConst.MinZoom;
 				}
 
-				if (CurrentZoom > 512) {
-					CurrentZoom = 512;
+				if (CurrentZoom > GConst.MaxZoom) {
+					CurrentZoom = GConst.MaxZoom;
 				}
 				GameController.Scene.CenterCameraAroundPlayer ();
 			}
@@ -295,12 +295,12 @@ namespace Minecolony.Entities
 			MC.Curr.Tutorial.CompleteStep (TutorialStepName.Zooming);
 			CurrentZoom += (float)(zoomFactor * 1.25f);
 
-			if (CurrentZoom < 312) {
-				CurrentZoom = 312;
+			if (CurrentZoom < GConst.MinZoom) {
+				CurrentZoom = GConst.MinZoom;
 			}
 
-			if (CurrentZoom > 512) {
-				CurrentZoom = 512;
+			if (CurrentZoom > GConst.MaxZoom) {
+				CurrentZoom = GConst.MaxZoom;
 			}
 			Minecolony.GameController.Scene.CenterCameraAroundPlayer ();
 		}

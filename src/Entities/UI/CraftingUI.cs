@@ -246,7 +246,7 @@ namespace Minecolony.Entities.UI
             this.recipesNode.RemoveAllChildren(true);
             var x = 0;
             var y = 150;
-            var rowsCount = 0;
+            var recipesShown = 0;
             // Min cuts the last page short. With 20 recipes, the page at 16 shows only 16..19.
             for(var i = firstRecipeIndex; i < System.Math.Min(firstRecipeIndex+recipesPerPage,recipes.recipeList.Count); i++)
             {
@@ -294,16 +294,16 @@ namespace Minecolony.Entities.UI
                 slot2.Draw(0.8f,1);
                 slot2.Recipe = rcp;
                 recipesNode.AddChild(slot2.Node,999999);
-                // rowsCount counts recipes, not rows. An even count moves the next recipe to the
+                // An even count moves the next recipe to the
                 // right column (x 250). An odd count returns to x 0 and drops 31, so 8 recipes
                 // fill y 150, 119, 88 and 57.
-                if(rowsCount%2 == 0){
+                if(recipesShown%2 == 0){
                     x = 250;
-                } else if(rowsCount % 2 == 1){
+                } else if(recipesShown % 2 == 1){
                     x = 0;
                     y = y - 31;
                 }
-                rowsCount++;
+                recipesShown++;
             }
         }
 
@@ -667,11 +667,11 @@ namespace Minecolony.Entities.UI
             resultSlots.Add(resultSlot);
             // The product count label sits at (32, 32) inside the slot node, with z 121 so it
             // draws above the slot's contents.
-            var count = MC.Curr.GetLabel(recipe.ProductCount.ToString(),30);
-            count.IsAntialiased = true;
-            count.PositionX = 32;
-            count.PositionY = 32;
-            resultSlot.Node.AddChild(count,121);
+            var countLabel = MC.Curr.GetLabel(recipe.ProductCount.ToString(),30);
+            countLabel.IsAntialiased = true;
+            countLabel.PositionX = 32;
+            countLabel.PositionY = 32;
+            resultSlot.Node.AddChild(countLabel,121);
         }
     }
 }

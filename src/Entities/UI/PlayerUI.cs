@@ -12,7 +12,7 @@ namespace Minecolony.Entities.UI
         [NonSerialized]
         private CCNode node;
         Player player;
-        CCNode playerHP;
+        CCNode heartsNode;
 
         public CCNode Node
         {
@@ -28,11 +28,11 @@ namespace Minecolony.Entities.UI
             node = new CCNode();
             this.player = player;
 
-            playerHP = new CCNode();
+            heartsNode = new CCNode();
             // Places the heart row at this offset from the UI node's origin.
-            playerHP.PositionY = -280;
-            playerHP.PositionX = 138;
-            node.AddChild(playerHP);
+            heartsNode.PositionY = -280;
+            heartsNode.PositionX = 138;
+            node.AddChild(heartsNode);
 
             UpdatePlayerHP();
         }
@@ -43,10 +43,10 @@ namespace Minecolony.Entities.UI
         /// </summary>
         public void UpdatePlayerHP()
         {
-            if (playerHP == null)
+            if (heartsNode == null)
                 return;
 
-            playerHP.RemoveAllChildren(true);
+            heartsNode.RemoveAllChildren(true);
 
             var heartSheetFrame = GameController.SpriteSheet.Frames.Find((item) => item.TextureFilename == "heart.png");
 
@@ -58,7 +58,7 @@ namespace Minecolony.Entities.UI
                 heartSprite.BlendFunc = CCBlendFunc.NonPremultiplied;
                 heartSprite.PositionX = xpos;
                 heartSprite.PositionY = ypos;
-                playerHP.AddChild(heartSprite, 9999);
+                heartsNode.AddChild(heartSprite, 9999);
                 xpos += 32;
                 heartSprite.Scale = 0.75f;
             }

@@ -201,10 +201,10 @@ namespace Minecolony.Entities.UI
                     // remaining units up: Energy 250 with InitialEnergy 100 shows 3. The fuel slot
                     // must hold an item whenever FuelItem is set.
                     var progress = Stove.Energy / Stove.MaxEnergy;
-                    var size = (int)Math.Ceiling(Stove.Energy / fuelSlots[0].InventoryItem.Entity.InitialEnergy);
+                    var fuelCount = (int)Math.Ceiling(Stove.Energy / fuelSlots[0].InventoryItem.Entity.InitialEnergy);
 
                     fuelSlots[0].ShowCount = true;
-                    fuelSlots[0].InventoryItem.Count = size;
+                    fuelSlots[0].InventoryItem.Count = fuelCount;
                     fuelSlots[0].GreenBar = progress;
                     fuelSlots[0].Draw(2);
                 }
