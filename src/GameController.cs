@@ -39,8 +39,8 @@ namespace Minecolony
 			// With FixedHeight the height always maps to 360 design units and the visible width
 			// follows the screen's aspect. Example: 1920 x 1080 gives scale 3 and 640 units of
 			// width.
-			int width = 600;
-			int height = 360;
+			int width = GConst.ScreenWidth;
+			int height = GConst.ScreenHeight;
 
 			//Here we are going to set up our DesignResoltion. This is the base resolution that we have designed our game to fit.
 			//By setting this up, then setting our resolution, cocos2d will automatically stretch our image to fit all device scaling up as needed.

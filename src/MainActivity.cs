@@ -74,7 +74,7 @@ namespace Minecolony
 			CCTexture2D.DefaultIsAntialiased = false;
 			CCLayer.DefaultCameraProjection = CCCameraProjection.Projection3D;
 
-			var display = this.WindowManager.DefaultDisplay;;
+			var display = this.WindowManager.DefaultDisplay;
 			Android.Graphics.Point point = new Android.Graphics.Point();
 			display.GetSize(point);
 			var screenWidth = point.X;
@@ -89,7 +89,6 @@ namespace Minecolony
 			mInterstitialAd.AdUnitId =  "ca-app-pub-XXXXXXXXXXXXXXXX/XXXXXXXXXX";
 
 			adlistener adlistener = new adlistener();
-			mInterstitialAd.AdListener = adlistener;
 			mInterstitialAd.AdListener = adlistener;
 				
 			// Starts loading the first interstitial now so IsLoaded can be true when the scene

@@ -120,8 +120,7 @@ namespace Minecolony.Entities.UI
                         item.Entity.Sprite.PositionY = item.Entity.Sprite.ContentSize.Height / 2f * ( 0.5f * scale );
                         // Sprites larger than 35 in either dimension are shrunk: at scale 2 they
                         // are drawn at 0.4 × 2 = 0.8.
-                        var newScale = 0.4f * scale;
-                        item.Entity.Sprite.Scale = newScale;
+                        item.Entity.Sprite.Scale = 0.4f * scale;
                     }
                     else
                     {

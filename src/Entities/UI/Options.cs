@@ -75,14 +75,12 @@ namespace Minecolony.Entities.UI
                 Node.Visible = false;
 
                 // Settings are written only on leaving the screen, not on each toggle.
-                GameController.SaveObject(this, "options.cfg");
+                GameController.SaveObject(this, GConst.OptionsFile);
             }
         }
 
         void MusicButton_Click(object sender, EventArgs e)
         {
-            var button = sender as Button;
-
             if (Node.Visible)
             {
                 Music = !Music;
@@ -192,8 +190,6 @@ namespace Minecolony.Entities.UI
 
         void ControllerButton_Click(object sender, EventArgs e)
         {
-            var button = sender as Button;
-
             if (Node.Visible)
             {
                 if (ControllerType == ControllerType.DPad)
@@ -211,8 +207,6 @@ namespace Minecolony.Entities.UI
         
         void TutorialButton_Click(object sender, EventArgs e)
         {
-            var button = sender as Button;
-
             if (Node.Visible)
             {
                 TutorialEnabled = !TutorialEnabled;

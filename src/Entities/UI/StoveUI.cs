@@ -7,10 +7,6 @@ using Minecolony.Entities.GameEntities;
 using Minecolony.Entities.UI;
 using Minecolony.Utils;
 
-using CCColor4B = CocosSharp.CCColor4B;
-
-using Vector2 = CocosSharp.CCPoint;
-
 namespace Minecolony.Entities.UI
 {
     /// <summary>
@@ -66,7 +62,7 @@ namespace Minecolony.Entities.UI
             Node.PositionX = 50;
             Node.PositionY = 50;
 
-            drawNode.DrawRect(new CCRect(-50, -10, 525, 200), new CCColor4B(40, 40, 40, 160), 1, new CocosSharp.CCColor4B(255, 255, 255, 255));
+            drawNode.DrawRect(new CCRect(-50, -10, 525, 200), new CCColor4B(40, 40, 40, 160), 1, new CCColor4B(255, 255, 255, 255));
             Node.AddChild(drawNode);
 
             craftingNode = new CCNode();
