@@ -321,7 +321,10 @@ namespace Minecolony.Tests
 			host.Frame();
 			Assert.Equal(0, stone.LightEmitting.LightValue);
 
-			// Its node goes back to the pool as it dies, and stays bare there.
+			// Its node goes back to the pool as it dies, and stays bare there. A fence keeps it out
+			// of water, which would put the fire out.
+			Fill(px + 2, px + 2, row, row + 4, Blocks.Plank);
+			Fill(px + 8, px + 8, row, row + 4, Blocks.Plank);
 			var chicken = new Chicken();
 			World.AddEntity(chicken, px + 7, row);
 			host.Wait(1.5f);
@@ -468,9 +471,10 @@ namespace Minecolony.Tests
 			int row = Game.OnFlatLand(host, Blocks.Dirt);
 			int px = World.Player.LocationX;
 			// A fence keeps the chicken on the floor, out of water it could swim in, and its eggs
-			// out of the player's reach.
+			// out of the player's reach; planks under the floor keep the land's water from it.
 			Fill(px + 2, px + 2, row, row + 4, Blocks.Plank);
 			Fill(px + 8, px + 8, row, row + 4, Blocks.Plank);
+			Fill(px + 1, px + 9, row - 3, row - 2, Blocks.Plank);
 			FreshPathMaps();
 			var chicken = new Chicken();
 			World.AddEntity(chicken, px + 5, row);
