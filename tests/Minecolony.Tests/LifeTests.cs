@@ -528,6 +528,8 @@ namespace Minecolony.Tests
 
 			for (int pass = 0; pass < 5; pass++)
 			{
+				// The land's chickens would otherwise fill the animal cap before a fish comes.
+				World.Animals.OfType<Chicken>().ToList().ForEach(World.RemoveEntity);
 				host.Wait(21);
 			}
 
