@@ -113,6 +113,7 @@ namespace Minecolony.Entities
             HP = InitialHP;
 
             Stop();
+            VelocityY = 0;
 
             Chunk chunk = null;
 

@@ -169,6 +169,29 @@ namespace Minecolony.Tests
 			Assert.True(player.LocationY >= 35);
 			Assert.Equal(world.GetHeightAt(player.LocationX) + 1, player.LocationY);
 			Assert.Equal(10, Regex.Matches(host.Screen(), "sprite heart.png").Count);
+
+			// Dying far from the start while falling at the cap, the new life doesn't keep the fall;
+			// tried at a few moments, as the collisions near the player are gathered every 17 frames.
+			// The start's columns get planks on top, so no water there sinks the player.
+			for (int x = 0; x <= 2; x++)
+			{
+				world.AddTileAt(x, world.GetHeightAt(x) + 1, Entities.Blocks.Plank);
+			}
+			world.GetChunkAt(0).UpdateCollisions();
+			for (int attempt = 0; attempt < 5; attempt++)
+			{
+				for (int x = 8; x <= 104; x += 8)
+				{
+					player.Node.Position = new CCPoint(x * 32, (world.GetHeightAt(x) + 1) * 32 + 8);
+					host.Wait(0.1f);
+				}
+				host.Wait(attempt * 0.05f);
+				player.VelocityY = GConst.MaxFallingSpeed;
+				player.HP = 0;
+				host.Frame();
+				host.Wait(1.5f);
+				Assert.Equal(world.GetHeightAt(player.LocationX) + 1, player.LocationY);
+			}
 		}
 	}
 }
