@@ -58,6 +58,22 @@ namespace Minecolony.Tests
 			}
 		}
 
+		/// <summary>
+		/// Taps the hammer until the crafting panel is open: a tap while the strip is rebuilt (on a
+		/// pool thread, after an item comes or goes) may find the hammer's sprite off its slot.
+		/// </summary>
+		public static void OpenCrafting(Host host)
+		{
+			Until(host, () =>
+			{
+				if (!Inventory.CraftingUI.Node.Visible)
+				{
+					host.Tap(80, 80);
+				}
+				return Inventory.CraftingUI.Node.Visible;
+			}, 3);
+		}
+
 		public static void Tap(Host host, (float x, float y) at)
 		{
 			host.Tap(at.x, at.y);
@@ -153,6 +169,8 @@ namespace Minecolony.Tests
 			{
 				Build.SetTile(x, y, Blocks.Trunk);
 			}
+			// A lit trunk grows a cell taller, with a leaf on top, where the cell above it is air.
+			Build.SetTile(x, row + 4, Blocks.Plank);
 			Build.Stock(host, (new IronAxe(), 1));
 			Build.Select<IronAxe>(host);
 			host.Wait(1);
@@ -172,7 +190,7 @@ namespace Minecolony.Tests
 		{
 			var host = Build.Start(out _);
 			Build.Stock(host, (new Trunk(), 1), (new CobbleStone(), 1));
-			host.Tap(80, 80);
+			Build.OpenCrafting(host);
 
 			Build.Select<Trunk>(host);
 			Build.Tap(host, Build.CraftingSlots[0]);
@@ -213,7 +231,7 @@ namespace Minecolony.Tests
 		{
 			var host = Build.Start(out _);
 			Build.Stock(host, (new Trunk(), 2), (new Plank(), 1));
-			host.Tap(80, 80);
+			Build.OpenCrafting(host);
 			var before = string.Join(",", Build.Inventory.Items.Select(i => i.ItemType + i.Count));
 
 			host.Tap(Build.CraftX, Build.CraftY);
@@ -293,7 +311,7 @@ namespace Minecolony.Tests
 			var world = Game.World;
 			int x = world.Player.LocationX + 2;
 			Build.Stock(host, (new CobbleStone(), 3), (new IronNugget(), 1), (new CoalIngot(), 3));
-			host.Tap(80, 80);
+			Build.OpenCrafting(host);
 			Build.Select<CobbleStone>(host);
 			foreach (var slot in Build.CraftingSlots)
 			{
@@ -433,7 +451,7 @@ namespace Minecolony.Tests
 		public void TheRecipeListPagesForwardAndBack()
 		{
 			var host = Build.Start(out _);
-			host.Tap(80, 80);
+			Build.OpenCrafting(host);
 			Build.Tap(host, Build.RecipesButton);
 			Assert.DoesNotContain("label \"Previous page\"", host.Screen());
 			// The same tap that opened the list does not also turn its page.
