@@ -38,24 +38,50 @@ namespace Minecolony.Tests
 		}
 
 		/// <summary>
-		/// Taps the item's slot on the strip where it is shown, once the strip (rebuilt on a pool
-		/// thread) has put it in its slot: before that it may stand on the hammer's.
+		/// Waits until the strip (rebuilt on a pool thread, which may wait behind other work) has put
+		/// the item in its slot: before that it may stand on the hammer's, be off the strip while it
+		/// is drawn again, or have no entity yet, which no recipe counts.
 		/// </summary>
-		public static void TapItem<T>(Host host)
+		public static InventoryItem Shown<T>(Host host)
 		{
 			var item = Inventory.Items.First(x => x.ItemType == typeof(T).ToString());
-			Until(host, () => item.Entity != null && item.Index > 0 && item.Entity.Node.PositionX == item.Index * 100, 3);
+			Until(host, () => item.Entity != null && item.Index > 0 && item.Entity.Node.PositionX == item.Index * 100 && item.Entity.Node.Parent == Inventory.ItemsNode, 10);
+			return item;
+		}
+
+		/// <summary>Taps the item's slot on the strip where it is shown.</summary>
+		public static void TapItem<T>(Host host)
+		{
+			var item = Shown<T>(host);
 			var at = Inventory.ItemsNode.PositionWorldspace;
 			host.Tap(2 * (at.X + item.Entity.Node.PositionX), 720 - 2 * at.Y);
 		}
 
-		/// <summary>Taps the item unless it is already selected (a second tap would drop one).</summary>
+		/// <summary>Taps the item unless it is already selected (a second tap would drop one), once it is shown.</summary>
 		public static void Select<T>(Host host)
 		{
 			if (Inventory.CurrentItem == null || Inventory.CurrentItem.ItemType != typeof(T).ToString())
 			{
 				TapItem<T>(host);
 			}
+			else
+			{
+				Shown<T>(host);
+			}
+		}
+
+		/// <summary>
+		/// The screen once it shows the line, as the strip draws its items when it is rebuilt: the
+		/// frames meanwhile are paced, as the pool thread takes real time.
+		/// </summary>
+		public static string ScreenWith(Host host, string line)
+		{
+			string screen = null;
+			bool paced = host.RealTime;
+			host.RealTime = true;
+			Until(host, () => (screen = host.Screen()).Contains(line), 10);
+			host.RealTime = paced;
+			return screen;
 		}
 
 		/// <summary>
@@ -156,7 +182,7 @@ namespace Minecolony.Tests
 
 			Assert.Equal(Blocks.Void, world.GetTileAt(x, row).TileType);
 			Assert.Equal(3, Build.Count<DirtBlock>());
-			Assert.Contains("label \"3\"", host.Screen());
+			Assert.Contains("label \"3\"", Build.ScreenWith(host, "label \"3\""));
 		}
 
 		[Fact]
@@ -223,7 +249,7 @@ namespace Minecolony.Tests
 			Assert.Equal(2, Build.Count<Stick>());
 			Assert.Equal(0, Build.Count<CobbleStone>());
 			Assert.Equal(0, Build.Count<StoneAxe>());
-			Assert.Contains("sprite entities:StonePickaxe", host.Screen());
+			Assert.Contains("sprite entities:StonePickaxe", Build.ScreenWith(host, "sprite entities:StonePickaxe"));
 		}
 
 		[Fact]

@@ -418,6 +418,10 @@ namespace Minecolony.Tests
 			var host = Game.NewWorld();
 			int row = Game.OnFlatLand(host, Blocks.Dirt);
 			int px = World.Player.LocationX;
+			// A chunk's light is worked out again at most once a second of the wall clock.
+			host.RealTime = true;
+			Build.Until(host, () => World.GetLightAt(px + 6, row).LightValue > 80, 3);
+			host.RealTime = false;
 			var zombie = new Zombie();
 			World.AddEntity(zombie, px + 6, row);
 			// One that jumps in the first second is gone at once: it sinks only on dirt or grass.
@@ -431,10 +435,12 @@ namespace Minecolony.Tests
 
 			var skeleton = new Skeleton();
 			World.AddEntity(skeleton, px + 4, row);
+			// As in play, it has lived a frame, which reads where it stands.
+			host.Frame();
 			skeleton.HP = 0;
 			skeleton.UpdateHP();
 			host.Wait(0.5f);
-			Assert.Contains(World.CurrentEntities, e => e is Bones);
+			Assert.Contains(World.CurrentEntities, e => e is Bones && e.LocationX == px + 4 && e.LocationY == row);
 		}
 
 		[Fact]

@@ -71,7 +71,7 @@ namespace Minecolony.Tests
 			// The strip is rebuilt on a pool thread, in real time.
 			host.RealTime = true;
 			host.Wait(2);
-			screen = host.Screen();
+			screen = Build.ScreenWith(host, "sprite entities:DirtBlock at (280, 80)");
 			Assert.Contains("sprite heart.png", screen);
 			// On the strip beside the hammer, not only in the player's hand.
 			Assert.Contains("sprite entities:DirtBlock at (280, 80)", screen);
@@ -103,13 +103,13 @@ namespace Minecolony.Tests
 			Assert.Equal(dirt, DirtBlocks(loaded));
 			Assert.InRange(loaded.TimeHour - hour, 0, 0.1f);
 			Assert.InRange(loaded.Player.Node.PositionX - player.X, -32, 32);
-			var screen = next.Screen();
+			var screen = Build.ScreenWith(next, "sprite entities:Crafting");
 			Assert.Contains("sprite heart.png", screen);
 			Assert.Contains("sprite entities:Crafting", screen);
 			Assert.Contains("sprite player:", screen);
 
 			// The hammer opens the crafting panel in the continued game.
-			next.Tap(80, 80);
+			Build.OpenCrafting(next);
 			Assert.True(loaded.Inventory.CraftingUI.Node.Visible);
 		}
 

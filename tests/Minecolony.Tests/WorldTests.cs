@@ -18,7 +18,7 @@ namespace Minecolony.Tests
 		public void NewWorldShowsTheLandThePlayerAndTheHud()
 		{
 			var host = Game.NewWorld();
-			var screen = host.Screen();
+			var screen = Build.ScreenWith(host, "sprite entities:Crafting");
 
 			Assert.True(GameController.Scene.GamePlaying);
 			Assert.False(GameController.Scene.Sky1.Visible);
