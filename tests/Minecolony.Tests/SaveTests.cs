@@ -68,9 +68,6 @@ namespace Minecolony.Tests
 			Assert.True(GameController.Scene.GamePlaying);
 			Assert.Equal(Blocks.Void, TypeAt(world, x, y));
 			Assert.Equal(dirt, DirtBlocks(world));
-			// The strip is rebuilt on a pool thread, in real time.
-			host.RealTime = true;
-			host.Wait(2);
 			screen = Build.ScreenWith(host, "sprite entities:DirtBlock at (280, 80)");
 			Assert.Contains("sprite heart.png", screen);
 			// On the strip beside the hammer, not only in the player's hand.
